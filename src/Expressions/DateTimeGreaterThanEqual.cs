@@ -1,0 +1,77 @@
+namespace SysaVo.WinForms.Data.Expressions
+{
+    using System;
+    using SysaVo.WinForms.Data.Expressions.Internal;
+
+    /// <summary>
+    /// Represents the '&gt =' (greater than or equal to) operation.
+    /// </summary>
+    public sealed class DateTimeGreaterThanEqual : BinaryOperation<Boolean, DateTime>
+    {
+        #region Constructors
+
+        /// <summary>
+        /// Constructor that will be called by the builders.
+        /// </summary>
+        public DateTimeGreaterThanEqual()
+        {
+        }
+
+        /// <summary>
+        /// Parameterized constructor that will initialize this class.
+        /// </summary>
+        /// <param name="field">The DateTimeDataField.</param>
+        /// <param name="value">The Value.</param>
+        public DateTimeGreaterThanEqual(DateTimeDataField field, DateTime value)
+            : base(field, value)
+        {
+        }
+
+        /// <summary>
+        /// Parameterized constructor that will initialize this class.
+        /// </summary>
+        /// <param name="leftHandOPerand">The left hand operand.</param>
+        /// <param name="rightHandOperand">The right hand operand.</param>
+        public DateTimeGreaterThanEqual(
+            IOperand<DateTime> leftHandOPerand, IOperand<DateTime> rightHandOperand)
+            : base(leftHandOPerand, rightHandOperand)
+        {
+        } 
+
+        #endregion // End of Constructor
+
+        #region Properties
+        /// <summary>
+        /// Gets the operation ID.
+        /// </summary>
+        protected override string OperationID
+        {
+            get
+            {
+                // The ID is shared with the other GreaterThanEqual operations, and the builder
+                // keeps them apart by the DateTime input type.
+                return OperationBase.GreaterThanEqual;
+            }
+        }
+
+        #endregion // End of Properties
+
+        #region Methods
+       
+        /// <summary>
+        /// Method to get the value.
+        /// </summary>
+        /// <param name="dataRow">The data row.</param>
+        /// <returns>The typed value.</returns>
+        public override Boolean GetTypedValue(object dataRow)
+        {
+            DateTime value = this.LeftHandOperand.GetTypedValue(dataRow);
+
+            // The result is true when the left value is later than or equal to the right value by
+            // ticks, and Kind is ignored. This is the exact negation of DateTimeLessThan.
+            return value.CompareTo(this.RightHandOperand.GetTypedValue(dataRow)) >= 0;
+        }
+
+        #endregion // End of Methods
+    }
+}

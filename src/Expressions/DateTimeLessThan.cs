@@ -1,0 +1,73 @@
+namespace SysaVo.WinForms.Data.Expressions
+{
+    using System;
+    using SysaVo.WinForms.Data.Expressions.Internal;
+
+    /// <summary>
+    /// Represents the '&lt' (less than) operation.
+    /// </summary>
+    public sealed class DateTimeLessThan : BinaryOperation<Boolean, DateTime>
+    {
+        #region Constructors
+
+        /// <summary>
+        /// Constructor that will be called by the builders.
+        /// </summary>
+        public DateTimeLessThan()
+        {
+        }
+
+        /// <summary>
+        /// Parameterized constructor that will initialize this class.
+        /// </summary>
+        /// <param name="field">The DateTimeDataField.</param>
+        /// <param name="value">The Value.</param>
+        public DateTimeLessThan(DateTimeDataField field, DateTime value)
+            : base(field, value)
+        {
+        }
+
+        /// <summary>
+        /// Parameterized constructor that will initialize this class.
+        /// </summary>
+        /// <param name="leftHandOPerand">The left hand operand.</param>
+        /// <param name="rightHandOperand">The right hand operand.</param>
+        public DateTimeLessThan(
+            IOperand<DateTime> leftHandOPerand, IOperand<DateTime> rightHandOperand)
+            : base(leftHandOPerand, rightHandOperand)
+        {
+        }
+
+        #endregion // End of Constructor
+
+        #region Properties
+        /// <summary>
+        /// Gets the operation ID.
+        /// </summary>
+        protected override String OperationID
+        {
+            get
+            {
+                // The ID is shared with the other LessThan operations, and the builder keeps them
+                // apart by the DateTime input type.
+                return OperationBase.LessThan;
+            }
+        }
+
+        #endregion // End of Properties
+        /// <summary>
+        /// Method to get the value.
+        /// </summary>
+        /// <param name="dataRow">The data row.</param>
+        /// <returns>The typed value.</returns>
+        public override Boolean GetTypedValue(object dataRow)
+        {
+            DateTime value = this.LeftHandOperand.GetTypedValue(dataRow);
+
+            // The result is true only when the left value is strictly earlier by ticks, and Kind
+            // is ignored. Equal values give false.
+            return value.CompareTo(this.RightHandOperand.GetTypedValue(dataRow)) < 0;
+
+        }
+    }
+}

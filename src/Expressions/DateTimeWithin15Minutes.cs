@@ -1,0 +1,39 @@
+using System;
+
+namespace SysaVo.WinForms.Data.Expressions {
+	/// <summary>Provides a boolean value by determination if
+	/// two date/time values are within 15 minutes of each other.</summary>
+	public sealed class DateTimeWithin15Minutes : BinaryOperation<bool, DateTime> {
+		/// <summary>Creates a new instance of a DateTimeWithin15Minutes.</summary>
+		public DateTimeWithin15Minutes() { }
+
+		/// <summary>Creates a new instance of a DateTimeWithin15Minutes.</summary>
+		/// <param name="field">The <see cref="DateTimeDataField"/> that is the
+		/// basis of this DateTimeWithin15Minutes.</param>
+		/// <param name="value">The DateTime that will be compared to the
+		/// data field to find the DateTimeWithin15Minutes.</param>
+		public DateTimeWithin15Minutes(DateTimeDataField field, DateTime value) : base(field, value) { }
+
+		/// <summary>Creates a new instance of a DateTimeWithin15Minutes.</summary>
+		/// <remarks>This form of the constructor creates an operation from a compound expression.</remarks>
+		public DateTimeWithin15Minutes(IOperand<DateTime> leftHandOperand, IOperand<DateTime> rightHandOperand)
+			: base(leftHandOperand, rightHandOperand) { }
+
+		protected override string OperationID {
+			get { return SysaVo.WinForms.Data.Expressions.OperationBase.Within15Minutes; }
+		}
+
+		/// <summary>Returns the boolean Value of the operand for the dataRow passed in.</summary>
+		/// <remarks>This is just the overloaded version that takes a <see cref="T:System.Data.DataRow"/>.</remarks>
+		public override bool GetTypedValue(object dataRow) {
+			DateTime left = LeftHandOperand.GetTypedValue(dataRow);
+			DateTime right = RightHandOperand.GetTypedValue(dataRow);
+			// The absolute value makes the order of the operands irrelevant, so left can fall
+			// before or after right.
+			TimeSpan difference = right.Subtract(left);
+			// TotalMinutes keeps fractions and the bound is inclusive. Exactly 15:00 apart gives
+			// true, and 15:00.5 apart gives false.
+			return Math.Abs(difference.TotalMinutes) <= 15;
+		}
+	}
+}

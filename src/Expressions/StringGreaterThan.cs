@@ -1,0 +1,59 @@
+using System;
+using System.Data;
+
+using Resources;
+
+namespace SysaVo.WinForms.Data.Expressions
+{
+	#region StringGreaterThan
+
+	/// <summary>
+	/// Represents a condition built to check whether a string case-sensitively or case-insensitively is greater than another string.
+	/// </summary>
+	[Serializable]
+	public sealed class StringGreaterThan : StringComparison
+	{
+		#region Construction
+		/// <summary>
+		/// Instantiates a new instance of the StringGreaterThan object.
+		/// </summary>
+		public StringGreaterThan() : base() {}
+		/// <summary>
+		/// Instantiates a new instance of the StringGreaterThan object using the specified data field and expression value.
+		/// </summary>
+		/// <param name="field">A reference to an instance of the StringDataField object that provides values.</param>
+		/// <param name="value">The value to compare DataField with.</param>
+		public StringGreaterThan(StringDataField field, string value) : base(field, value) {}
+		/// <summary>
+		/// Instantiates a new instance of the StringGreaterThan object using the specified left- and right-hand side operands.
+		/// </summary>
+		public StringGreaterThan(IOperand<string> leftHandOperand, IOperand<string> rightHandOperand) : base(leftHandOperand, rightHandOperand) {}
+		#endregion
+		#region Interface
+		/// <summary>
+		/// Returns the GreaterThan constant telling how to compare the strings.
+		/// </summary>
+		protected override string OperationID { get {return GreaterThan;} }
+		#endregion
+		#region IOperand members
+		/// <summary>
+		/// Returns the value of the operator/operand.
+		/// </summary>
+		/// <param name="dataRow">The DataRow object containing the actual data values.</param>
+		/// <returns>The result of comparing the values of the left- and right-hand side operands.</returns>
+		public override bool GetTypedValue(object dataRow)
+		{
+			// Both operands are read from the same row before the comparison.
+			string left , right;
+
+			left  = LeftHandOperand.GetTypedValue(dataRow);
+			right = RightHandOperand.GetTypedValue(dataRow);
+			// This overload compares under the current culture. Null sorts before any string, so a
+			// null left side is never greater, and a non-null left side is greater than a null
+			// right side.
+			return string.Compare(left, right, IgnoreCase) > 0;
+		}
+		#endregion
+	}
+	#endregion
+}

@@ -1,0 +1,154 @@
+using SysaVo.WinForms.Data.Dependencies;
+using SysaVo.WinForms.Data.Expressions;
+using SysaVo.WinForms.Data.Expressions.Iterations;
+using SysaVo.WinForms.Data.Filtering;
+using SysaVo.WinForms.Internal;
+
+namespace SysaVo.WinForms.Data.Internal
+{
+	/// <summary>
+	/// Editor for the "less than" choice on date and time fields. It produces NotLessThanCondition,
+	/// whose filter is the negation of the date condition at the stored level.
+	/// </summary>
+	internal class DateTimeLessThanEditor : TypedConditionCreator<DateTimeLessThanEditor.NotLessThanCondition>
+	{
+		public override string DisplayName
+		{
+			get { return Resources.FilterConditionLessThan; }
+		}
+
+		protected override bool SetConditionProtected(ITreeFieldFilteringCondition condition)
+		{
+			if (condition == null)
+				return false;
+
+			NotLessThanCondition typed = condition as NotLessThanCondition;
+
+			if (typed == null)
+			{
+				// Falls back to the plain LessThanCondition form. That type has no Level, so only
+				// Value is taken and Level keeps its current setting.
+				ConditionEditorBase.LessThanCondition<VariableDateTime> oldTyped = condition as ConditionEditorBase.LessThanCondition<VariableDateTime>;
+
+				if (oldTyped == null)
+					return false;
+
+				this.Value = oldTyped.Value;
+
+				return true;
+			}
+
+			this.Value = typed.Value;
+			this.Level = typed.Level;
+
+			return true;
+		}
+
+		/// <summary>
+		/// Adds IDateTimeFilteringCondition
+		/// </summary>
+		internal sealed class NotLessThanCondition : ConditionEditorBase.LessThanCondition<VariableDateTime>, IDateTimeFilteringCondition
+		{
+			private static readonly string[] propertyNames;
+
+			private PropertyManager propertyManager;
+
+			private DateTimeLevel level;
+
+			static NotLessThanCondition()
+			{
+				propertyNames = new string[] {
+					"Level",
+				};
+			}
+
+			public NotLessThanCondition()
+			{
+				this.propertyManager = new PropertyManager(propertyNames, new int[1]);
+			}
+
+			private PropertyManager.ContainerCollection PropertyManagerCollection()
+			{
+				return null;
+			}
+
+			protected override SysaVo.WinForms.Data.Expressions.IOperand<bool> BuildOperand
+			{
+				get
+				{
+					DateTimeConditionEditor.DateTimeFilteringCondition condition = new DateTimeConditionEditor.DateTimeFilteringCondition();
+
+					condition.DataField = this.DataField;
+					condition.Value = this.Value;
+					// Read through the interface because Level is implemented explicitly and has
+					// no public member on this class.
+					condition.Level = ((IDateTimeFilteringCondition)this).Level;
+					condition.Mandatory = this.Mandatory;
+
+					// The date condition is wrapped in Not, so the filter keeps values not
+					// matching the given date at this level rather than values below it.
+					return new SysaVo.WinForms.Data.Expressions.Not(condition.Tree);
+				}
+			}
+
+			protected override bool IsEmpty
+			{
+				get { return false; }
+			}
+
+			public override DataField GetDataField
+			{
+				get { return base.DataField; }
+			}
+
+			protected override void SaveState(System.IO.BinaryWriter writer, int codesCount, int propertiesCount, bool preserveValues, out bool anySet, out bool anyDirty)
+			{
+				this.propertyManager.SaveState(writer, codesCount, propertiesCount);
+				// Nested properties start at codesCount + 1, one past the code used by this
+				// property manager. RestoreState must use the same offset.
+				this.ResolveNestedProperties(writer, codesCount + 1, 0, preserveValues, out anySet, out anyDirty);
+
+				// Either source counts, so the flags are true if the nested properties or the
+				// property manager report a set or dirty value.
+				anySet = anySet || propertyManager.IsAnySet;
+				anyDirty = anyDirty || propertyManager.IsAnyDirty;
+			}
+
+			protected override void RestoreState(System.IO.BinaryReader reader, int codesCount, int propertiesCount, bool ignoreValues)
+			{
+				this.propertyManager.RestoreFromState(reader, codesCount, propertiesCount);
+				this.RestorePropertyManagers(reader, codesCount + 1, 0, ignoreValues);
+			}
+
+			protected override void ResetDirty2()
+			{
+				base.ResetDirty();
+				this.propertyManager.ResetDirty();
+			}
+
+			protected override void MakeSetDirty2()
+			{
+				base.MakeSetDirty();
+				this.propertyManager.MakeSetDirty();
+			}
+
+			protected override void Save2(IPersistWriter writer)
+			{
+				base.Save(writer);
+				this.propertyManager.Save(writer);
+
+				PersistStyle style = writer.Style;
+
+				// Level is written separately, after the base state and the property manager, as
+				// an enum under the name "Level".
+				writer.WriteEnum("Level", (ulong)((IDateTimeFilteringCondition)this).Level, typeof(DateTimeLevel));
+			}
+
+			DateTimeLevel IDateTimeFilteringCondition.Level
+			{
+				get { return level; }
+				set{ level = value; }
+			}
+		}
+	}
+}

@@ -1,0 +1,253 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows.Forms;
+using System.IO;
+using SysaVo.WinForms.Data.Expressions;
+using SysaVo.WinForms.Internal;
+
+namespace SysaVo.WinForms.Data.Internal
+{
+	[EditorBrowsable(EditorBrowsableState.Never), ToolboxItem(false)]
+	public partial class DateTimeWeekOfMonthEditor : ConditionEditorBase, ICheckBoxArrayProvider
+	{
+		#region Nested Types
+
+		internal class WeekOfMonthCondition: TreeFieldFilteringCondition, SysaVo.WinForms.Internal.IPropertyManagerContainer
+		{
+			#region Constructors
+
+			protected WeekOfMonthCondition()
+			{
+				m_pm = new SysaVo.WinForms.Internal.PropertyManager(m_sPersistedProperties, new int[]{0});
+			}
+
+			public WeekOfMonthCondition(Data.DataField A_0): base(A_0)
+			{
+				m_pm = new SysaVo.WinForms.Internal.PropertyManager(m_sPersistedProperties, new int[]{0});
+			}
+
+			#endregion
+
+			#region Private Accessors
+
+			private bool[] GetWeekFlags()
+			{
+				// The flags are created on first use, so a cleared or unloaded array reads as five
+				// unselected weeks.
+				if (m_wWeeks == null)
+					m_wWeeks = new bool[5];
+
+				return m_wWeeks;
+			}
+
+			private DateTimeWeekOfMonth GetWeekOperand()
+			{
+				if (m_oWeekOfMonth == null)
+				{
+					DateTimeWeekOfMonth t_oWeekOfMonth = new DateTimeWeekOfMonth();
+					t_oWeekOfMonth.Operand = (DateTimeLeaf)(object)FieldLeaf;
+					m_oWeekOfMonth = t_oWeekOfMonth;
+				}
+
+				return m_oWeekOfMonth;
+			}
+
+			#endregion
+
+			#region Overrides
+
+			protected override IOperand<bool> BuildWeekExpression()
+			{
+				IOperand<bool> t_oOperand = null;
+				List<int> t_oIndexes = GetSelectedWeeks();
+
+				// No week selected yields a constant false, so the filter matches nothing rather
+				// than being skipped.
+				if (t_oIndexes.Count == 0)
+					return new BooleanLeaf { Value = false };
+
+				// All five weeks selected yields a constant true, which avoids building five
+				// comparisons that would always match.
+				if (t_oIndexes.Count == 5)
+					return new BooleanLeaf { Value = true };
+
+				foreach(int i in t_oIndexes)
+				{
+					NumericEqual t_oEqual = new NumericEqual();
+					// Flags are zero-based but the week operand is compared with one-based
+					// numbers, so index 0 becomes week 1 and index 4 becomes week 5.
+					t_oEqual.LeftHandOperand = new NumericLeaf { Value = (double)(i + 1) };
+					// Every comparison shares the one cached week operand built from FieldLeaf.
+					t_oEqual.RightHandOperand = GetWeekOperand();
+
+					// Each comparison is ORed onto the running result; the first call receives
+					// null and starts the tree, so weeks 1 and 3 give (1 == week) OR (3 == week).
+					t_oOperand = OperandTreeHelper.CombineOperands<Or>(t_oOperand, t_oEqual);
+				}
+
+				return t_oOperand;
+			}
+
+			protected override bool IsConditionEmpty()
+			{
+				return false;
+			}
+
+			#endregion
+
+			#region Public Properties
+
+			public bool IsWeekSelected(int A_0)
+			{
+				return GetWeekFlags()[A_0];
+			}
+
+			/// <summary>
+			/// The index must lie in 0..4; marking the condition changed lets the expression be
+			/// rebuilt.
+			/// </summary>
+			public void SetWeekSelected(int A_0, bool A_1)
+			{
+				GetWeekFlags()[A_0] = A_1;
+				ConditionChanged = true;
+			}
+
+			public List<int> GetSelectedWeeks()
+			{
+				List<int> t_oIndexes = new List<int>();
+
+				for(int j=0; j<GetWeekFlags().Length; j++)
+					if (GetWeekFlags()[j])
+						t_oIndexes.Add(j);
+
+				return t_oIndexes;
+			}
+
+			#endregion
+
+			#region overrides
+			protected override void AddChildLeaves(IOperand<bool> A_0)
+			{
+			}
+			#endregion
+			#region PropertyManager
+			private SysaVo.WinForms.Internal.PropertyManager.ContainerCollection GetPropertyContainers()
+			{
+				return null;
+			}
+
+			protected override void SavePropertyManagers(
+				BinaryWriter A_0,
+				int A_1,
+				int A_2,
+				bool A_3,
+				out bool A_4,
+				out bool A_5)
+			{
+				m_pm.SaveState(A_0, A_1, A_2);
+				// Nested managers are written from the next position with a count of zero,
+				// matching the restore side.
+				ResolveNestedProperties(A_0, A_1 + 1, 0, A_3, out A_4, out A_5);
+				// The out flags from nested managers are combined with this condition's own set
+				// and dirty state.
+				A_4 = A_4 || m_pm.IsAnySet;
+				A_5 = A_5 || m_pm.IsAnyDirty;
+			}
+			
+			protected override void RestorePropertyManagers(
+				BinaryReader A_0,
+				int          A_1,
+				int          A_2,
+				bool         A_3)
+			{
+				m_pm.RestoreFromState(A_0, A_1, A_2);
+				
+				// Restore mirrors save: this manager reads first, then nested managers from the
+				// next position with a count of zero.
+				base.RestorePropertyManagers(
+					A_0,     // the reader
+					A_1 + 1, // start position
+					0,       // count property managers
+					A_3);
+			}
+			
+			void SysaVo.WinForms.Internal.IPropertyManagerContainer.RestorePropertyManagers(
+				BinaryReader A_0,
+				int          A_1,
+				int          A_2, 
+				bool         A_3)
+			{
+				this.RestorePropertyManagers(A_0, A_1, A_2, A_3);
+			}
+			
+			protected override void ResetDirty()
+			{
+				base.ResetDirty();
+				m_pm.ResetDirty();
+			}
+			
+			void SysaVo.WinForms.Internal.IPropertyManagerContainer.ResetDirty()
+			{
+				this.ResetDirty();
+			}
+			
+			protected override void MakeSetDirty()
+			{
+				base.MakeSetDirty();
+				m_pm.MakeSetDirty();
+			}
+			
+			void SysaVo.WinForms.Internal.IPropertyManagerContainer.MakeSetDirty()
+			{
+				this.MakeSetDirty();
+			}
+			
+			protected override void Save(SysaVo.WinForms.Internal.IPersistWriter A_0)
+			{
+				base.Save(A_0);
+				m_pm.Save(A_0);
+				
+				A_0.WriteArray(
+					"Weeks",
+					m_wWeeks,
+					typeof(bool[]),
+					null);
+			}
+			
+			protected override void Load(SysaVo.WinForms.Internal.IPersistReader A_0)
+			{
+				base.Load(A_0);
+				m_pm.Load(A_0);
+
+				// The flag is true when the Indexed style bit is not set, despite its name.
+				bool t_bIndexed = (A_0.Style & PersistingStyle.Indexed) == 0;
+				bool t_bFound   = false;
+				
+				if (m_pm.ShouldSerialize(A_0, 0))
+				{
+					bool[] t_aWeeks = (bool[])A_0.ReadArray(
+						"Weeks",
+						null,
+						typeof(bool[]),
+						null, out t_bFound);
+
+					if (t_bFound)
+						m_wWeeks = t_aWeeks;
+				}
+
+				// When the flag is true and no weeks were read, the array is dropped so all weeks
+				// read back as unselected.
+				if (t_bIndexed && !t_bFound)
+					m_wWeeks = null;
+			}
+			#endregion
+			#region Fields
+			private bool[] m_wWeeks;
+			private DateTimeWeekOfMonth m_oWeekOfMonth;
+			private SysaVo.WinForms.Internal.PropertyManager m_pm;
+			private static string[] m_sPersistedProperties = {"Weeks"};
+			#endregion
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,251 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using SysaVo.WinForms;
+using SysaVo.WinForms.Data;
+using SysaVo.WinForms.Data.Expressions;
+using SysaVo.WinForms.Internal;
+
+namespace SysaVo.WinForms.Data.Internal
+{
+	internal partial class LessThanEqualConditionEditor3 : TypedConditionCreator<LessThanEqualConditionEditor3.DateTimeLessThanEqualCondition>
+	{
+		internal partial class DateTimeLessThanEqualCondition : ConditionEditorBase.LessThanOrEqualCondition<VariableDateTime>, IDateTimeFilteringCondition, ITypedTreeFieldFilteringCondition<VariableDateTime>, ITreeFieldFilteringCondition, ITreeFilteringCondition, IFilteringCondition, IPropertyManagerContainer
+		{
+			protected override IOperand<bool> BuildOperand
+			{
+				get
+				{
+					IOperand<bool> preResult = null;
+					// A level with no case here leaves the result null.
+					switch (Level)
+					{
+						case DateTimeLevel.ExactTime:
+						{
+							var dateTimeLessThanEqual = new DateTimeLessThanEqual();
+							dateTimeLessThanEqual.LeftHandOperand = FieldLeaf;
+							dateTimeLessThanEqual.RightHandOperand = Value.GetLeaf();
+							preResult = dateTimeLessThanEqual;
+							break;
+						}
+						// Month and year are compared separately and combined with And, so both
+						// parts must be less than or equal on their own; this is not a single
+						// chronological comparison.
+						case DateTimeLevel.MonthAndYear:
+						{
+							var and = new And();
+							var monthOfYearLessThanEqual = new NumericLessThanEqual();
+							var monthOfYear = new DateTimeMonthOfYear();
+							monthOfYear.Operand = FieldLeaf;
+							monthOfYearLessThanEqual.LeftHandOperand = monthOfYear;
+							var monthOfYearLeafRight = new NumericLeaf();
+							monthOfYearLeafRight.Value = Value.Month;
+							monthOfYearLessThanEqual.RightHandOperand = monthOfYearLeafRight;
+							and.LeftHandOperand = monthOfYearLessThanEqual;
+							var yearLessThanEqual = new NumericLessThanEqual();
+							var year = new DateTimeYear();
+							year.Operand = FieldLeaf;
+							yearLessThanEqual.LeftHandOperand = year;
+							var yearLeafRight = new NumericLeaf();
+							yearLeafRight.Value = Value.Year;
+							yearLessThanEqual.RightHandOperand = yearLeafRight;
+							and.RightHandOperand = yearLessThanEqual;
+							preResult = and;
+							break;
+						}
+						case DateTimeLevel.DayOfMonth:
+						{
+							var dayOfMonthLessThanEqual = new NumericLessThanEqual();
+							var day = new DateTimeDayOfMonth();
+							day.Operand = FieldLeaf;
+							dayOfMonthLessThanEqual.LeftHandOperand = day;
+							var dayLeafRight = new NumericLeaf();
+							dayLeafRight.Value = Value.Day;
+							dayOfMonthLessThanEqual.RightHandOperand = dayLeafRight;
+							preResult = dayOfMonthLessThanEqual;
+							break;
+						}
+						case DateTimeLevel.Time:
+						{
+							var timeLessThanEqual = new DateTimeLessThanEqual();
+							// Both sides are reduced to time of day, so the date part of the field
+							// and of the value takes no part in the comparison.
+							timeLessThanEqual.LeftHandOperand = new TimeOfDate((DateTimeDataField)DataField);
+							timeLessThanEqual.RightHandOperand = new TimeOfDate(Value.GetLeaf());
+							preResult = timeLessThanEqual;
+							break;
+						}
+						case DateTimeLevel.Day:
+						{
+							var lessThanEqual = new DateTimeLessThanEqual();
+							lessThanEqual.LeftHandOperand = FieldLeaf;
+							IOperand<DateTime> rightHandOperand;
+							if (Value.DateType != VariableDateTimeLeaf.VariableDateType.Fixed)
+								rightHandOperand = Value.GetLeaf();
+							else
+							{
+								var leaf = new DateTimeLeaf();
+								// For a fixed value, subtracts its time of day plus one whole day,
+								// giving midnight at the start of the previous day; e.g.
+								// 2020-03-15 14:30 becomes 2020-03-14 00:00. Non-fixed values pass
+								// through unchanged.
+								leaf.Value = ((DateTime) Value).Subtract(((DateTime) Value).TimeOfDay.Add(new TimeSpan(1, 0, 0, 0)));
+								rightHandOperand = leaf;
+							}
+							lessThanEqual.RightHandOperand = rightHandOperand;
+							preResult = lessThanEqual;
+							break;
+						}
+						case DateTimeLevel.Year:
+						{
+							var yearLessThanEqual = new NumericLessThanEqual();
+							var year = new DateTimeYear();
+							year.Operand = FieldLeaf;
+							yearLessThanEqual.LeftHandOperand = year;
+							var yearLeafRight = new NumericLeaf();
+							yearLeafRight.Value = Value.Year;
+							yearLessThanEqual.RightHandOperand = yearLeafRight;
+							preResult = yearLessThanEqual;
+							break;
+						}
+						case DateTimeLevel.MonthOfYear:
+						{
+							var monthOfYearLessThanEqual = new NumericLessThanEqual();
+							var monthOfYear = new DateTimeMonthOfYear();
+							monthOfYear.Operand = FieldLeaf;
+							monthOfYearLessThanEqual.LeftHandOperand = monthOfYear;
+							var monthOfYearLeafRight = new NumericLeaf();
+							monthOfYearLeafRight.Value = Value.Month;
+							monthOfYearLessThanEqual.RightHandOperand = monthOfYearLeafRight;
+							preResult = monthOfYearLessThanEqual;
+							break;
+						}
+					}
+					return preResult;
+				}
+			}
+
+			protected override bool AllowsMultipleValues => false;
+
+			public override DataField DataField
+			{
+				get => base.DataField;
+				set
+				{
+					base.DataField = value;
+					var df = (DateTimeDataField)value;
+					// Date-only fields have no meaningful time component, so the level is forced
+					// to Day whenever such a field is assigned.
+					if (df.ContentType == DateTimeContentType.Date)
+						Level = DateTimeLevel.Day;
+				}
+			}
+
+			DateTimeLevel IDateTimeFilteringCondition.Level
+			{
+				// The explicit interface accessor works on the field directly and skips any logic
+				// in the Level property setter.
+				get => level;
+				set => level = value;
+			}
+
+			protected override void SaveState(BinaryWriter writer, int literalsInUse, int groupInfosInUse, bool saveSet,
+				out bool containsAnySet, out bool containsAnyDirty)
+			{
+				backend.SaveState(writer, literalsInUse, groupInfosInUse);
+				// Nested managers are written one literal slot deeper than this condition's own
+				// backend, and RestoreState must read them at the same offset, so keep the two in
+				// step.
+				base.ResolveNestedProperties(writer, literalsInUse + 1, 0, saveSet, out containsAnySet,
+					out containsAnyDirty);
+				containsAnySet |= backend.IsAnySet;
+				containsAnyDirty |= backend.IsAnyDirty;
+			}
+
+			protected override void RestoreState(BinaryReader reader, int literalsInUse, int groupInfosInUse,
+				bool restoreAllToLoaded)
+			{
+				// Restore reads in the same order SaveState wrote: backend first, then nested
+				// managers at literalsInUse + 1.
+				backend.RestoreFromState(reader, literalsInUse, groupInfosInUse);
+				base.RestorePropertyManagers(reader, literalsInUse + 1, 0, restoreAllToLoaded);
+			}
+
+			protected override void ResetDirtyState()
+			{
+				base.ResetDirty();
+				backend.ResetDirty();
+			}
+
+			protected override void MarkSetDirty()
+			{
+				base.MakeSetDirty();
+				backend.MakeSetDirty();
+			}
+
+			protected override void Save3(IPersistWriter writer)
+			{
+				base.Save(writer);
+				backend.Save(writer);
+				// Save3 writes base, backend, then Level, and Load2 reads in that same order.
+				writer.WriteEnum("Level", (ulong)Level, typeof(DateTimeLevel));
+			}
+
+			protected override void Load2(IPersistReader reader)
+			{
+				base.Load(reader);
+				backend.Load(reader);
+				// Bit 0 of the reader style clear means a level absent from the input is reset to
+				// ExactTime below; with the bit set, the current level is kept.
+				bool resetUnloaded = ((int)reader.Style & 1) == 0;
+				bool loaded = false;
+				// Level is read only when the backend reports that slot 0 was serialized;
+				// otherwise loaded stays false.
+				if (backend.ShouldSerialize(reader, 0))
+				{
+					var loadedLevel = (DateTimeLevel)reader.ReadEnum("Level", typeof(DateTimeLevel), out loaded);
+					if (loaded)
+						Level = loadedLevel;
+				}
+
+				if (resetUnloaded && !loaded)
+					Level = DateTimeLevel.ExactTime;
+			}
+
+			public DateTimeLessThanEqualCondition()
+			{
+				// One slot per name in pers; index 0 tracks Level.
+				backend = new PropertyManager(pers, new int[1]);
+			}
+
+			static DateTimeLessThanEqualCondition()
+			{
+				pers = new[] { "Level" };
+			}
+		}
+
+		public override string DisplayName => Resources.FilterConditionLessThanEqual;
+
+		protected override bool SetConditionProtected(ITreeFieldFilteringCondition fc)
+		{
+			DateTimeLessThanEqualCondition dtm = fc as DateTimeLessThanEqualCondition;
+			if (dtm != null)
+			{
+				SetLevel(dtm.Level);
+				SetValue(dtm.Value);
+				return true;
+			}
+
+			// A plain DateTime condition carries only a value, so the current level is left as it
+			// is.
+			ConditionEditorBase.LessThanOrEqualCondition<DateTime> condition = fc as ConditionEditorBase.LessThanOrEqualCondition<DateTime>;
+			if (condition != null)
+			{
+				SetValue((VariableDateTime)condition.Value);
+				return true;
+			}
+
+			return false;
+		}
+	}
+}
