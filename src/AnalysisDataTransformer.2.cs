@@ -82,7 +82,11 @@ namespace SysaVo.WinForms.Data
 			}
 			set
 			{
-				pivotingFields = value;
+				// Subscribed as the getter does, so changes to the new collection clear the caches.
+				pivotingFields = propertyManager.Set(value, 0);
+				if (pivotingFields != null)
+					pivotingFields.CollectionChanged += OnMonitoredCollectionChanged;
+				OnMonitoredCollectionChanged(this, new ListChangedEventArgs(ListChangedType.Reset, -1));
 			}
 		}
 
@@ -104,7 +108,11 @@ namespace SysaVo.WinForms.Data
 			}
 			set
 			{
-				groupingFields = value;
+				// Subscribed as the getter does, so changes to the new collection clear the caches.
+				groupingFields = propertyManager.Set(value, 1);
+				if (groupingFields != null)
+					groupingFields.CollectionChanged += OnMonitoredCollectionChanged;
+				OnMonitoredCollectionChanged(this, new ListChangedEventArgs(ListChangedType.Reset, -1));
 			}
 		}
 

@@ -44,6 +44,7 @@ namespace SysaVo.WinForms.Data
 
 			PropertyDescriptorCollection properties = allFields.GetPropertyDescriptors();
 			cachedSnapshot = new GroupTree(visibleFields.Count, properties, groupingApplied);
+			jf = null;
 			// The group tree depth minus two gives the number of grouping levels the template
 			// arrays must hold.
 			int aggregateColumnsOffset = cachedSnapshot.d() - 2;
@@ -175,8 +176,9 @@ namespace SysaVo.WinForms.Data
 			if (filterGroups && !GroupsFilter.Evaluate(node, allFields))
 			{
 				int depth = node.f();
-				// A filtered-out node keeps the start level at or above its own depth, so its
-				// ancestors are re-aggregated.
+				GroupNode.a(node);
+				// A filtered-out node is detached and keeps the start level at or above its own
+				// depth, so its ancestors are re-aggregated without it.
 				startLevel = Math.Min(startLevel, levels - depth);
 			}
 

@@ -8,6 +8,7 @@ using SysaVo.WinForms;
 using SysaVo.WinForms.Internal;
 using SysaVo.WinForms.Data.Expressions;
 using SysaVo.WinForms.Data.Internal;
+using PropertyManager = SysaVo.WinForms.Internal.PropertyManager;
 
 namespace SysaVo.WinForms.Data
 {

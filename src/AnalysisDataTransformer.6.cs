@@ -196,9 +196,9 @@ namespace SysaVo.WinForms.Data
 			// Loads the property manager's state before any ShouldSerialize or IsSet query below.
 			propertyManager.Load(reader);
 
-			// Resets happen only when the HasOwnStyle bit is clear in the reader's style; with the
+			// Resets happen only when the ApplyProperties bit is clear in the reader's style; with the
 			// bit set, properties missing from the stream keep their current values.
-			hasOwnStyle = ((reader.Style & StyleType.HasOwnStyle) == 0);
+			hasOwnStyle = ((reader.Style & PersistStyle.ApplyProperties) == 0);
 			found = false;
 
 			if (propertyManager.ShouldSerialize(reader, 0))

@@ -29,6 +29,7 @@ namespace SysaVo.WinForms.Data
         private string lookupKey;
         private IEnumerable cachedItems;
         private GroupTree cachedSnapshot;
+        private GroupNode jf;
         private IEnumerable dataSource;
         private bool groupTreeFormed;
         private bool groupFilterPending;
@@ -123,8 +124,9 @@ namespace SysaVo.WinForms.Data
                     else
                         ApplyDataPipeline(data);
                     // With paging, only the slice from pagingStartIndex of length pageSize is
-                    // returned; otherwise the whole grouped view is built.
-                    result = HasPaging
+                    // returned; otherwise (or when the provider grouped and paged already) the
+                    // whole grouped view is built.
+                    result = HasPaging && !groupingApplied
                         ? GetGroupedDataRange(pagingStartIndex, pageSize)
                         : BuildDataView();
                 }
@@ -164,28 +166,31 @@ namespace SysaVo.WinForms.Data
                 // Grouping fields are placed temporarily at the front of Sorting, in grouping
                 // order, so a flat result comes out ordered as the groups would be. Fields already
                 // in Sorting keep their place.
+                var inserted = new List<DataField>();
                 if (syncGroupExpanding)
                 {
                     // The change handler is detached while Sorting is edited, so these temporary
                     // edits raise no change notifications.
-                    sortingFields.CollectionChanged -=
+                    Sorting.CollectionChanged -=
                     new ListChangedEventHandler(OnMonitoredCollectionChanged);
                     for (var o = 0; o < Grouping.Count; o++)
                     {
                         if (!Sorting.Contains(Grouping[o]))
+                        {
                             Sorting.Insert(o, Grouping[o]);
+                            inserted.Add(Grouping[o]);
+                        }
                     }
                     sortingFields.CollectionChanged +=
                     new ListChangedEventHandler(OnMonitoredCollectionChanged);
                 }
                 r3 = ProcessDataPipeline(data);
-                // Every grouping field is removed from Sorting afterwards, including one that was
-                // in Sorting before the call, so such a field is dropped from the sort order.
+                // The grouping fields inserted above are removed from Sorting afterwards.
                 if (syncGroupExpanding)
                 {
                     sortingFields.CollectionChanged -=
                     new ListChangedEventHandler(OnMonitoredCollectionChanged);
-                    foreach (var f in Grouping)
+                    foreach (var f in inserted)
                     {
                         Sorting.Remove(f);
                     }

@@ -8,7 +8,7 @@ namespace SysaVo.WinForms.Data
     using Internal;
     using SysaVo.WinForms.Internal;
 
-    public class BindingManagerProvider :  IRandomAccessDataProvider
+    public class BindingManagerProvider :  IRandomAccessDataProvider, IObservableDataProvider
     {
         private BindingManagerBase _provider;
         public BindingManagerProvider(BindingManagerBase bindingManager)
@@ -30,7 +30,7 @@ namespace SysaVo.WinForms.Data
             // such as Int32 or String, exposes the item itself as one column named Field0.
             if (itemProps.Count == 0)
             {
-                if (_provider.Current == null)
+                if (_provider.Count == 0 || _provider.Current == null)
                     return new ItemProperties(itemProps);
                 var prt = _provider.Current.GetType();
                 if (System.Type.GetTypeCode(prt) != System.TypeCode.Object)

@@ -183,7 +183,7 @@ namespace SysaVo.WinForms.Data
 				retVal = new BooleanLeaf(); retVal.Value = (LeafOperand<bool, BooleanDataField>.LeafValue) Convert.ToBoolean(value);
 				return retVal;
 			}
-			catch (Exception e) { throw new ArgumentException(string.Format("value='{0}' cannot be converted to DateTime", value), "value", e); }
+			catch (Exception e) { throw new ArgumentException(string.Format("value='{0}' cannot be converted to Boolean", value), "value", e); }
 		}
 
 		protected internal override ILeafOperand CreateLeafOperand()
@@ -196,7 +196,7 @@ namespace SysaVo.WinForms.Data
 		public static bool SupportsDataType(Type type)
 		{
 			// Nullable<bool> is unwrapped first, so both bool and bool? are accepted.
-			TypeCode tc = Type.GetTypeCode(DataField.GetMaybeNullableDataType(type));
+			TypeCode tc = Type.GetTypeCode(DataField.RemoveNullableDecorator(type));
 			if (tc == TypeCode.Boolean)
 				return true;
 			return false;
@@ -300,7 +300,7 @@ namespace SysaVo.WinForms.Data
 			pm.Load(reader);
 			// In the default format, a setting missing from the stream is reset to its default, so
 			// an earlier value does not survive the load. Other formats keep the current value.
-			bool resetUnread = (((IPersistBase)reader).Style & PersistOptions.FormatMask) == PersistOptions.FormatDefault;
+			bool resetUnread = (((IPersistBase)reader).Style & PersistStyle.ApplyProperties) == PersistStyle.None;
 			bool found = false;
 			if (pm.ShouldSerialize(reader, 0x0))
 			{

@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using SysaVo.WinForms.Data.Internal;
 using SysaVo.WinForms.Internal;
+using PropertyManager = SysaVo.WinForms.Internal.PropertyManager;
 
 namespace SysaVo.WinForms.Data
 {
@@ -113,7 +114,10 @@ namespace SysaVo.WinForms.Data
 				// Transformers created by deserialization have no change handler yet, so the
 				// handler is attached to each of them here.
 				foreach (IDataTransformer transformer in dataTransformers)
+				{
+					transformer.DataChanged -= dataChangedHandler;
 					transformer.DataChanged += dataChangedHandler;
+				}
 
 				InitializeTransformerChildren();
 			}
@@ -123,8 +127,9 @@ namespace SysaVo.WinForms.Data
 
 		private void InitializeTransformerChildren()
 		{
-			// Each call adds another subscription. Calling this more than once for the same
-			// collection makes OnTransformersChanged run once per subscription.
+			// The handler is removed first, so calling this again for the same collection keeps
+			// one subscription.
+			dataTransformers.CollectionChanged -= new ListChangedEventHandler(OnTransformersChanged);
 			dataTransformers.CollectionChanged += new ListChangedEventHandler(OnTransformersChanged);
 		}
 		
@@ -442,7 +447,7 @@ namespace SysaVo.WinForms.Data
 			// requested window. For example, a start of 5 and a count of 10 against 12 items
 			// yields items 5 to 11. Any other provider is returned whole, and the range is
 			// ignored.
-			if (dataTransformers == null)
+			if (dataTransformers == null || dataTransformers.Count == 0)
 			{
 				IRandomAccessDataProvider provider = result as IRandomAccessDataProvider;
 
@@ -895,7 +900,7 @@ namespace SysaVo.WinForms.Data
             this.manager.Load(reader);
             // "preparing" is true when the archive style does NOT carry the preparing bit. In that
             // case, a collection that was not read is reset to null through the manager.
-            preparing = (reader.Style & PersistentObject.ArchiveStyle.preparing) == 0x0;
+            preparing = (reader.Style & PersistStyle.ApplyProperties) == 0x0;
 
             for (int loop = 0; loop < 2; loop++)
             {
@@ -932,8 +937,9 @@ namespace SysaVo.WinForms.Data
 
 		private void OnTransformersChanged(object sender, ListChangedEventArgs changed)
 		{
-			// Only the first analysis transformer found is used. If none is present, the
-			// previously stored one is kept.
+			// Only the first analysis transformer found is used. If none is present, there is
+			// none.
+			this.dataAnalysisTransformer = null;
 			foreach (IDataTransformer transformer in dataTransformers)
 			{
 				IDataAnalysisTransformer newTransformer = transformer as IDataAnalysisTransformer;
@@ -950,11 +956,13 @@ namespace SysaVo.WinForms.Data
 
 			if (changed.ListChangedType == ListChangedType.ItemAdded || changed.ListChangedType == ListChangedType.ItemChanged)
 			{
-				// Newly added or replaced transformers are subscribed to. A replaced transformer
-				// that is removed keeps its subscription, and an ItemChanged on an item that is
-				// already subscribed adds a second one.
+				// Newly added or replaced transformers are subscribed to, once. A replaced transformer
+				// that is removed keeps its subscription.
 				if (dataTransformers[changed.NewIndex] != null)
+				{
+					dataTransformers[changed.NewIndex].DataChanged -= dataChangedHandler;
 					dataTransformers[changed.NewIndex].DataChanged += dataChangedHandler;
+				}
 			}
 		}
 

@@ -10,8 +10,6 @@ namespace SysaVo.WinForms.Data
 	using System.Reflection;
 	using SysaVo.WinForms.Internal;
 	using SysaVo.WinForms.Data.Internal;
-	using SysaVo.WinForms.Data.Interfaces;
-	using SysaVo.WinForms.Data.Enums;
 	using SysaVo.WinForms.Data.Expressions;
 	
 
@@ -26,6 +24,64 @@ namespace SysaVo.WinForms.Data
 		/// </summary>
 		public abstract partial class GroupDefinition
 		{
+			private FormatStringExpander formatStringExpander;
+			private DataFieldCollection dataFields;
+			private GroupMembershipBase groupMembership;
+
+			/// <summary>
+			/// Creates a group whose title is the expander's template with the group's macros expanded.
+			/// </summary>
+			protected GroupDefinition(FormatStringExpander formatStringExpander, DataFieldCollection dataFields, GroupMembershipBase groupMembership)
+			{
+				this.formatStringExpander = formatStringExpander;
+				this.dataFields = dataFields;
+				this.groupMembership = groupMembership;
+			}
+
+			/// <summary>
+			/// Tells whether a value falls into this group.
+			/// </summary>
+			public abstract bool Belongs(object value);
+
+			/// <summary>
+			/// The title template of the group.
+			/// </summary>
+			internal FormatStringExpander FormatStringExpander
+			{
+				get { return this.formatStringExpander; }
+			}
+
+			/// <summary>
+			/// The title of the group: its template with each macro expanded by <see cref="ExpandMacro"/>.
+			/// </summary>
+			public string Title
+			{
+				get
+				{
+					if (this.formatStringExpander == null)
+						return null;
+					return this.formatStringExpander.ExpandToString(ExpandMacro, this.Culture);
+				}
+			}
+
+			private CultureInfo Culture
+			{
+				get
+				{
+					DataField owner = this.groupMembership == null ? null : this.groupMembership.DataField;
+					return owner == null ? CultureInfo.CurrentCulture : owner.Culture;
+				}
+			}
+
+			/// <summary>
+			/// Formats a value of the group as its field formats values.
+			/// </summary>
+			protected string ExpandFormat(object value)
+			{
+				DataField owner = this.groupMembership == null ? null : this.groupMembership.DataField;
+				return owner == null ? Convert.ToString(value, this.Culture) : owner.FormatValue(value);
+			}
+
 			/// <summary>
 			/// Expands the macros for a string axis label.
 			/// </summary>
@@ -46,6 +102,371 @@ namespace SysaVo.WinForms.Data
 				return this.Title;
 			}
 		}
+		#endregion
+
+		#region IGroupMembership, GroupMembershipBase
+
+		/// <summary>
+		/// A way of putting the values of a field into groups.
+		/// </summary>
+		public interface IGroupMembership
+		{
+			string Name { get; }
+
+			string Title { get; set; }
+
+			ICollection<string> GetAvailableMacros();
+
+			IComparer GetComparer();
+
+			IGroupingExpression GetGroupExpression(IEnumerable<DataField> dataFields, SortDirection sortDirection, out bool supported);
+
+			GroupDefinition CreateGroupFromValue(object value, SortDirection sortDirection, DataFieldCollection dataFields);
+		}
+
+		/// <summary>
+		/// A grouping that converts the raw values of its field with a conversion function.
+		/// </summary>
+		public interface IGroupMembership<T> : IGroupMembership
+		{
+			void Initialize(ConversionFunction<T> conversionFunction, DataField dataField);
+		}
+
+		/// <summary>
+		/// Marks a grouping that puts every value into one group.
+		/// </summary>
+		public interface IConstantGrouping
+		{
+		}
+
+		/// <summary>
+		/// Base of the groupings: name, title, the field grouped, change notification and persistence.
+		/// </summary>
+		public abstract class GroupMembershipBase : IGroupMembership, IGroupMembershipEx, IPropertyManagerContainer, IPersistable
+		{
+			private static readonly string[] propertyNames = new string[] { "Name", "Title" };
+			private PropertyManager propertyManager = new PropertyManager(propertyNames, 0);
+			private string name;
+			private string title;
+			private DataField dataField;
+
+			/// <summary>
+			/// The name of the grouping, as offered to the user.
+			/// </summary>
+			public string Name
+			{
+				get { return this.name; }
+				set { this.name = value; }
+			}
+
+			/// <summary>
+			/// The title template of the groups; <see cref="DefaultTitle"/> until set.
+			/// </summary>
+			public string Title
+			{
+				get { return this.title ?? DefaultTitle; }
+				set
+				{
+					this.title = this.propertyManager.Set(value, 1);
+					NotifyChanged();
+				}
+			}
+
+			protected virtual string DefaultTitle
+			{
+				get { return "{Key}"; }
+			}
+
+			/// <summary>
+			/// The field whose values are grouped.
+			/// </summary>
+			public DataField DataField
+			{
+				get { return this.dataField; }
+				internal set { this.dataField = value; }
+			}
+
+			/// <summary>
+			/// Tells the field that its groups have changed.
+			/// </summary>
+			protected internal void NotifyChanged()
+			{
+				if (this.dataField != null)
+					this.dataField.InvalidateData();
+			}
+
+			/// <summary>
+			/// Builds the comparison registered under the key (such as "equal" or "lessThan") for the type of the left operand.
+			/// </summary>
+			protected IOperand<bool> CreateConditionOperand(string operationKey, ILeafOperand left, ILeafOperand right)
+			{
+				Type inputType = null;
+				foreach (Type type in left.GetType().GetInterfaces())
+				{
+					if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IOperand<>))
+						inputType = type.GetGenericArguments()[0];
+				}
+				IOperand operation = Expressions.Internal.OperationBuilder.BuildOperation(operationKey, inputType);
+				operation.AddChild(left);
+				operation.AddChild(right);
+				return (IOperand<bool>)operation;
+			}
+
+			/// <summary>
+			/// The macros a title may hold.
+			/// </summary>
+			public ICollection<string> GetAvailableMacros()
+			{
+				return GetMacros();
+			}
+
+			protected virtual ICollection<string> GetMacros()
+			{
+				return new List<string> { "Key" };
+			}
+
+			protected virtual IComparer GetComparer()
+			{
+				return null;
+			}
+
+			protected abstract GroupDefinition CreateGroupFromValue(object value, SortDirection sortDirection, FormatStringExpander formatStringExpander, DataFieldCollection dataFields);
+
+			protected abstract IGroupingExpression GetGroupExpression(IEnumerable<DataField> dataFields, SortDirection sortDirection, out bool supported);
+
+			/// <summary>
+			/// The condition that a value (left) is in the group of the key (right).
+			/// </summary>
+			protected virtual IOperand<bool> CreateFilterConditionInternal(ILeafOperand left, ILeafOperand right)
+			{
+				return CreateConditionOperand("equal", left, right);
+			}
+
+			/// <summary>
+			/// The control editing the grouping; the base edits its title.
+			/// </summary>
+			protected virtual System.Windows.Forms.Control GetInputControlsInternal()
+			{
+				GroupMembershipUserControl control = new GroupMembershipUserControl();
+				control.GroupMembership = this;
+				return control;
+			}
+
+			IComparer IGroupMembership.GetComparer()
+			{
+				return GetComparer();
+			}
+
+			IGroupingExpression IGroupMembership.GetGroupExpression(IEnumerable<DataField> dataFields, SortDirection sortDirection, out bool supported)
+			{
+				return GetGroupExpression(dataFields, sortDirection, out supported);
+			}
+
+			GroupDefinition IGroupMembership.CreateGroupFromValue(object value, SortDirection sortDirection, DataFieldCollection dataFields)
+			{
+				return CreateGroupFromValue(value, sortDirection, new FormatStringExpander(Title), dataFields);
+			}
+
+			System.Windows.Forms.Control IGroupMembershipEx.GetInputControls()
+			{
+				return GetInputControlsInternal();
+			}
+
+			IOperand<bool> IGroupMembershipEx.CreateFilterCondition(ILeafOperand left, ILeafOperand right)
+			{
+				return CreateFilterConditionInternal(left, right);
+			}
+
+			#region Persistence
+
+			[CLSCompliant(false)]
+			protected virtual void ResolveNestedProperties(System.IO.BinaryWriter savedPropertyManagers, int level, int index, bool reverseOperations, out bool isAnyPropertySet, out bool isAnyPropertyDirty)
+			{
+				this.propertyManager.SaveState(savedPropertyManagers, level, index);
+				isAnyPropertySet = this.propertyManager.IsAnySet;
+				isAnyPropertyDirty = this.propertyManager.IsAnyDirty;
+			}
+
+			[CLSCompliant(false)]
+			protected virtual void RestorePropertyManagers(System.IO.BinaryReader savedPropertyManagers, int level, int index, bool reverseOperations)
+			{
+				this.propertyManager.RestoreFromState(savedPropertyManagers, level, index);
+			}
+
+			protected virtual void ResetDirty()
+			{
+				this.propertyManager.ResetDirty();
+			}
+
+			protected virtual void MakeSetDirty()
+			{
+				this.propertyManager.MakeSetDirty();
+			}
+
+			[CLSCompliant(false)]
+			protected virtual void Save(IPersistWriter writer)
+			{
+				this.propertyManager.Save(writer);
+				writer.Write("Name", this.name);
+				if (this.propertyManager.ShouldSerialize(writer, 1))
+					writer.Write("Title", this.title);
+			}
+
+			[CLSCompliant(false)]
+			protected virtual void Load(IPersistReader reader)
+			{
+				this.propertyManager.Load(reader);
+				bool full = (reader.Style & PersistStyle.ApplyProperties) == PersistStyle.None;
+				bool found = false;
+				if (this.propertyManager.ShouldSerialize(reader, 0))
+				{
+					string value = null;
+					found = reader.Read("Name", ref value);
+					if (found)
+						this.name = value;
+				}
+				if (full && !found)
+					this.name = null;
+				found = false;
+				if (this.propertyManager.ShouldSerialize(reader, 1))
+				{
+					string value = null;
+					found = reader.Read("Title", ref value);
+					if (found)
+						this.title = this.propertyManager.Set(value, 1);
+				}
+				if (full && !found)
+					this.title = this.propertyManager.Reset<string>(1, null);
+			}
+
+			void IPropertyManagerContainer.ResolveNestedProperties(System.IO.BinaryWriter savedPropertyManagers, int level, int index, bool reverseOperations, out bool isAnyPropertySet, out bool isAnyPropertyDirty)
+			{
+				ResolveNestedProperties(savedPropertyManagers, level, index, reverseOperations, out isAnyPropertySet, out isAnyPropertyDirty);
+			}
+
+			void IPropertyManagerContainer.RestorePropertyManagers(System.IO.BinaryReader savedPropertyManagers, int level, int index, bool reverseOperations)
+			{
+				RestorePropertyManagers(savedPropertyManagers, level, index, reverseOperations);
+			}
+
+			void IPropertyManagerContainer.ResetDirty()
+			{
+				ResetDirty();
+			}
+
+			void IPropertyManagerContainer.MakeSetDirty()
+			{
+				MakeSetDirty();
+			}
+
+			void IPersistable.Save(IPersistWriter writer)
+			{
+				Save(writer);
+			}
+
+			void IPersistable.Load(IPersistReader reader)
+			{
+				Load(reader);
+			}
+
+			#endregion
+		}
+
+		/// <summary>
+		/// A grouping whose values are converted to <typeparamref name="T"/> before they are grouped.
+		/// </summary>
+		public abstract class GroupMembershipBase<T> : GroupMembershipBase, IGroupMembership<T>
+		{
+			private ConversionFunction<T> conversionFunction;
+
+			protected ConversionFunction<T> ConversionFunction
+			{
+				get { return this.conversionFunction; }
+			}
+
+			/// <summary>
+			/// Binds the grouping to the field it groups and the function converting the field's values.
+			/// </summary>
+			public void Initialize(ConversionFunction<T> conversionFunction, DataField dataField)
+			{
+				this.conversionFunction = conversionFunction;
+				this.DataField = dataField;
+			}
+		}
+
+		#endregion
+
+		#region EqualValueGrouping<T>
+
+		/// <summary>
+		/// Puts equal values into one group, titled by its key.
+		/// </summary>
+		public class EqualValueGrouping<T> : GroupMembershipBase<T>, IComparer
+		{
+			protected override IComparer GetComparer()
+			{
+				return this;
+			}
+
+			/// <summary>
+			/// Compares two raw values by their converted values; a missing value is the smallest.
+			/// </summary>
+			int IComparer.Compare(object x, object y)
+			{
+				T valueX = this.ConversionFunction(x);
+				T valueY = this.ConversionFunction(y);
+				if (valueX == null)
+					return valueY == null ? 0 : -1;
+				if (valueY == null)
+					return 1;
+				return Comparer<T>.Default.Compare(valueX, valueY);
+			}
+
+			protected override GroupDefinition CreateGroupFromValue(object value, SortDirection sortDirection, FormatStringExpander formatStringExpander, DataFieldCollection dataFields)
+			{
+				return new EqualValueGroupDefinition(value, formatStringExpander, dataFields, this);
+			}
+
+			/// <summary>
+			/// The field's own values are the group keys.
+			/// </summary>
+			protected override IGroupingExpression GetGroupExpression(IEnumerable<DataField> dataFields, SortDirection sortDirection, out bool supported)
+			{
+				TreeGroupingExpression expression = new TreeGroupingExpression();
+				expression.Tree = this.DataField.CreateLeafOperand();
+				supported = true;
+				return expression;
+			}
+
+			private sealed class EqualValueGroupDefinition : GroupDefinition
+			{
+				private readonly object value;
+				private readonly EqualValueGrouping<T> grouping;
+
+				public EqualValueGroupDefinition(object value, FormatStringExpander formatStringExpander, DataFieldCollection dataFields, EqualValueGrouping<T> grouping)
+					: base(formatStringExpander, dataFields, grouping)
+				{
+					this.value = value;
+					this.grouping = grouping;
+				}
+
+				public override bool Belongs(object value)
+				{
+					return ((IComparer)this.grouping).Compare(this.value, value) == 0;
+				}
+
+				protected override void ExpandMacro(ref FormatStringExpander.IRenderableItem item, FormatStringExpander.Token token, CultureInfo culture)
+				{
+					if (token.Value != "Key")
+						return;
+					T key = this.grouping.ConversionFunction(this.value);
+					if (item == null)
+						item = new FormatStringExpander.TextItem();
+					item.Value = key == null ? Resources.NullGroupTitle : ExpandFormat(key);
+				}
+			}
+		}
+
 		#endregion
 
 		#region ConstantGrouping<T>
@@ -375,8 +796,8 @@ namespace SysaVo.WinForms.Data
 				this.propertyManager.Load(reader);
 				{
 					PersistStyle style = reader.Style;
-					// Full means the Simple flag is not set in the reader's style.
-					bool persistFull = (style & PersistStyle.Simple) == PersistStyle.None;
+					// Full means the ApplyProperties flag is not set in the reader's style.
+					bool persistFull = (style & PersistStyle.ApplyProperties) == PersistStyle.None;
 					bool persisted = false;
 					// The expander is read only when the property manager reports it as stored;
 					// otherwise persisted stays false.
@@ -389,8 +810,8 @@ namespace SysaVo.WinForms.Data
 						}
 					}
 
-					// In a full (non-Simple) load, an expander not found in the stream is cleared
-					// to null so no value survives from before the load; a Simple load keeps the
+					// In a full load, an expander not found in the stream is cleared to null so no
+					// value survives from before the load; an ApplyProperties load keeps the
 					// current expander.
 					if (persistFull && !persisted)
 					{

@@ -4,7 +4,6 @@ using System.Data;
 using System.Windows.Forms;
 using SysaVo.WinForms.Data.Internal;
 using SysaVo.WinForms.Internal;
-using DataRow=SysaVo.WinForms.Data.Internal.DataRow;
 
 namespace SysaVo.WinForms.Data
 {
@@ -313,7 +312,7 @@ namespace SysaVo.WinForms.Data
                 {
                     if (this.originMode != value)
                     {
-                        this.originMode = propertyManager.Set(value, PropertyChangeType.ViewMode);
+                        this.originMode = propertyManager.Set(value, 1);
                         NotifyChanged();
                     }
                 }
@@ -327,7 +326,7 @@ namespace SysaVo.WinForms.Data
                 {
                     if (this.openEndPoint != value)
                     {
-                        this.openEndPoint = propertyManager.Set(value, PropertyChangeType.Data);
+                        this.openEndPoint = propertyManager.Set(value, 2);
                         NotifyChanged();
                     }
                 }

@@ -27,14 +27,14 @@ namespace SysaVo.WinForms.Data
                     switch(from.Value)
                     {
                         case "From":
-                            // When a sort direction is set, start and end are the upper and lower
-                            // bounds, so From shows the end and To shows the start to keep From as
-                            // the lower bound.
-                            rendering = ExpandFormat(GetSortDirection() == SortDirection.None ? GetStart() : GetEnd());
+                            // In descending order start is the upper bound and end the lower, so
+                            // From shows the end and To shows the start to keep From as the lower
+                            // bound.
+                            rendering = ExpandFormat(GetSortDirection() == SortDirection.Ascending ? GetStart() : GetEnd());
                             break;
 
                         case "To":
-                            rendering = ExpandFormat(GetSortDirection() == SortDirection.None ? GetEnd() : GetStart());
+                            rendering = ExpandFormat(GetSortDirection() == SortDirection.Ascending ? GetEnd() : GetStart());
                             break;
                     }
                     // Tokens other than From and To leave item untouched, so other macros keep
@@ -130,9 +130,9 @@ namespace SysaVo.WinForms.Data
                 base.Load(reader);
                 propertyManager.Load(reader);
 
-                // Older persist styles without SerializeCodeModelV2 reset a size that was not
-                // stored to its default. The newer style keeps the current value.
-                bool isDefaultStyle = ((reader.Style & PersistStyle.SerializeCodeModelV2) == 0); 
+                // A full load (without ApplyProperties) resets a size that was not stored to its
+                // default. An ApplyProperties load keeps the current value.
+                bool isDefaultStyle = ((reader.Style & PersistStyle.ApplyProperties) == 0); 
 
                 bool sizeRead = false;
                 if(propertyManager.ShouldSerialize(reader, 0))
@@ -204,7 +204,7 @@ namespace SysaVo.WinForms.Data
             private IOperand<double> BuildIntervalExpression()
             {
                 NumericLeaf epsilon = new NumericLeaf();
-                epsilon.Value = OpenEndPoint == EndPoint.LeftMost ? Epsilon : -Epsilon;
+                epsilon.Value = OpenEndPoint == EndPoint.Right ? Epsilon : -Epsilon;
 
                 // This tree must compute the same formula as ComputeIntervalStart, including the
                 // epsilon sign and the rounding, so that grouped rows and computed interval bounds
@@ -258,12 +258,12 @@ namespace SysaVo.WinForms.Data
                 double originDouble = ToNumeric(Origin);
                 double valueDouble = ToNumeric(value);
 
-                double epsilon = OpenEndPoint == EndPoint.LeftMost ? Epsilon : -Epsilon;
+                double epsilon = OpenEndPoint == EndPoint.Right ? Epsilon : -Epsilon;
 
                 // Start = origin + size * floor((value - origin) / size + epsilon), rounded to
                 // PrecisionDigits. Example: origin 0, size 10, value 27 gives floor(2.7 + epsilon)
                 // = 2, so start 20. The sign of epsilon decides which side of a boundary value
-                // falls on: with LeftMost, value 30 gives floor(3 + epsilon) = 3 and starts a new
+                // falls on: with the right end open, value 30 gives floor(3 + epsilon) = 3 and starts a new
                 // interval at 30; otherwise floor(3 - epsilon) = 2 keeps it in the interval
                 // starting at 20.
                 return Math.Round(Math.Floor((valueDouble - originDouble) / sizeDouble + epsilon) * sizeDouble + originDouble, PrecisionDigits);

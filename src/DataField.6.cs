@@ -75,8 +75,6 @@ namespace SysaVo.WinForms.Data
 
 			#region IntervalGrouping Members
 
-			internal abstract double ConvertSizeToDouble(TSize size);
-
 			/// <summary>
 			/// Walks the intervals from Origin, each starting where the last ended. Example: origin
 			/// 0, sizes 10 and 5, right end open: value 12 lies in [10,15) and yields 10; value 20
@@ -150,9 +148,9 @@ namespace SysaVo.WinForms.Data
 
 				propertyManager.Load(reader);
 
-				// Unless the reader is partial, any value not found is reset to its default rather
-				// than left as it was.
-				bool resetMissing = (reader.Style & PersistStyle.Partial) == 0;
+				// Unless the reader applies properties, any value not found is reset to its default
+				// rather than left as it was.
+				bool resetMissing = (reader.Style & PersistStyle.ApplyProperties) == 0;
 				bool found = false;
 
 				string tmpLowerGroupTitle, tmpUpperGroupTitle;
@@ -242,17 +240,25 @@ namespace SysaVo.WinForms.Data
 			private void HandleIntervalsChanged(object sender, ListChangedEventArgs e)
 			{
 				// Ties each newly added interval back to this grouping before listeners are told
-				// of the change.
+				// of the change; the changed list is marked set so that Save writes it.
 				if (e.ListChangedType == ListChangedType.ItemAdded)
 					intervalDefinitions[e.NewIndex].GroupMembership = this;
 
+				propertyManager.Set((int) GroupStates.Reversed);
 				NotifyChanged();
 			}
 
 			private void AttachCollectionHandler(IPersistReader reader)
 			{
+				// The handler is removed first so that a collection kept by the load is not
+				// subscribed twice, and the intervals read get their grouping back.
 				if (intervalDefinitions != null)
+				{
+					intervalDefinitions.CollectionChanged -= new ListChangedEventHandler(HandleIntervalsChanged);
 					intervalDefinitions.CollectionChanged += new ListChangedEventHandler(HandleIntervalsChanged);
+					foreach (IntervalDefinition<TSize> interval in intervalDefinitions)
+						interval.GroupMembership = this;
+				}
 			}
 
 			#endregion

@@ -12,6 +12,76 @@ namespace SysaVo.WinForms.Data
 			private string title;
 			private T size;
 			private DataField.GroupMembershipBase groupMembership;
+			// Slot 0 (Size) is always written; slot 1 (Title) only once set.
+			private PropertyManager propertyManager = new PropertyManager(PersistedPropertyNames, 0);
+
+			static IntervalDefinition()
+			{
+				PersistedPropertyNames = new string[] { "Size", "Title" };
+			}
+
+			public IntervalDefinition()
+			{
+			}
+
+			/// <summary>
+			/// The size of the interval. A change is reported to the grouping the interval belongs to.
+			/// </summary>
+			public T Size
+			{
+				get { return size; }
+				set
+				{
+					size = propertyManager.Set(value, 0);
+					if (groupMembership != null)
+						groupMembership.NotifyChanged();
+				}
+			}
+
+			/// <summary>
+			/// The title template of the interval's group; null leaves the grouping's title.
+			/// </summary>
+			public string Title
+			{
+				get { return title; }
+				set
+				{
+					title = propertyManager.Set(value, 1);
+					if (groupMembership != null)
+						groupMembership.NotifyChanged();
+				}
+			}
+
+			internal DataField.GroupMembershipBase GroupMembership
+			{
+				get { return groupMembership; }
+				set { groupMembership = value; }
+			}
+
+			private void Deserialize(IPersistReader reader)
+			{
+				propertyManager.Load(reader);
+				bool resetUnread = (reader.Style & PersistStyle.ApplyProperties) == PersistStyle.None;
+				bool read = false;
+				if (propertyManager.ShouldSerialize(reader, 0))
+				{
+					object value = reader.ReadGeneric(nameof(Size), typeof(T), size, out read);
+					if (read)
+						size = (T)value;
+				}
+				if (resetUnread && !read)
+					size = default(T);
+				read = false;
+				if (propertyManager.ShouldSerialize(reader, 1))
+				{
+					string value = null;
+					read = reader.Read(nameof(Title), ref value);
+					if (read)
+						title = propertyManager.Set(value, 1);
+				}
+				if (resetUnread && !read)
+					title = propertyManager.Reset<string>(1, null);
+			}
 
 			private PropertyManager.ContainerCollection GetContainers()
 			{

@@ -33,7 +33,6 @@ namespace SysaVo.WinForms.Data
 			}
 
 
-			internal abstract double ConvertSizeToDouble(TSize sz);
 			
 			protected virtual void MatchOriginAndIntervalOrderWithSortDirection(SortDirection sortDirection)
 			{
@@ -127,13 +126,13 @@ namespace SysaVo.WinForms.Data
 
 						// Test if the value is less than or equal to the top of
 						// current interval
-						expr.TestCondition = new NumericLessThanEqual(this.FieldOperandNumeric, new Addition(operand, sz));
+						expr.TestCondition = new NumericLessThanEqual(this.FieldOperandNumeric, new Addition(operand, (NumericLeaf)sz));
 
 						// Return top value.
-						expr.TrueExpression = new Addition(operand, sz);
+						expr.TrueExpression = new Addition(operand, (NumericLeaf)sz);
 
 						// continue testing next intervals.
-						expr.FalseExpression = BuildIntervalExpression(interval + 1, new Addition(operand, sz), sortDirection);
+						expr.FalseExpression = BuildIntervalExpression(interval + 1, new Addition(operand, (NumericLeaf)sz), sortDirection);
 						return expr;
 					}
 					else
@@ -142,13 +141,13 @@ namespace SysaVo.WinForms.Data
 
 						// Test if the value is less than to the top of
 						// current interval
-						expr.TestCondition = new NumericLessThan(this.FieldOperandNumeric, new Addition(operand, sz));
+						expr.TestCondition = new NumericLessThan(this.FieldOperandNumeric, new Addition(operand, (NumericLeaf)sz));
 
 						// Return bottom value.
 						expr.TrueExpression = operand;
 
 						// continue testing next intervals.
-						expr.FalseExpression = BuildIntervalExpression(interval + 1, new Addition(operand, sz), sortDirection);
+						expr.FalseExpression = BuildIntervalExpression(interval + 1, new Addition(operand, (NumericLeaf)sz), sortDirection);
 						return expr;
 					}
 				}
@@ -162,13 +161,13 @@ namespace SysaVo.WinForms.Data
 
 						// Test if the value is greater than the bottom of
 						// current interval.
-						expr.TestCondition = new NumericGreaterThan(this.FieldOperandNumeric, new Subtraction(operand, sz));
+						expr.TestCondition = new NumericGreaterThan(this.FieldOperandNumeric, new Subtraction(operand, (NumericLeaf)sz));
 
 						// Return top value.
 						expr.TrueExpression = operand;
 
 						// continue testing next intervals.
-						expr.FalseExpression = BuildIntervalExpression(interval + 1, new Subtraction(operand, sz), sortDirection);
+						expr.FalseExpression = BuildIntervalExpression(interval + 1, new Subtraction(operand, (NumericLeaf)sz), sortDirection);
 						return expr;
 					}
 					else
@@ -177,13 +176,13 @@ namespace SysaVo.WinForms.Data
 
 						// Test if the value is greater than or equal to the
 						// bottom of current interval.
-						expr.TestCondition = new NumericGreaterThanEqual(this.FieldOperandNumeric, new Subtraction(operand, sz));
+						expr.TestCondition = new NumericGreaterThanEqual(this.FieldOperandNumeric, new Subtraction(operand, (NumericLeaf)sz));
 
 						// Return bottom value.
-						expr.TrueExpression = new Subtraction(operand, sz);
+						expr.TrueExpression = new Subtraction(operand, (NumericLeaf)sz);
 
 						// continue testing next intervals.
-						expr.FalseExpression = BuildIntervalExpression(interval + 1, new Subtraction(operand, sz), sortDirection);
+						expr.FalseExpression = BuildIntervalExpression(interval + 1, new Subtraction(operand, (NumericLeaf)sz), sortDirection);
 						return expr;
 					}
 				}

@@ -8,7 +8,6 @@ using System.Globalization;
 using System.Windows.Forms;
 using SysaVo.WinForms.Data.Internal;
 using SysaVo.WinForms.Data.Expressions;
-using SysaVo.WinForms.Properties;
 using SysaVo.WinForms.Internal;
 
 namespace SysaVo.WinForms.Data
@@ -304,6 +303,26 @@ namespace SysaVo.WinForms.Data
 				if (text != null)
 				{
 					graphics.DrawString(text, font, brush, origin.X, origin.Y, StringFormat.GenericDefault);
+				}
+			}
+
+			public SizeF Measure(IGraphicsEx graphics, Font font)
+			{
+				return text == null ? SizeF.Empty : (SizeF)TextRenderer.MeasureText(text, font);
+			}
+
+			private object value;
+
+			/// <summary>
+			/// The value shown; it is formatted as the owning field formats its values.
+			/// </summary>
+			public object Value
+			{
+				get { return value; }
+				set
+				{
+					this.value = value;
+					text = owner.FormatValue(value);
 				}
 			}
 		}

@@ -9,7 +9,7 @@ using SysaVo.WinForms.Data.Internal;
 using System.Data;
 namespace SysaVo.WinForms.Data
 {
-    public sealed class DataTableProvider : SysaVo.WinForms.Data.Internal.IRandomAccessDataProvider, 
+    public sealed class DataTableProvider : SysaVo.WinForms.Data.Internal.IRandomAccessDataProvider, IObservableDataProvider,
         SysaVo.WinForms.Internal.IIndexableEnumerable
     {
         DataTable m_dataTable;
@@ -174,9 +174,9 @@ namespace SysaVo.WinForms.Data
                 return null;
             }
             
-            public override bool IsReadOnly2()
+            public override bool IsReadOnly
             {
-                return m_col.ReadOnly;
+                get { return m_col.ReadOnly; }
             }
 
             /// <summary>

@@ -7,7 +7,7 @@ using System.ComponentModel;
 using System.Data;
 
 namespace SysaVo.WinForms.Data {
-    public sealed class DataViewProvider : IRandomAccessDataProvider {
+    public sealed class DataViewProvider : IRandomAccessDataProvider, IObservableDataProvider {
         DataView dataView;
         ListChangedEventHandler handler;
         ListChangedEventHandler dataChanged;

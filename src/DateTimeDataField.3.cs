@@ -18,8 +18,10 @@ namespace SysaVo.WinForms.Data
         public sealed partial class WeekGroupMembership : DataField.EqualKeyGrouping<int, DateTime>,
             IPropertyManagerContainer
         {
-            private const int MonthKeyFactor = 5;
-            private const int YearKeyFactor = 12;
+            // A month holds up to 6 culture weeks, so weeks and months get room of their own and
+            // keys of different weeks, months and years never meet.
+            private const int MonthKeyFactor = 10;
+            private const int YearKeyFactor = 13 * MonthKeyFactor;
             private static readonly string[] KnownMacroNames = new string[] { "Key", "Name", "FullName" };
 
             private bool mergeYears;
@@ -96,9 +98,9 @@ namespace SysaVo.WinForms.Data
             {
                 base.Load(reader);
                 propertyManager.Load(reader);
-                // Outside a Reconnect load, a property missing from the stream is reset to its
-                // default of false. In a Reconnect load, the current value is kept.
-                bool defaultIsSet = (reader.Style & PersistenceStyle.Reconnect) == 0;
+                // In a full load, a property missing from the stream is reset to its default of
+                // false. When properties are applied, the current value is kept.
+                bool defaultIsSet = (reader.Style & PersistStyle.ApplyProperties) == 0;
                 bool value, valueIsSet = false;
 
                 if (propertyManager.ShouldSerialize(reader, 0))
@@ -183,17 +185,15 @@ namespace SysaVo.WinForms.Data
             private IOperand<double> CreateDateOperand(LeafOperand<DateTime, DateTimeDataField>.LeafValue value)
             {
                 IOperand<double> result = new DateTimeWeekOfMonth { Operand = new DateTimeLeaf { Value = value } };
-                // The month term is added unless both merges are set. So with MergeYears off and
-                // MergeMonths on, this still adds Month * 5, while GetKeyFromValue adds no month
-                // term in that case.
-                if (!MergeMonths || !MergeYears)
+                // The month term is added unless months are merged, as in GetKeyFromValue.
+                if (!MergeMonths)
                     result = new Addition
                     {
                         LeftHandOperand = new Multiplication {
                             LeftHandOperand = new DateTimeMonthOfYear {
                                 Operand = new DateTimeLeaf { Value = value }
                             },
-                            RightHandOperand = (NumericLeaf)5.0
+                            RightHandOperand = (NumericLeaf)(double)MonthKeyFactor
                         },
                         RightHandOperand = result
                     };
@@ -204,7 +204,7 @@ namespace SysaVo.WinForms.Data
                             LeftHandOperand = new DateTimeYear {
                                 Operand = new DateTimeLeaf { Value = value }
                             },
-                            RightHandOperand = (NumericLeaf)12.0
+                            RightHandOperand = (NumericLeaf)(double)YearKeyFactor
                         },
                         RightHandOperand = result
                     };
@@ -272,8 +272,8 @@ namespace SysaVo.WinForms.Data
             /// Key is the week of the month, from 1, with month and year terms added unless merged.
             /// Week of month = week of year of the date minus week of year of the 1st of its month,
             /// plus 1, using the current culture's calendar, week rule and first day of week.
-            /// Example: with neither merge set, a date in week 2 of March 2024 gives 2024*12 + 3*5
-            /// + 2 = 24305.
+            /// Example: with neither merge set, a date in week 2 of March 2024 gives 2024*130 + 3*10
+            /// + 2 = 263152.
             /// </summary>
             protected override int? GetKeyFromValue(DateTime value)
             {
@@ -284,24 +284,18 @@ namespace SysaVo.WinForms.Data
                         Result += (GetWeekOfYear(value) - GetWeekOfYear(value.AddDays(1 - value.Day))) + 1;
                     else
                     {
-                        // The month weight of 5 assumes a week of month no larger than 5. A month
-                        // that spans six culture weeks gives week 6, which collides with week 1 of
-                        // the next month.
-                        Result += value.Month * 5;
+                        Result += value.Month * MonthKeyFactor;
                         Result += (GetWeekOfYear(value) - GetWeekOfYear(value.AddDays(1 - value.Day))) + 1;
                     }
                 }
                 else
                 {
-                    // Year * 12 sits on the same scale as Month * 5 plus the week: month 12 with
-                    // week 5 adds 65, which is more than 12. So keys of different years can equal
-                    // each other or overlap when months are not merged.
-                    Result += value.Year * 12;
+                    Result += value.Year * YearKeyFactor;
                     if (MergeMonths)
                         Result += (GetWeekOfYear(value) - GetWeekOfYear(value.AddDays(1 - value.Day))) + 1;
                     else
                     {
-                        Result += value.Month * 5;
+                        Result += value.Month * MonthKeyFactor;
                         Result += (GetWeekOfYear(value) - GetWeekOfYear(value.AddDays(1 - value.Day))) + 1;
                     }
                 }
@@ -328,7 +322,7 @@ namespace SysaVo.WinForms.Data
                 // creation time, so its title can be rendered later.
                 Key = GetKeyFromValue(value);
                 Result = CreateGroupDefinition(Key, sortDirection, formatStringExpander, dataFields);
-                Result.a((DateTime?)value);
+                Result.a(value as DateTime?);
                 Result.b(MergeYears);
                 Result.a(MergeMonths);
                 return Result;
@@ -358,7 +352,7 @@ namespace SysaVo.WinForms.Data
                     if (item == null)
                         item = new FormatStringExpander.TextItem();
                     // Groups with no date show the null-group title instead of a formatted key.
-                    item.Value = d().HasValue ? ExpandFormat(d()) : Resources.NullGroupTitle;
+                    item.Value = Key.HasValue ? ExpandFormat(Key) : Resources.NullGroupTitle;
                 }
             }
         }

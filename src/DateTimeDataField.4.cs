@@ -4,6 +4,7 @@ namespace SysaVo.WinForms.Data
 	using System.Windows.Forms;
 	using SysaVo.WinForms.Data.Expressions;
 	using SysaVo.WinForms.Internal;
+	using PropertyManager = SysaVo.WinForms.Internal.PropertyManager;
 
 	public sealed partial class DateTimeDataField : DataField, IPropertyManagerContainer
 	{
@@ -85,7 +86,7 @@ namespace SysaVo.WinForms.Data
 					{
 						// Default date format is resolved from the column's own format and
 						// culture, so it follows changes to either while nothing is stored.
-						this.dateTimeFormat = DateTimeDataField.ResolveDateTimeFormat(this.DataField.Format, Culture);
+						this.dateTimeFormat = DateTimeDataField.ResolveDateTimeFormat(this.DataField.Format, this.DataField.Culture);
 					}
 					return this.dateTimeFormat;
 				}
@@ -175,7 +176,7 @@ namespace SysaVo.WinForms.Data
 
 		public partial class VariableSizeIntervalGrouping : DataField.VariableSizeIntervalGrouping<System.DateTime, System.TimeSpan>, IPropertyManagerContainer
 		{
-			private static readonly string[] DisplayFormatNames;
+			private static readonly string[] DisplayFormatNames = new string[] { "TimeSpanDisplayFormat", "DateTimeDisplayFormat" };
 
 			private string timeSpanFormat;
 

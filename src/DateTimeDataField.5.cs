@@ -70,7 +70,7 @@ namespace SysaVo.WinForms.Data
                 // When nulls are not replaced by an assumed value, null rows get a null key, which
                 // keeps them together in the null-values group. With AssumeValue and a non-null
                 // NullValue, null rows take the day of month of that value and join its group.
-                if (DataField.NullUsage != NullUsage.AssumeValue)
+                if (DataField.NullUsage != NullUsage.AssumeValue || DataField.NullValue == null)
                 {
                     ((NumericCondition)tree.Tree).TrueExpression =
                         new NumericLeaf() { Value = null };
@@ -226,8 +226,8 @@ namespace SysaVo.WinForms.Data
                 var groupDetails = CreateMembership(key, sortDirection, formatStringExpander, dataFields);
                 // This stores the grouped value so the Name macro can print its localized day
                 // name. Groups created from a key alone (see CreateGroupFromKey) leave GroupDate
-                // null. The unboxing cast accepts a boxed DateTime or null.
-                groupDetails.GroupDate = (DateTime?)value;
+                // null. Anything but a boxed DateTime (null, DBNull) leaves it null.
+                groupDetails.GroupDate = value as DateTime?;
                 return groupDetails;
             }
 
@@ -270,7 +270,7 @@ namespace SysaVo.WinForms.Data
 
                 // Same null handling as the day-of-month grouping: null rows keep a null key
                 // unless AssumeValue applies.
-                if (DataField.NullUsage != NullUsage.AssumeValue)
+                if (DataField.NullUsage != NullUsage.AssumeValue || DataField.NullValue == null)
                 {
                     expr.TrueExpression = new NumericLeaf() { Value = null };
                 }
@@ -404,11 +404,10 @@ namespace SysaVo.WinForms.Data
                     {
                         case "Name":
                             expanded = expanded ?? new FormatStringExpander.TextItem();
-                            // "dddd" gives the full day name in the given culture, for example
-                            // "Wednesday" for en-US. It formats GroupDate, so GroupDate must be
-                            // set whenever Key has a value. A null key means the null-values group
-                            // and takes the resource title.
-                            expanded.Value = (Key.HasValue) ? GroupDate.Value.ToString("dddd", info) : Resources.NullGroupTitle;
+                            // The full day name of the key in the given culture, for example
+                            // "Wednesday" for en-US, so groups made from a key alone are named too.
+                            // A null key means the null-values group and takes the resource title.
+                            expanded.Value = (Key.HasValue) ? System.Globalization.DateTimeFormatInfo.GetInstance(info).GetDayName((DayOfWeek)Key.Value) : Resources.NullGroupTitle;
                             break;
                         default:
                             // Tokens other than Name, such as Key, fall through to the base

@@ -4,14 +4,11 @@ using System.Windows.Forms;
 using System.Globalization;
 
 using SysaVo.WinForms.Internal;
-using SysaVo.WinForms.Internal.Records;
 
 using Ex = SysaVo.WinForms.Data.Expressions;
 
 namespace SysaVo.WinForms.Data
 {
-	using IPM = Internal.IPropertyManager;
-
 	/*-----------------------------------------------------------------*\
 	|* DateTimeDataField
 	\*-----------------------------------------------------------------*/
@@ -32,9 +29,8 @@ namespace SysaVo.WinForms.Data
 							if (IntervalsReversed)
 							{
 								// Ascending intervals start at midnight today, moved back by the
-								// weekday number plus WeekStartOffset days. On a Wednesday
-								// (DayOfWeek 3) with an offset of 0, that lands on the preceding
-								// Sunday.
+								// weekday number plus WeekStartOffset days, the same origin as the
+								// constructor sets, so the interval sizes reach up to now.
 								Origin = DateTime.Today - new TimeSpan((int)DateTime.Today.DayOfWeek + WeekStartOffset, 0, 0, 0);
 								ReverseIntevals(false);
 							}
@@ -58,6 +54,12 @@ namespace SysaVo.WinForms.Data
 				// This grouping provides no editable settings, so an empty panel is shown.
 				return new Panel();
 			}
+
+			/// <summary>
+			/// Days between the start of the current week and the origin: the three 30-day months
+			/// and three 7-day weeks before it.
+			/// </summary>
+			const int WeekStartOffset = OriginDaysOffset;
 		}
 
 		public sealed class EqualTimeGrouping : EqualKeyGrouping<double, DateTime>

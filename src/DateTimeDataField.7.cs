@@ -334,7 +334,7 @@ namespace SysaVo.WinForms.Data
 			protected override Control GetInputControlsInternal ()
 			{
 				DateTimeVariableSizeTimeIntervalGroupMembershipControl control = new DateTimeVariableSizeTimeIntervalGroupMembershipControl ();
-				control.GroupMembership ( this );
+				control.GroupMembership = this;
 				return control;
 			}
 		}

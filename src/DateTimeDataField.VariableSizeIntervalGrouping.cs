@@ -15,7 +15,7 @@ namespace SysaVo.WinForms.Data
 			 IPropertyManagerContainer
 		{
 			/// <exclude />
-			[OdbMessage(Design.DisplayFormat), DefaultValue((string) null)]
+			[DefaultValue((string) null)]
 			public string DateTimeDisplayFormat
 			{
 				get
@@ -24,7 +24,7 @@ namespace SysaVo.WinForms.Data
 					// the field format and culture on each read until a non-empty value is stored.
 					if (String.IsNullOrEmpty(cachedDateTimeFormat))
 					{
-						cachedDateTimeFormat = DateTimeDataField.ResolveDateTimeFormat(DataField.Format, Culture);
+						cachedDateTimeFormat = DateTimeDataField.ResolveDateTimeFormat(DataField.Format, DataField.Culture);
 					}
 					return cachedDateTimeFormat;
 				}

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using SysaVo.WinForms.Data.Expressions;
-using SysaVo.WinForms.Data.Input.Internal;
 using SysaVo.WinForms.Internal;
-using ComparisonOperator=SysaVo.WinForms.Data.Input.Internal.ComparisonOperator;
-using AutoFilterValueInput=SysaVo.WinForms.Data.Input.Internal.AutoFilterValueInput;
 using System;
 
 namespace SysaVo.WinForms.Data
@@ -36,7 +33,7 @@ namespace SysaVo.WinForms.Data
 				};
 				// When nulls are meant to stand for a value, that value's year is used as the key.
 				// For example, a null value of 1 Jan 2000 puts null rows in group 2000.
-				if (DataField.NullUsage == NullUsage.AssumeValue || DataField.NullValue != null)
+				if (DataField.NullUsage == NullUsage.AssumeValue && DataField.NullValue != null)
 				{
 					// If the conversion gives no date, the leaf is left null, so the key is null
 					// too.

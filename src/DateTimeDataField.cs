@@ -51,7 +51,7 @@ namespace SysaVo.WinForms.Data
             
             // A VariableDateTime supplies its own leaf instead of a fixed converted value.
             if( value is VariableDateTime )
-                return ((VariableDateTime) value).GetLeaf( );
+                return (ILeafOperand) ((VariableDateTime) value).GetLeaf( );
 
             DateTimeLeaf leaf = new DateTimeLeaf( );
 
@@ -186,7 +186,7 @@ namespace SysaVo.WinForms.Data
 		/// <returns><b>true</b> if type is supported</returns>
 		public static bool SupportsDataType(Type type)
 		{
-			if(Type.GetTypeCode(DataField.RemoveNullable(type)) == TypeCode.DateTime)
+			if(Type.GetTypeCode(DataField.RemoveNullableDecorator(type)) == TypeCode.DateTime)
 				return true;
 			return false;
 		}
@@ -334,10 +334,10 @@ namespace SysaVo.WinForms.Data
 		
 			base.Load( reader );
 			propertyManager.Load( reader );
-			// Without OmitDefaults, a value absent from the stream is reset to its default, so a
-			// load fully replaces the previous state. With OmitDefaults, absent values keep their
+			// Without ApplyProperties, a value absent from the stream is reset to its default, so a
+			// load fully replaces the previous state. With ApplyProperties, absent values keep their
 			// current setting.
-			bool resetMissing = ( reader.Style & IPersistStyle.OmitDefaults ) == 0;
+			bool resetMissing = ( reader.Style & PersistStyle.ApplyProperties ) == 0;
 
 			isSet = false;
 			if( propertyManager.ShouldSerialize( reader, 0 ) )

@@ -72,9 +72,10 @@ namespace SysaVo.WinForms.Data
 				return;
 			}
 
-			OpenReader();
-			// Properties are built before the rows, because each row keeps a reference to them.
+			// Properties are built before the rows, because each row keeps a reference to them, and
+			// before the reader is opened, since the schema query runs on the same connection.
 			FillItemPropertiesIfNeeded();
+			OpenReader();
 			mi_items = new List<object>();
 			int fieldCount = mi_dataReader.FieldCount;
 

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using SysaVo.WinForms.Internal.UI;
 
 namespace SysaVo.WinForms.Data
 {
@@ -19,8 +20,8 @@ namespace SysaVo.WinForms.Data
 		{
 			m_labelOrigin = new System.Windows.Forms.Label();
 			m_labelSize = new System.Windows.Forms.Label();
-			m_timeSpanEditUserControlSize = new Internal.UI.TimeSpanEditUserControl();
-			m_timeSpanEditUserControlOrigin = new Internal.UI.TimeSpanEditUserControl();
+			m_timeSpanEditUserControlSize = new TimeSpanEditUserControl();
+			m_timeSpanEditUserControlOrigin = new TimeSpanEditUserControl();
 			SuspendLayout();
 			// 
 			// m_labelOrigin
@@ -54,7 +55,7 @@ namespace SysaVo.WinForms.Data
 			// 
 			// m_timeSpanEditUserControlOrigin
 			// 
-			m_timeSpanEditUserControlOrigin.Format = "d 'days' h:m:s l 'ms'";
+			m_timeSpanEditUserControlOrigin.Format = "d 'days' h:m:s f 'ms'";
 			m_timeSpanEditUserControlOrigin.Location = new System.Drawing.Point(106, 30);
 			m_timeSpanEditUserControlOrigin.MaxValue = TimeSpan.Parse("10675199.02:48:05.4775807");
 			m_timeSpanEditUserControlOrigin.MinValue = TimeSpan.Parse("00:00:00");
@@ -85,8 +86,8 @@ namespace SysaVo.WinForms.Data
         private System.ComponentModel.IContainer components = null;
         System.Windows.Forms.Label m_labelOrigin;
         System.Windows.Forms.Label m_labelSize;
-        Internal.UI.TimeSpanEditUserControl m_timeSpanEditUserControlSize;
-        Internal.UI.TimeSpanEditUserControl m_timeSpanEditUserControlOrigin;
+        TimeSpanEditUserControl m_timeSpanEditUserControlSize;
+        TimeSpanEditUserControl m_timeSpanEditUserControlOrigin;
         #endregion
     }
 	#endregion

@@ -331,7 +331,7 @@ namespace SysaVo.WinForms.Data
 
 		/// <summary>
 		/// An empty group or a null first value falls back to NullValue unless NullUsage is
-		/// SortFirst, in which case null is kept.
+		/// Ignore, in which case null is kept.
 		/// </summary>
 		protected internal override object AggregateGroup(IDataGroup group)
 		{
@@ -344,7 +344,7 @@ namespace SysaVo.WinForms.Data
 
 			if (value == null)
 			{
-				if (this.NullUsage != NullUsage.SortFirst)
+				if (this.NullUsage != NullUsage.Ignore)
 				{
 					value = this.NullValue;
 				}

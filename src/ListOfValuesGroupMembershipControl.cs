@@ -116,7 +116,7 @@ namespace SysaVo.WinForms.Data
             {
                 lGrouping.List[this.m_editableCheckedListBoxGroups.SelectedIndex].Title = lTextBox.Text;
 
-                lGrouping.RaiseSorterChanged();
+                lGrouping.NotifyChanged();
             }
             else
             {
@@ -171,7 +171,7 @@ namespace SysaVo.WinForms.Data
                 lStringList.Add(lTextBox.Text);
             }
 
-            lGrouping.RaiseSorterChanged();
+            lGrouping.NotifyChanged();
 
             // Selection moves one row down after the rebind. For example, after a value is added
             // at index 2 the placeholder moves to 3 and is selected, ready for the next entry.
@@ -190,7 +190,7 @@ namespace SysaVo.WinForms.Data
                 List<String> lStringList = lGrouping.List[this.m_editableCheckedListBoxGroups.SelectedIndex].Values;
                 lStringList.RemoveAt(this.m_editableCheckedListBoxGroupValues.SelectedIndex);
 
-                lGrouping.RaiseSorterChanged();
+                lGrouping.NotifyChanged();
 
                 this.SetSubBinding();
             }

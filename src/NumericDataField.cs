@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using SysaVo.WinForms.Data.Expressions;
 using SysaVo.WinForms.Data.Internal;
 using SysaVo.WinForms.Internal;
+using PropertyManager = SysaVo.WinForms.Internal.PropertyManager;
 
 namespace SysaVo.WinForms.Data
 {
@@ -161,7 +162,7 @@ namespace SysaVo.WinForms.Data
                 return;
             }
 
-            switch (Type.GetTypeCode(GetUninullableType(Type)))
+            switch (Type.GetTypeCode(RemoveNullableDecorator(Type)))
             {
                 case TypeCode.Boolean:
                 case TypeCode.SByte:
@@ -265,7 +266,7 @@ namespace SysaVo.WinForms.Data
         {
             // Nullable types are checked by their underlying type. Boolean counts as numeric,
             // matching UpdatePrecision, which gives it precision 0.
-            switch ((Type.GetTypeCode(GetUninullableType(type))))
+            switch ((Type.GetTypeCode(RemoveNullableDecorator(type))))
             {
                 case TypeCode.Boolean:
                 case TypeCode.Byte:
@@ -419,9 +420,9 @@ namespace SysaVo.WinForms.Data
 
             _propertyManager.Load(reader);
 
-            // When the reader's style lacks the Property flag, every property absent from the
-            // stream is reset to its default instead of keeping its current value.
-            bool resetMissing = (reader.Style & PersistStyle.Property) == 0;
+            // When the reader's style lacks the ApplyProperties flag, every property absent from
+            // the stream is reset to its default instead of keeping its current value.
+            bool resetMissing = (reader.Style & PersistStyle.ApplyProperties) == 0;
             bool found = false;
 
             if (_propertyManager.ShouldSerialize(reader, PropertyIndices.AggregationMethodIndex))
@@ -730,9 +731,10 @@ namespace SysaVo.WinForms.Data
 
         protected internal override object AggregateGroup(IDataGroup group)
         {
-            // Raw values are converted to double? by Undecorate and aggregated. The result is then
-            // converted back to the field's type with the invariant culture.
-            double? result = Aggregate<double?>(group, ActualAggregationMethodProperty, new ConversionFunction<double?>(Undecorate));
+            // Raw values are converted to double? by Undecorate and aggregated with the method the
+            // (overridable) AggregationMethod gives. The result is then converted back to the
+            // field's type with the invariant culture.
+            double? result = Aggregate<double?>(group, (IAggregationMethod<double?>)AggregationMethod, new ConversionFunction<double?>(Undecorate));
 
             return Converter.ConvertFromDouble(result, CultureInfo.InvariantCulture);
         }

@@ -95,6 +95,7 @@ namespace SysaVo.WinForms.Data
             // 
             this.m_numericUpDownOrigin.Location = new System.Drawing.Point(106, 31);
             this.m_numericUpDownOrigin.Maximum = new decimal(new int[] { -1, -1, -1, 0 });
+            this.m_numericUpDownOrigin.Minimum = new decimal(new int[] { -1, -1, -1, -2147483648 });
             this.m_numericUpDownOrigin.Name = "m_numericUpDownOrigin";
             this.m_numericUpDownOrigin.Size = new System.Drawing.Size(160, 20);
             this.m_numericUpDownOrigin.TabIndex = 8;

@@ -53,6 +53,7 @@ namespace SysaVo.WinForms.Data
 			GroupingFieldsWithExpression.Clear();
 			GroupingFieldsWithoutExpression.Clear();
 			ConstantGrouping = false;
+			HasGrouping = false;
 			GroupLevelFiltering = null;
 			ItemLevelFiltering = null;
 			GroupingText = null;

@@ -69,9 +69,9 @@ namespace SysaVo.WinForms.Data
         /// <returns>サブクエリの文字列表記を返します。</returns>
         private string BuildFirstValueQuery(DataFieldBase leaf)
         {
-            DataField field = leaf.Field();
+            DataField field = leaf.Field;
             string fieldString = string.Format("[{0}]", field.DataPath);
-            string orderByString = JoinWithComma<DataField>(this.dataFields, new DataFieldList<DataField>(this.ResolveFieldExpression));
+            string orderByString = JoinWithComma<DataField>(this.GroupingFields, new DataFieldList<DataField>(this.ResolveFieldExpression));
             string whereString = this.ItemFilteringString;
 
             // A non-empty filter string is assumed to already begin with "where", so only "and" is

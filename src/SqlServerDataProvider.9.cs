@@ -24,10 +24,10 @@ namespace SysaVo.WinForms.Data
         /// As an iterator, this body runs only when enumeration starts, and each new enumeration
         /// discards the previous cache.
         /// </summary>
-        IEnumerator IEnumerable.GetEnumerator()
+        private IEnumerator CreateValueEnumerator()
         {
             CachedValues = null;
-            Reset();
+            InitializeCounter();
             CachedValues = new List<object>();
             int fieldCount = Reader.FieldCount;
             while (Reader.Read())

@@ -35,9 +35,9 @@ namespace SysaVo.WinForms.Data {
 		const string NewLine = "\r\n";
 		public const string TAB = "\t";
 
-		List<DataField> dataFields = new List<DataField>();
-		List<DataField> sortingFieldsBackup = new List<DataField>();
-		List<DataField> groupingFieldsBackup = new List<DataField>();
+		List<DataField> GroupingFields = new List<DataField>();
+		List<DataField> GroupingFieldsWithoutExpression = new List<DataField>();
+		List<DataField> GroupingFieldsWithExpression = new List<DataField>();
 		Dictionary<string, string> AggregateNames = new Dictionary<string, string>();
 		string GroupingText;
 		Dictionary<string, DataField> fieldsByName = new Dictionary<string, DataField>();
@@ -53,26 +53,26 @@ namespace SysaVo.WinForms.Data {
 
 		int parameterCounter;
 		bool isInitialized;
-		IDbDataAdapter dataAdapter;
+		IDbDataAdapter DataSource;
 
-		ItemProperties itemPropertiesCache;
-		ITreeFilteringCondition itemLevelFilter;
-		ITreeFilteringCondition groupLevelFilter;
-		TreeSortingExpressionBase sortingExpressionCache;
-		Dictionary<DataField, TreeGroupingExpression> groupingExpressionMap = new Dictionary<DataField, TreeGroupingExpression>();
-		bool hasGroupingFlag;
-		IIndexableEnumerable<DataField> indexableFields;
-		List<DataField> sortedFieldList;
-		int? nullableRowOffset;
-		int? nullableRowLimit;
-		Dictionary<string, OperationFormat> sqlTypeMap = new Dictionary<string, OperationFormat>();
+		ItemProperties Properties;
+		ITreeFilteringCondition ItemLevelFiltering;
+		ITreeFilteringCondition GroupLevelFiltering;
+		TreeSortingExpressionBase SortingExpression;
+		Dictionary<DataField, TreeGroupingExpression> GroupingExpressions = new Dictionary<DataField, TreeGroupingExpression>();
+		bool HasGrouping;
+		IIndexableEnumerable<DataField> AllFields;
+		List<DataField> SortingFields;
+		int? StartIndex;
+		int? PageCount;
+		Dictionary<string, OperationFormat> OperationFormats = new Dictionary<string, OperationFormat>();
 
 
-		bool isGroupingDirty;
+		bool ConstantGrouping;
 		bool isFilteringDirty;
 
 		private SqlServerDataProvider(IDbDataAdapter adapter) {
-			dataAdapter = adapter;
+			DataSource = adapter;
 			// Starts dirty so the first read always loads data.
 			isFilteringDirty = true;
 			
@@ -83,9 +83,9 @@ namespace SysaVo.WinForms.Data {
 		bool IQueryableDataProvider.ApplySorting(IIndexableEnumerable<DataField> fields, ISortingExpression sortingExpression, IIndexableEnumerable<DataField> allFields) {
 			// Captured before clearing so a rejected request can still tell that an earlier sort
 			// has to be undone.
-			bool wasSorted = GroupingFieldsSnapshot != null || sortingExpressionCache != null;
-			GroupingFieldsSnapshot = null;
-			sortingExpressionCache = null;
+			bool wasSorted = SortingFields != null || SortingExpression != null;
+			SortingFields = null;
+			SortingExpression = null;
 			bool applied = false;
 			// An empty or null field list is accepted and leaves no sort stored.
 			if (fields == null || fields.Count == 0) {
@@ -108,12 +108,12 @@ namespace SysaVo.WinForms.Data {
 			if (applied) {
 				TreeSortingExpressionBase treeExpression = sortingExpression as TreeSortingExpressionBase;
 				IOperand tree = treeExpression == null ? null : treeExpression.Tree;
-				// A null sorting expression is accepted, so sortingExpressionCache ends up null
+				// A null sorting expression is accepted, so SortingExpression ends up null
 				// while the field list is still stored.
 				if (sortingExpression == null || EvaluateCondition(tree, allFields)) {
 					if (fields != null)
-						GroupingFieldsSnapshot = new List<DataField>((IEnumerable<DataField>)fields);
-					sortingExpressionCache = treeExpression;
+						SortingFields = new List<DataField>((IEnumerable<DataField>)fields);
+					SortingExpression = treeExpression;
 				} else {
 					applied = false;
 				}
@@ -131,12 +131,12 @@ namespace SysaVo.WinForms.Data {
 		bool IQueryableDataProvider.ApplyGroupping(IIndexableEnumerable<DataField> groupingFields, IIndexableEnumerable<DataField> allFields) {
 			InitializeReader();
 			bool applied = false;
-			bool hadGrouping = hasGroupingFlag;
+			bool hadGrouping = HasGrouping;
 			// Reset before the scan; set again only when a constant grouping is seen.
-			isGroupingDirty = false;
-			groupingFieldsBackup.Clear();
-			sortingFieldsBackup.Clear();
-			indexableFields = null;
+			ConstantGrouping = false;
+			GroupingFieldsWithExpression.Clear();
+			GroupingFieldsWithoutExpression.Clear();
+			AllFields = null;
 			if (ContainsAllFields((IEnumerable<DataField>)groupingFields, (IEnumerable<DataField>)allFields)) {
 				List<DataField> withoutExpression = new List<DataField>();
 				List<DataField> withExpression = new List<DataField>();
@@ -149,7 +149,7 @@ namespace SysaVo.WinForms.Data {
 						// Constant groupings are left out of both lists and only flag the grouping
 						// as dirty.
 						if (membership is DataField.IConstantGrouping) {
-							isGroupingDirty = true;
+							ConstantGrouping = true;
 							continue;
 						}
 						bool supported;
@@ -175,15 +175,16 @@ namespace SysaVo.WinForms.Data {
 					}
 				}
 				if (applied) {
-					sortingFieldsBackup.AddRange(withoutExpression);
-					groupingFieldsBackup.AddRange(withExpression);
-					groupingExpressionMap = expressions;
-					// Appended rather than replaced, so dataFields keeps the grouping fields from
+					GroupingFieldsWithoutExpression.AddRange(withoutExpression);
+					GroupingFieldsWithExpression.AddRange(withExpression);
+					GroupingExpressions = expressions;
+					// Appended rather than replaced, so GroupingFields keeps the grouping fields from
 					// every accepted call.
-					dataFields.AddRange((IEnumerable<DataField>)groupingFields);
-					indexableFields = allFields;
+					GroupingFields.AddRange((IEnumerable<DataField>)groupingFields);
+					AllFields = allFields;
 				}
 			}
+			HasGrouping = applied;
 			isFilteringDirty |= hadGrouping || applied;
 			// Runs whether or not grouping was applied, so displayed fields are always relinked to
 			// result columns.
@@ -193,10 +194,11 @@ namespace SysaVo.WinForms.Data {
 
 		/// <summary>
 		/// Links each field to its result column, looking it up by ID first and then by DataPath. A
-		/// field with no match gets null descriptors. Column indexes count only matched
-		/// ColumnDescriptors, while the data ordinal is the field's position in the list. Example:
-		/// if the field at position 1 has no match, the field at position 2 gets column index 1 and
-		/// data ordinal 2.
+		/// field with no match gets null descriptors. Under grouping, where the select lists the
+		/// fields in order, column indexes count only matched ColumnDescriptors, while the data
+		/// ordinal is the field's position in the list. Example: if the field at position 1 has no
+		/// match, the field at position 2 gets column index 1 and data ordinal 2. Otherwise the
+		/// column index stays the column's position in the source's select.
 		/// </summary>
 		private void BindPropertyDescriptors(IIndexableEnumerable<DataField> fields) {
 			ItemProperties properties = GetItemProperties();
@@ -212,7 +214,8 @@ namespace SysaVo.WinForms.Data {
 				}
 				ColumnDescriptor column = descriptor as ColumnDescriptor;
 				if (column != null) {
-					column.SetColumnIndex(columnIndex++);
+					if (HasGrouping)
+						column.SetColumnIndex(columnIndex++);
 					column.SetDataOrdinal(i);
 				}
 				field.PropertyDescriptors = new PropertyDescriptor[] { descriptor };
@@ -222,14 +225,14 @@ namespace SysaVo.WinForms.Data {
 		bool IQueryableDataProvider.ApplyItemLevelFiltering(IFilteringCondition filter, IIndexableEnumerable<DataField> allFields) {
 			InitializeReader();
 			bool applied = false;
-			bool wasFiltered = itemLevelFilter != null;
-			itemLevelFilter = null;
+			bool wasFiltered = ItemLevelFiltering != null;
+			ItemLevelFiltering = null;
 			ITreeFilteringCondition condition = filter as ITreeFilteringCondition;
 			IOperand tree = condition == null ? null : condition.Tree;
 			// A filter that is not a tree condition, or has an empty tree, is rejected and clears
 			// any earlier row filter.
 			if (tree != null && EvaluateCondition(tree, allFields)) {
-				itemLevelFilter = condition;
+				ItemLevelFiltering = condition;
 				applied = true;
 			}
 			isFilteringDirty |= wasFiltered || applied;
@@ -239,13 +242,13 @@ namespace SysaVo.WinForms.Data {
 		bool IQueryableDataProvider.ApplyGroupLevelFiltering(IFilteringCondition filter, IIndexableEnumerable<DataField> allFields) {
 			InitializeReader();
 			bool applied = false;
-			bool wasFiltered = groupLevelFilter != null;
-			groupLevelFilter = null;
+			bool wasFiltered = GroupLevelFiltering != null;
+			GroupLevelFiltering = null;
 			ITreeFilteringCondition condition = filter as ITreeFilteringCondition;
-			// Group-level filtering needs grouping present (hasGroupingFlag); without it the
+			// Group-level filtering needs grouping present (HasGrouping); without it the
 			// filter is rejected even when its expression is valid.
-			if (hasGroupingFlag && condition != null && EvaluateCondition(condition.Tree, allFields)) {
-				groupLevelFilter = condition;
+			if (HasGrouping && condition != null && EvaluateCondition(condition.Tree, allFields)) {
+				GroupLevelFiltering = condition;
 				applied = true;
 			}
 			isFilteringDirty |= wasFiltered || applied;

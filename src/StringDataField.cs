@@ -302,12 +302,12 @@ namespace SysaVo.WinForms.Data
         }
 
         /// <summary>
-        /// Only char and string data types are accepted, after the type passes through DataField.a.
+        /// Only char and string data types are accepted, after Nullable is stripped from the type.
         /// Every other TypeCode returns false.
         /// </summary>
         public static bool SupportsDataType(Type type)
         {
-            switch (Type.GetTypeCode(DataField.a(type)))
+            switch (Type.GetTypeCode(DataField.RemoveNullableDecorator(type)))
             {
                 case TypeCode.Char:
                     break;
@@ -566,7 +566,7 @@ namespace SysaVo.WinForms.Data
             private void OnListChanged(object sender, ListChangedEventArgs e)
             {
                 this.propertyManager.Set(0);
-                this.f();
+                this.NotifyChanged();
             }
 
             public Collection<StringDataField.ListOfValuesItem> List
@@ -1019,7 +1019,7 @@ namespace SysaVo.WinForms.Data
             {
                 if (e.ListChangedType == ListChangedType.ItemAdded)
                     this.intervals[e.NewIndex].GroupMembership = (DataField.GroupMembershipBase)this;
-                this.f();
+                this.NotifyChanged();
             }
 
             private void AttachIntervalsHandler(IPersistReader reader)
@@ -1418,7 +1418,7 @@ namespace SysaVo.WinForms.Data
                     this.from = this.propertyManager.Set<string>(value, 0);
                     if (this.groupMembership == null)
                         return;
-                    this.groupMembership.f();
+                    this.groupMembership.NotifyChanged();
                 }
             }
 
@@ -1433,7 +1433,7 @@ namespace SysaVo.WinForms.Data
                     this.to = this.propertyManager.Set<string>(value, 1);
                     if (this.groupMembership == null)
                         return;
-                    this.groupMembership.f();
+                    this.groupMembership.NotifyChanged();
                 }
             }
 
@@ -1449,7 +1449,7 @@ namespace SysaVo.WinForms.Data
 
                     if (this.groupMembership == null)
                         return;
-                    this.groupMembership.f();
+                    this.groupMembership.NotifyChanged();
                 }
             }
 

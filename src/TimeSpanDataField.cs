@@ -5,6 +5,7 @@ using SysaVo.WinForms.Internal;
 using SysaVo.WinForms.Data.Internal;
 using System.Windows.Forms;
 using SysaVo.WinForms.Data.Expressions;
+using PropertyManager = SysaVo.WinForms.Internal.PropertyManager;
 
 namespace SysaVo.WinForms.Data
 {
@@ -1502,7 +1503,7 @@ namespace SysaVo.WinForms.Data
             {
                 VariableSizeIntervalMembershipControl result = new VariableSizeIntervalMembershipControl();
 
-                result.SetGroupMembership(this);
+                result.GroupMembership = this;
                 return result;
             }
 

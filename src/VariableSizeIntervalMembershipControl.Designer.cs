@@ -37,8 +37,8 @@ namespace SysaVo.WinForms.Data
 			m_labelGroupSize = new System.Windows.Forms.Label();
 			m_textBoxGroupTitle = new System.Windows.Forms.TextBox();
 			m_labelGroupTitle = new System.Windows.Forms.Label();
-			m_timeSpanEditUserControlSize = new Internal.UI.TimeSpanEditUserControl();
-			m_timeSpanEditUserControlOrigin = new Internal.UI.TimeSpanEditUserControl();
+			m_timeSpanEditUserControlSize = new TimeSpanEditUserControl();
+			m_timeSpanEditUserControlOrigin = new TimeSpanEditUserControl();
 			m_buttonDelete = new System.Windows.Forms.Button();
 			m_intervalRange = new System.Windows.Forms.Label();
 			m_intervalEditUserControl = new IntervalEditControl<TimeSpan, TimeSpan>();
@@ -151,8 +151,8 @@ namespace SysaVo.WinForms.Data
 		IntervalEditControl<TimeSpan, TimeSpan> m_intervalEditUserControl;
 		System.Windows.Forms.TextBox m_textBoxGroupTitle;
 		System.Windows.Forms.Label m_labelGroupTitle;
-		private Internal.UI.TimeSpanEditUserControl m_timeSpanEditUserControlSize;
-		private Internal.UI.TimeSpanEditUserControl m_timeSpanEditUserControlOrigin;
+		private TimeSpanEditUserControl m_timeSpanEditUserControlSize;
+		private TimeSpanEditUserControl m_timeSpanEditUserControlOrigin;
 		private System.Windows.Forms.Button m_buttonDelete;
 		private System.Windows.Forms.Label m_intervalRange;
 		#endregion

@@ -60,7 +60,7 @@ namespace SysaVo.WinForms.Data
 				}
 				// In FirstRecord mode the range label is taken off the panel. GetIntervalRange
 				// still sets its Text, but the text is not displayed.
-				if (variableSizeIntervalGrouping.OriginMode == DataField.IntervalOriginMode.FirstRecord)
+				if (variableSizeIntervalGrouping.OriginMode == IntervalOriginMode.FirstRecord)
 				{
 					Controls.Remove(m_intervalRange);
 				}

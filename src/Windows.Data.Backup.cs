@@ -208,6 +208,7 @@ namespace SysaVo.WinForms.Data
 			// 
 			this.m_numericUpDownOrigin.Location = new System.Drawing.Point(106, 3);
 			this.m_numericUpDownOrigin.Maximum = new decimal(new int[] {(int)-1, (int)-1, (int)-1, (int)0});
+			this.m_numericUpDownOrigin.Minimum = new decimal(new int[] {(int)-1, (int)-1, (int)-1, (int)-2147483648});
 			this.m_numericUpDownOrigin.Name = "m_numericUpDownOrigin";
 			this.m_numericUpDownOrigin.Size = new System.Drawing.Size(160, 20);
 			this.m_numericUpDownOrigin.TabIndex = 8;

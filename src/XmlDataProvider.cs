@@ -263,7 +263,7 @@ namespace SysaVo.WinForms.Data
                         if (!String.IsNullOrEmpty(name) && !String.IsNullOrEmpty(type))
                             newProps[newColCount++] = new XmlColumnDescriptor(this, name, ConvertStringToType(type), desc);
                         else
-                            throw new Exception(stringAmbient.GetStringFromTable("InvalidColumnAttrs"));
+                            throw new Exception(GetStringFromTable("InvalidColumnAttrs"));
                     }
                 }
             }
@@ -271,7 +271,7 @@ namespace SysaVo.WinForms.Data
             // Zero columns is an error, including an empty COLUMNS section or a document with none
             // at all.
             if (newProps == null || newProps.Length == 0)
-                throw new Exception(stringAmbient.GetStringFromTable("InvalidXmlFile"));
+                throw new Exception(GetStringFromTable("InvalidXmlFile"));
 
             return new ItemProperties(newProps);
         }
@@ -327,7 +327,13 @@ namespace SysaVo.WinForms.Data
                 }
             }
             
-            throw new Exception(stringAmbient.GetStringFromTable("InvalidColumnType"));
+            throw new Exception(GetStringFromTable("InvalidColumnType"));
+        }
+
+        // Without an ambient the key itself is the message.
+        private string GetStringFromTable(string key)
+        {
+            return stringAmbient == null ? key : stringAmbient.GetStringFromTable(key);
         }
 
 
@@ -337,7 +343,7 @@ namespace SysaVo.WinForms.Data
         {
             if (nodeList != null)
             {
-                foreach (XmlNode node in nodeList)
+                foreach (object node in nodeList)
                     yield return node;
             }
             else
@@ -360,7 +366,7 @@ namespace SysaVo.WinForms.Data
                 // The list-based count and the indexer use the same node list that the enumerator
                 // uses, so all three agree on which rows exist.
                 if(nodeList != null)
-                    return ((IList<XPathNavigator>) nodeList).Count;
+                    return nodeList is XmlNodeList xmlNodes ? xmlNodes.Count : ((IList<XPathNavigator>) nodeList).Count;
                 int i = 0;
                 // Counting walks the same sibling chain as the enumerator, so the count matches
                 // the number of rows enumerated. It costs one pass over the rows on every call.
@@ -382,7 +388,7 @@ namespace SysaVo.WinForms.Data
             // If loaded from node list, return that
             if (nodeList != null)
             {
-                return ((IList<XPathNavigator>) nodeList)[index];
+                return nodeList is XmlNodeList xmlNodes ? xmlNodes[index] : ((IList<XPathNavigator>) nodeList)[index];
             }
             int i = 0;
             // Indexing walks the sibling chain from the start, so each lookup is linear in the

@@ -1,4 +1,3 @@
-using SysaVo.WinForms.Data.Properties;
 using SysaVo.WinForms.Internal.UI;
 using System;
 using System.ComponentModel;

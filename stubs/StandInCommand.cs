@@ -205,6 +205,11 @@ namespace SqlServerStandIn
 			{
 				schema.Rows[i]["DataType"] = GetFieldType(i);
 				schema.Rows[i]["IsReadOnly"] = Equals(schema.Rows[i]["IsExpression"], true);
+				// SQL Server always tells both; a computed column is no key and may be null.
+				if (schema.Rows[i]["IsKey"] is DBNull)
+					schema.Rows[i]["IsKey"] = false;
+				if (schema.Rows[i]["AllowDBNull"] is DBNull)
+					schema.Rows[i]["AllowDBNull"] = true;
 			}
 			return schema;
 		}

@@ -1,6 +1,5 @@
 using System;
 
-using SysaVo.WinForms.Base;
 using SysaVo.WinForms.Internal;
 using SysaVo.WinForms.Data.Expressions.Internal;
 
@@ -39,7 +38,7 @@ namespace SysaVo.WinForms.Data.Expressions
         /// A condition holds no nested property-manager containers of its own, so there are no
         /// child containers to report.
         /// </summary>
-        PropertyManager.ContainerCollection IPropertyManagerContainer.GetChildContainers()
+        private PropertyManager.ContainerCollection GetChildContainers()
         {
             return null;
         }
@@ -110,7 +109,7 @@ namespace SysaVo.WinForms.Data.Expressions
         {
             // When the reader style lacks ReadWrite, every operand not read from the stream is
             // cleared to null instead of keeping its current value.
-            bool readingFromProps = (reader.Style & PersistStyle.ReadWrite) == 0;
+            bool readingFromProps = (reader.Style & PersistStyle.ApplyProperties) == 0;
 
             base.Load(reader);
 

@@ -31,9 +31,8 @@ namespace SysaVo.WinForms.Data.Expressions {
 			DateTime right = RightHandOperand.GetTypedValue(dataRow);
 			// The difference is right minus left, so the operand order matters here, unlike the
 			// "within" operations.
-			TimeSpan difference = right.Subtract(left);
-			// Days holds whole days only and truncates toward zero. A gap of 1 day 23 hours gives
-			// 1, and a gap of minus 12 hours gives 0.
+			// Calendar days are counted, as in SQL, so Mon 23:00 and Wed 01:00 are 2 days apart.
+			TimeSpan difference = right.Date.Subtract(left.Date);
 			int days = difference.Days;
 			// The result is true only when the whole-day count is 0 or 1. A gap of 2 days or more
 			// gives false.

@@ -67,22 +67,8 @@ namespace SysaVo.WinForms.Data.Expressions
             DateTime dt1 = this.LeftHandOperand.GetTypedValue(dataRow);
             DateTime dt2 = this.RightHandOperand.GetTypedValue(dataRow);
 
-            TimeSpan t1 = dt1.TimeOfDay;
-            TimeSpan t2 = dt2.TimeOfDay;
-
-            // The time of day is bucketed into 15-minute slots, and the int cast truncates. For
-            // example, 10:14 is 614 minutes, which gives slot 40, and 10:15 is 615 minutes, which
-            // gives slot 41, so the two differ. The range is 0 to 95 per day.
-            if ((int)(t1.TotalMinutes/15)==(int)(t2.TotalMinutes/15))
-            {
-                // The slot alone matches across different days, so the calendar dates must also be
-                // equal for the result to be true.
-                return (dt1.Date.Equals(dt2.Date));
-            }
-            else
-            {
-                return false;
-            }
+            // Calendar quarters of the same year, as in SQL: January to March is quarter 0.
+            return dt1.Year == dt2.Year && (dt1.Month - 1) / 3 == (dt2.Month - 1) / 3;
         }
         #endregion // End of Methods
     }

@@ -96,7 +96,7 @@ namespace SysaVo.WinForms.Data.Expressions
 			pm.Save ( writer );
 
 
-			bool noDefaultValues			= ((writer.Style & PersistStyles.NoDefaultValues) != 0);
+			bool noDefaultValues			= ((writer.Style & PersistStyle.ApplyProperties) != 0);
 
 			writer.Write ( "Seconds", m_Seconds );
 			writer.Write ( "Minutes", m_Minutes );
@@ -127,7 +127,7 @@ namespace SysaVo.WinForms.Data.Expressions
 
 			// In a single-item load, parts that are not read keep their current values. In a full
 			// load, each part that is not read is reset to 0, so stale values never survive.
-			bool isSingleItem 		= ((reader.Style & PersistStyles.SingleItem) != 0);
+			bool isSingleItem 		= ((reader.Style & PersistStyle.ApplyProperties) != 0);
 			int value;
 			bool defined;
 

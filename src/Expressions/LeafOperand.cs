@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Windows.Forms;
 using SysaVo.WinForms;
 using SysaVo.WinForms.Data;
 using SysaVo.WinForms.Internal;
@@ -99,7 +98,8 @@ namespace SysaVo.WinForms.Data.Expressions
 			// Write properties.
 			if (_PropertyManager.ShouldSerialize(writer, 0))
 				writer.WriteObject("Value", _Value, typeof(LeafValue));
-			writer.WriteObject("Parent", Parent, null);
+			// The Parent is not written: it would write the tree again from this leaf without
+			// end, and the parent operation sets it when it takes the loaded leaf.
 		}
 
 		void IPersistable.Load(IPersistReader A_0)
@@ -197,11 +197,10 @@ namespace SysaVo.WinForms.Data.Expressions
 
 		public IList<DataField> GetDataFields()
 		{
-			// Returns null rather than an empty list when the leaf holds no field.
-			List<DataField> fields = null;
+			// A constant leaf holds no field and returns an empty list.
+			List<DataField> fields = new List<DataField>();
 			if (this.DataField != null)
 			{
-				fields = new List<DataField>();
 				fields.Add(this.DataField);
 			}
 			return fields;

@@ -1,6 +1,5 @@
 using System;
 
-using Resources;
 
 namespace SysaVo.WinForms.Data.Expressions
 {

@@ -223,7 +223,7 @@ namespace SysaVo.WinForms.Data.Expressions
             // True when the reader's style lacks the Compact flag. In that case a value missing
             // from the stream resets the property to its default. In compact style a missing value
             // leaves the current value alone.
-            bool shouldResetCompact = (((IPersistBase)reader).Style & PersistStyle.Compact) == 0;
+            bool shouldResetCompact = (((IPersistBase)reader).Style & PersistStyle.ApplyProperties) == 0;
             bool result = false;
             if (properties.ShouldSerialize(reader, 0))
             {

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Globalization;
 
-using Resources;
 
 namespace SysaVo.WinForms.Data.Expressions
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 
-using Resources;
 
 namespace SysaVo.WinForms.Data.Expressions
 {

@@ -3,7 +3,6 @@ using System.Data;
 using System.Globalization;
 
 
-using Resources;
 
 namespace SysaVo.WinForms.Data.Expressions
 {

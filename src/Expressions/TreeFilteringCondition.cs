@@ -120,7 +120,7 @@ namespace SysaVo.WinForms.Data.Expressions
 			this.propertyData.Load(reader);
 			// Binary streaming means the stream carries only preference data, so an absent tree
 			// must not clear the current one.
-			bool isThereNonPreferenceData = (reader.Style & PersistStyles.BinaryStreaming) == 0;
+			bool isThereNonPreferenceData = (reader.Style & PersistStyle.ApplyProperties) == 0;
 			bool ownerOfBinaryStream = false;
 
 			// The tree is read only when the property manager says slot 0 was serialized.

@@ -114,7 +114,7 @@ namespace SysaVo.WinForms.Data.Expressions
 			this.propertyData.Load(reader);
 			// Binary streaming carries only preference data, so a missing tree keeps the current
 			// one.
-			bool isThereNonPreferenceData = (reader.Style & PersistStyles.BinaryStreaming) == 0;
+			bool isThereNonPreferenceData = (reader.Style & PersistStyle.ApplyProperties) == 0;
 			bool ownerOfBinaryStream = false;
 
 			// The tree is read only if slot 0 was serialized.

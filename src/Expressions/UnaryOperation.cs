@@ -279,7 +279,7 @@ namespace SysaVo.WinForms.Data.Expressions
 			// same order.
 			this.propManager.Save(writer);
 
-			PersistenceStyle style = writer.Style;
+			PersistStyle style = writer.Style;
 
 			// Null is passed as the default, so the operand is written even when it is null.
 			writer.WriteObject("Operand", this.Operand, null);
@@ -296,9 +296,9 @@ namespace SysaVo.WinForms.Data.Expressions
 
 			this.propManager.Load(reader);
 
-			PersistenceStyle style = reader.Style;
+			PersistStyle style = reader.Style;
 
-			bool isIndividualized = ((reader.Style & PersistenceStyle.Individualized) != 0);
+			bool isIndividualized = ((reader.Style & PersistStyle.ApplyProperties) != 0);
 
 			bool isIndividual = false;
 

@@ -1,11 +1,13 @@
 namespace SysaVo.WinForms.Data.Expressions
 {
+	using SysaVo.WinForms.Internal;
+
 	/// <summary>
 	/// A value type that holds either a fixed date or a date relative to today or now, shifted by
 	/// Offset in the direction given by OffsetDirection. Being a struct, copies are independent,
 	/// and a default instance has a null Offset.
 	/// </summary>
-	public struct VariableDateTime : Internal.IPersistable
+	public struct VariableDateTime : IPersistable
 	{
 		#region Private fields
 		private System.DateTime fixedDate;
@@ -15,12 +17,12 @@ namespace SysaVo.WinForms.Data.Expressions
 	    #endregion
 
 	    #region Implementation of IPersistable
-		void Internal.IPersistable.Save(Internal.IPersistWriter writer)
+		void IPersistable.Save(IPersistWriter writer)
 		{
 			Save(writer);
 		}
 
-		private void Save(Internal.IPersistWriter writer)
+		private void Save(IPersistWriter writer)
 		{
 			// Setting names here must match the names read in Load. Otherwise a saved value falls
 			// back to its default on the next load.
@@ -32,12 +34,12 @@ namespace SysaVo.WinForms.Data.Expressions
 			writer.WriteEnum("OffsetDirection", (ulong)(int)OffsetDirection, typeof(VariableDateTimeLeaf.OffsetDirection));
 		}
 
-		void Internal.IPersistable.Load(Internal.IPersistReader reader)
+		void IPersistable.Load(IPersistReader reader)
 		{
 			Load(reader);
 		}
 
-		private void Load(Internal.IPersistReader reader)
+		private void Load(IPersistReader reader)
 		{
 			// When bit 1 of the reader style is clear, any setting missing from the stored data is
 			// reset to its default. When the bit is set, a missing setting keeps its current
@@ -348,13 +350,13 @@ namespace SysaVo.WinForms.Data.Expressions
                 case PresetVariableDateTimes.VariableDateNextYear:
                     return new VariableDateTime{DateType = VariableDateTimeLeaf.VariableDateType.Today, Offset = new DateTimeSpan{Years = 1}, OffsetDirection = VariableDateTimeLeaf.OffsetDirection.Future};
                 case PresetVariableDateTimes.VariableDateXMinutesAgo:
-                    return new VariableDateTime{DateType = VariableDateTimeLeaf.VariableDateType.Today, Offset = new DateTimeSpan{Minutes = xValue}, OffsetDirection = VariableDateTimeLeaf.OffsetDirection.Past};
+                    return new VariableDateTime{DateType = VariableDateTimeLeaf.VariableDateType.Now, Offset = new DateTimeSpan{Minutes = xValue}, OffsetDirection = VariableDateTimeLeaf.OffsetDirection.Past};
                 case PresetVariableDateTimes.VariableDateXMinutesFromNow:
-                    return new VariableDateTime{DateType = VariableDateTimeLeaf.VariableDateType.Today, Offset = new DateTimeSpan{Minutes = xValue}, OffsetDirection = VariableDateTimeLeaf.OffsetDirection.Future};
+                    return new VariableDateTime{DateType = VariableDateTimeLeaf.VariableDateType.Now, Offset = new DateTimeSpan{Minutes = xValue}, OffsetDirection = VariableDateTimeLeaf.OffsetDirection.Future};
                 case PresetVariableDateTimes.VariableDateXHoursAgo:
-                    return new VariableDateTime{DateType = VariableDateTimeLeaf.VariableDateType.Today, Offset = new DateTimeSpan{Hours = xValue}, OffsetDirection = VariableDateTimeLeaf.OffsetDirection.Past};
+                    return new VariableDateTime{DateType = VariableDateTimeLeaf.VariableDateType.Now, Offset = new DateTimeSpan{Hours = xValue}, OffsetDirection = VariableDateTimeLeaf.OffsetDirection.Past};
                 case PresetVariableDateTimes.VariableDateXHoursFromNow:
-                    return new VariableDateTime{DateType = VariableDateTimeLeaf.VariableDateType.Today, Offset = new DateTimeSpan{Hours = xValue}, OffsetDirection = VariableDateTimeLeaf.OffsetDirection.Future};
+                    return new VariableDateTime{DateType = VariableDateTimeLeaf.VariableDateType.Now, Offset = new DateTimeSpan{Hours = xValue}, OffsetDirection = VariableDateTimeLeaf.OffsetDirection.Future};
                 case PresetVariableDateTimes.VariableDateXDaysAgo:
                     return new VariableDateTime{DateType = VariableDateTimeLeaf.VariableDateType.Today, Offset = new DateTimeSpan{Days = xValue}, OffsetDirection = VariableDateTimeLeaf.OffsetDirection.Past};
                 case PresetVariableDateTimes.VariableDateXDaysFromNow:

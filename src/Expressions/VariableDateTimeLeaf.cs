@@ -147,11 +147,11 @@ namespace SysaVo.WinForms.Data.Expressions
         #endregion
 
         #region [====== DL: Design Level serialization ======]
-        void Internal.IPersistable.Save(Internal.IPersistWriter writer)
+        void IPersistable.Save(IPersistWriter writer)
         {
             Save(writer);
         }
-        private void Save(Internal.IPersistWriter writer)
+        private void Save(IPersistWriter writer)
         {
             propertyManager.Save(writer);
 
@@ -167,11 +167,11 @@ namespace SysaVo.WinForms.Data.Expressions
                 writer.WriteEnum("DateType", (ulong)(int)DateType, typeof(VariableDateType));
         }
 
-        void Internal.IPersistable.Load(Internal.IPersistReader reader)
+        void IPersistable.Load(IPersistReader reader)
         {
             Load(reader);
         }
-        private void Load(Internal.IPersistReader reader)
+        private void Load(IPersistReader reader)
         {
             bool                      found;
             OffsetDirection           direction;
@@ -181,7 +181,7 @@ namespace SysaVo.WinForms.Data.Expressions
             propertyManager.Load(reader);
             // Without the SaveBaseClass style, any property absent from the stream is reset to its
             // default rather than keeping its current value.
-            bool    resetMissing = (((reader.Style & Internal.PersistStyle.SaveBaseClass) == 0));
+            bool    resetMissing = (((reader.Style & PersistStyle.ApplyProperties) == 0));
 
             found = false;
             if (propertyManager.ShouldSerialize(reader, StateCodes.First))

@@ -3,7 +3,6 @@
 using System;
 using System.Windows.Forms;
 using SysaVo.WinForms.Data.Expressions;
-using SysaVo.WinForms.TreeViewAdv;
 
 #endregion
 

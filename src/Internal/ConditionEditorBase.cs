@@ -10,7 +10,6 @@ namespace SysaVo.WinForms.Data.Internal
 	/// <summary>
 	/// Class, containing editing tools for different DataColumns.
 	/// </summary>
-	[ToolboxItem(false)]
 	public partial class ConditionEditorBase : UserControl, IFilteringConditionEditorFactory
 	{
 		/// <summary>
@@ -25,12 +24,15 @@ namespace SysaVo.WinForms.Data.Internal
 			public NotEqualCondition(DataField field, T value) : base(field, value)
 			{
 			}
-			protected override IOperand<bool> BuildOperand()
+			protected override IOperand<bool> TreeProtected
 			{
-				// The built operation is cast to a boolean operand; the cast throws if no boolean
-				// operation exists for T.
-				return (IOperand<bool>)OperationBuilder.BuildOperation(
-					"notEqual", typeof(T));
+				get
+				{
+					// The built operation is cast to a boolean operand; the cast throws if no boolean
+					// operation exists for T.
+					return (IOperand<bool>)OperationBuilder.BuildOperation(
+						"notEqual", typeof(T));
+				}
 			}
 		}
 		/// <summary>
@@ -44,10 +46,13 @@ namespace SysaVo.WinForms.Data.Internal
 			public LessThanCondition(DataField field, T value) : base(field, value)
 			{
 			}
-			protected override IOperand<bool> BuildOperand()
+			protected override IOperand<bool> TreeProtected
 			{
-				return (IOperand<bool>)OperationBuilder.BuildOperation(
-					"lessThan", typeof(T));
+				get
+				{
+					return (IOperand<bool>)OperationBuilder.BuildOperation(
+						"lessThan", typeof(T));
+				}
 			}
 		}
 		/// <summary>
@@ -61,10 +66,13 @@ namespace SysaVo.WinForms.Data.Internal
 			public LessThanOrEqualCondition(DataField field, T value) : base(field, value)
 			{
 			}
-			protected override IOperand<bool> BuildOperand()
+			protected override IOperand<bool> TreeProtected
 			{
-				return (IOperand<bool>)OperationBuilder.BuildOperation(
-					"lessThanEqual", typeof(T));
+				get
+				{
+					return (IOperand<bool>)OperationBuilder.BuildOperation(
+						"lessThanEqual", typeof(T));
+				}
 			}
 		}
 		/// <summary>
@@ -78,10 +86,13 @@ namespace SysaVo.WinForms.Data.Internal
 			public GreaterThanCondition(DataField field, T value) : base(field, value)
 			{
 			}
-			protected override IOperand<bool> BuildOperand()
+			protected override IOperand<bool> TreeProtected
 			{
-				return (IOperand<bool>)OperationBuilder.BuildOperation(
-					"greaterThan", typeof(T));
+				get
+				{
+					return (IOperand<bool>)OperationBuilder.BuildOperation(
+						"greaterThan", typeof(T));
+				}
 			}
 		}
 		/// <summary>
@@ -95,10 +106,13 @@ namespace SysaVo.WinForms.Data.Internal
 			public GreaterThanOrEqualCondition(DataField field, T value) : base(field, value)
 			{
 			}
-			protected override IOperand<bool> BuildOperand()
+			protected override IOperand<bool> TreeProtected
 			{
-				return (IOperand<bool>)OperationBuilder.BuildOperation(
-					"greaterThanEqual", typeof(T));
+				get
+				{
+					return (IOperand<bool>)OperationBuilder.BuildOperation(
+						"greaterThanEqual", typeof(T));
+				}
 			}
 		}
 	}

@@ -307,7 +307,6 @@ namespace SysaVo.WinForms.Data.Internal
 			{
 				ConditionEditorBase editor = Editors[i];
 				editor.Visible = false;
-				editor.ConditionChanged += ForwardConditionChanged;
 				editor.Margin = new Padding( 0 );
 				m_editorContainerPanel.Controls.Add( editor );
                 // Only the first editor is selected by default, and only when nothing is current

@@ -5,13 +5,14 @@ namespace SysaVo.WinForms.Data.Internal {
   using SysaVo.WinForms.Data;
   using SysaVo.WinForms.Data.Expressions;
   using SysaVo.WinForms.Internal;
+  using PropertyManager = SysaVo.WinForms.Internal.PropertyManager;
 
   internal partial class DateTimeConditionEditor : TypedConditionCreator<
                 DateTimeConditionEditor.DateTimeFilteringCondition> {
     internal partial class DateTimeFilteringCondition : ConditionEditorBase.GreaterThanOrEqualCondition<
                                     VariableDateTime>, IDateTimeFilteringCondition {
       ///////////////////////////////////////////////////////////////////////////////////////////
-      protected override IOperand<bool>   BuildOperand() {
+      protected override IOperand<bool>   TreeProtected { get {
         IOperand<bool>    operand = null;
 
         // Each level builds a different expression tree; a Level value not listed here falls
@@ -98,10 +99,10 @@ namespace SysaVo.WinForms.Data.Internal {
         }
 
         return operand;
-      }
-      protected override bool IsTimeIgnored() {
+      } }
+      protected override bool ShowAddChildLeaves { get {
         return false;
-      }
+      } }
       public override DataField DataField {
         get { return base.DataField; }
         set {
@@ -109,7 +110,7 @@ namespace SysaVo.WinForms.Data.Internal {
           DateTimeDataField dateTimeField = (DateTimeDataField)value;
           // A field that holds only dates gets the Day level when it is assigned. Other content
           // types keep the level they already had.
-          if (DateTimeContentType.Date == dateTimeField.ContentType) {
+          if (DateTimeDataField.DateTimeContent.Date == dateTimeField.ContentType) {
             Level = DateTimeLevel.Day;
           }
         }
@@ -119,6 +120,11 @@ namespace SysaVo.WinForms.Data.Internal {
       /// <summary>
       /// The explicit interface property reads and writes the backing field directly.
       /// </summary>
+      public DateTimeLevel   Level {
+        get { return m_eLevel; }
+        set { m_eLevel = value; }
+      }
+
       DateTimeLevel   IDateTimeFilteringCondition.Level {
         get { return m_eLevel; }
         set { m_eLevel = value; }
@@ -130,11 +136,11 @@ namespace SysaVo.WinForms.Data.Internal {
 private PropertyManager.ContainerCollection GetContainerCollection() {
   return null;
 }
-protected override void SaveNestedState(
+protected override void ResolveNestedProperties(
                        BinaryWriter writer, int id, int stylesMask, 
                        bool ignoreFlags, out bool anythingSet, out bool anythingDirty) {
   // The order of saved state is this condition's property manager under id, then the base state
-  // under id + 1. RestoreNestedState reads it back in the same order and with the same ids, so the
+  // under id + 1. RestorePropertyManagers reads it back in the same order and with the same ids, so the
   // two methods must change together.
   m_propertyManager.SaveState(writer, id, stylesMask);
   base.ResolveNestedProperties(writer, id + 1, 0, 
@@ -144,31 +150,31 @@ protected override void SaveNestedState(
   anythingSet |= m_propertyManager.IsAnySet;
   anythingDirty |= m_propertyManager.IsAnyDirty;
 }
-protected override void RestoreNestedState(BinaryReader reader, int id, int stylesMask, 
+protected override void RestorePropertyManagers(BinaryReader reader, int id, int stylesMask, 
                                                 bool noNotify) {
   m_propertyManager.RestoreFromState(reader, id, stylesMask);
   base.RestorePropertyManagers(reader, id + 1, 0, noNotify);
 }
-protected override void ClearDirtyFlags() {
+protected override void ResetDirty() {
   base.ResetDirty();
   m_propertyManager.ResetDirty();
 }
-protected override void MarkAsChanged() {
+protected override void MakeSetDirty() {
   base.MakeSetDirty();
   m_propertyManager.MakeSetDirty();
 }
-protected override void WriteCondition(IPersistWriter writer) {
-  // The base data comes first, then the property manager, then "Level". ReadCondition reads them
+protected override void Save(IPersistWriter writer) {
+  // The base data comes first, then the property manager, then "Level". Load reads them
   // in that same order.
   base.Save(writer);
   m_propertyManager.Save(writer);
   writer.WriteEnum("Level", (uint)Level, typeof(DateTimeLevel));
 }
-protected override void ReadCondition(IPersistReader reader) {
+protected override void Load(IPersistReader reader) {
   base.Load(reader);
   m_propertyManager.Load(reader);
   bool notEncrypted = 
-    (0 == ((int)reader.Style & (int)PersistStyle.Encrypted));
+    (0 == ((int)reader.Style & (int)PersistStyle.ApplyProperties));
   bool found = false;
   if (m_propertyManager.ShouldSerialize(reader, 0)) {
     DateTimeLevel level = (DateTimeLevel)reader.ReadEnum("Level", typeof(DateTimeLevel), out found);
@@ -193,9 +199,9 @@ private DateTimeLevel m_eLevel;
 
     #region Resources
 
-    public override string    GetDisplayName() {
+    public override string    DisplayString { get {
       return Resources.FilterConditionGreaterThanEqual;
-    }
+    } }
 
     #endregion
     //

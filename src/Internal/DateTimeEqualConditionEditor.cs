@@ -11,9 +11,9 @@ namespace SysaVo.WinForms.Data.Internal
     /// </summary>
     internal class DateTimeEqualConditionEditor : TypedConditionCreator<DateTimeEqualConditionEditor.DateTimeEqualCondition>
     {
-        public override string GetDisplayName()
+        public override string DisplayString
         {
-            return Resources.FilterConditionEqual;
+            get { return Resources.FilterConditionEqual; }
         }
 
         protected override bool SetConditionProtected(ITreeFieldFilteringCondition condition)
@@ -62,104 +62,107 @@ namespace SysaVo.WinForms.Data.Internal
             /// <summary>
             /// Builds the filter for the current Level. An unhandled Level leaves the result null.
             /// </summary>
-            protected override IOperand<bool> CreateOperand()
+            protected override IOperand<bool> TreeProtected
             {
-                IOperand<bool> res = null;
-                switch (Level)
+                get
                 {
-                    // Compares only the month number, so 3 matches March of every year.
-                    case DateTimeLevel.MonthOfYear:
-                        NumericEqual c1 = new NumericEqual();
-                        DateTimeMonthOfYear l1 = new DateTimeMonthOfYear();
-                        l1.Operand = (DateTimeLeaf)FieldLeaf;
-                        c1.LeftHandOperand = l1;
-                        c1.RightHandOperand = new NumericLeaf() { Value = Value.Month };
+                    IOperand<bool> res = null;
+                    switch (Level)
+                    {
+                        // Compares only the month number, so 3 matches March of every year.
+                        case DateTimeLevel.MonthOfYear:
+                            NumericEqual c1 = new NumericEqual();
+                            DateTimeMonthOfYear l1 = new DateTimeMonthOfYear();
+                            l1.Operand = (DateTimeLeaf)FieldLeaf;
+                            c1.LeftHandOperand = l1;
+                            c1.RightHandOperand = new NumericLeaf() { Value = Value.Month };
 
-                        res = c1;
-                        break;
+                            res = c1;
+                            break;
 
-                    // Compares only the day number, so 15 matches the 15th of every month.
-                    case DateTimeLevel.DayOfMonth:
-                        NumericEqual c2 = new NumericEqual();
-                        DateTimeDayOfMonth l2 = new DateTimeDayOfMonth();
-                        l2.Operand = (DateTimeLeaf)FieldLeaf;
-                        c2.LeftHandOperand = l2;
-                        c2.RightHandOperand = new NumericLeaf() { Value = Value.Day };
+                        // Compares only the day number, so 15 matches the 15th of every month.
+                        case DateTimeLevel.DayOfMonth:
+                            NumericEqual c2 = new NumericEqual();
+                            DateTimeDayOfMonth l2 = new DateTimeDayOfMonth();
+                            l2.Operand = (DateTimeLeaf)FieldLeaf;
+                            c2.LeftHandOperand = l2;
+                            c2.RightHandOperand = new NumericLeaf() { Value = Value.Day };
 
-                        res = c2;
-                        break;
+                            res = c2;
+                            break;
 
-                    // Both sides are reduced to the time of day, so the date part of each is
-                    // ignored.
-                    case DateTimeLevel.Time:
-                        res = new DateTimeEqual(new TimeOfDate((DateTimeDataField)DataField), new TimeOfDate(Value.GetLeaf()));
-                        break;
+                        // Both sides are reduced to the time of day, so the date part of each is
+                        // ignored.
+                        case DateTimeLevel.Time:
+                            res = new DateTimeEqual(new TimeOfDate((DateTimeDataField)DataField), new TimeOfDate(Value.GetLeaf()));
+                            break;
 
-                    case DateTimeLevel.Year:
-                        NumericEqual c5 = new NumericEqual();
-                        DateTimeYear l3 = new DateTimeYear();
-                        l3.Operand = (DateTimeLeaf)FieldLeaf;
-                        c5.LeftHandOperand = l3;
-                        c5.RightHandOperand = new NumericLeaf() { Value = Value.Year };
+                        case DateTimeLevel.Year:
+                            NumericEqual c5 = new NumericEqual();
+                            DateTimeYear l3 = new DateTimeYear();
+                            l3.Operand = (DateTimeLeaf)FieldLeaf;
+                            c5.LeftHandOperand = l3;
+                            c5.RightHandOperand = new NumericLeaf() { Value = Value.Year };
 
-                        res = c5;
-                        break;
+                            res = c5;
+                            break;
 
-                    case DateTimeLevel.ExactTime:
-                        DateTimeEqual c4 = new DateTimeEqual();
-                        c4.LeftHandOperand = (DateTimeLeaf)FieldLeaf;
-                        c4.RightHandOperand = Value.GetLeaf();
+                        case DateTimeLevel.ExactTime:
+                            DateTimeEqual c4 = new DateTimeEqual();
+                            c4.LeftHandOperand = (DateTimeLeaf)FieldLeaf;
+                            c4.RightHandOperand = Value.GetLeaf();
 
-                        res = c4;
-                        break;
+                            res = c4;
+                            break;
 
-                    // Month and year must both match, e.g. 3 and 2020 match only March 2020; month
-                    // alone would match March of any year.
-                    case DateTimeLevel.MonthAndYear:
-                        And a = new And();
-                        NumericEqual c6 = new NumericEqual();
-                        DateTimeMonthOfYear l4 = new DateTimeMonthOfYear();
-                        l4.Operand = (DateTimeLeaf)FieldLeaf;
-                        c6.LeftHandOperand = l4;
-                        c6.RightHandOperand = new NumericLeaf() { Value = Value.Month };
-                        a.LeftHandOperand = c6;
+                        // Month and year must both match, e.g. 3 and 2020 match only March 2020; month
+                        // alone would match March of any year.
+                        case DateTimeLevel.MonthAndYear:
+                            And a = new And();
+                            NumericEqual c6 = new NumericEqual();
+                            DateTimeMonthOfYear l4 = new DateTimeMonthOfYear();
+                            l4.Operand = (DateTimeLeaf)FieldLeaf;
+                            c6.LeftHandOperand = l4;
+                            c6.RightHandOperand = new NumericLeaf() { Value = Value.Month };
+                            a.LeftHandOperand = c6;
 
-                        NumericEqual c7 = new NumericEqual();
-                        DateTimeYear l5 = new DateTimeYear();
-                        l5.Operand = (DateTimeLeaf)FieldLeaf;
-                        c7.LeftHandOperand = l5;
-                        c7.RightHandOperand = new NumericLeaf() { Value = Value.Year };
-                        a.RightHandOperand = c7;
+                            NumericEqual c7 = new NumericEqual();
+                            DateTimeYear l5 = new DateTimeYear();
+                            l5.Operand = (DateTimeLeaf)FieldLeaf;
+                            c7.LeftHandOperand = l5;
+                            c7.RightHandOperand = new NumericLeaf() { Value = Value.Year };
+                            a.RightHandOperand = c7;
 
-                        res = a;
-                        break;
+                            res = a;
+                            break;
 
-                    // Matches any moment on the same calendar day as Value.
-                    case DateTimeLevel.Day:
-                        DateTimeSameDay c3 = new DateTimeSameDay();
-                        c3.LeftHandOperand = (DateTimeLeaf)FieldLeaf;
-                        c3.RightHandOperand = Value.GetLeaf();
+                        // Matches any moment on the same calendar day as Value.
+                        case DateTimeLevel.Day:
+                            DateTimeSameDay c3 = new DateTimeSameDay();
+                            c3.LeftHandOperand = (DateTimeLeaf)FieldLeaf;
+                            c3.RightHandOperand = Value.GetLeaf();
 
-                        res = c3;
-                        break;
+                            res = c3;
+                            break;
+                    }
+                    return res;
                 }
-                return res;
             }
 
             /// <summary>
-            /// Always false, so this condition is never treated as the default state.
+            /// Always false: the tree built above is complete, so no field and value leaves are added.
             /// </summary>
-            protected override bool IsDefaultState()
+            protected override bool ShowAddChildLeaves
             {
-                return false;
+                get { return false; }
             }
 
-            protected override void SaveNestedProperties(BinaryWriter writer, int firstPropertyIndex, int propertyCount, bool saveValuesNotInitialized, out bool anythingSet, out bool anythingDirty)
+            protected override void ResolveNestedProperties(BinaryWriter writer, int firstPropertyIndex, int propertyCount, bool saveValuesNotInitialized, out bool anythingSet, out bool anythingDirty)
             {
                 pm_props.SaveState(writer, firstPropertyIndex, propertyCount);
                 // The one own property occupies index firstPropertyIndex, so nested properties
                 // start right after it; a count of 0 means none are written.
-                ResolveNestedProperties(writer, firstPropertyIndex + 1, 0, saveValuesNotInitialized, out anythingSet, out anythingDirty);
+                base.ResolveNestedProperties(writer, firstPropertyIndex + 1, 0, saveValuesNotInitialized, out anythingSet, out anythingDirty);
 
                 // The flags from nested properties are combined with this object's own so a change
                 // in either is reported.
@@ -167,27 +170,27 @@ namespace SysaVo.WinForms.Data.Internal
                 anythingDirty |= pm_props.IsAnyDirty;
             }
 
-            protected override void RestoreNestedProperties(BinaryReader reader, int firstPropertyIndex, int propertyCount, bool loadValuesNotInitialized)
+            protected override void RestorePropertyManagers(BinaryReader reader, int firstPropertyIndex, int propertyCount, bool loadValuesNotInitialized)
             {
                 pm_props.RestoreFromState(reader, firstPropertyIndex, propertyCount);
-                // Must mirror SaveNestedProperties: same starting index and count, or the restored
+                // Must mirror ResolveNestedProperties: same starting index and count, or the restored
                 // stream falls out of step.
-                RestorePropertyManagers(reader, firstPropertyIndex + 1, 0, loadValuesNotInitialized);
+                base.RestorePropertyManagers(reader, firstPropertyIndex + 1, 0, loadValuesNotInitialized);
             }
 
-            protected override void ResetDirtyState()
+            protected override void ResetDirty()
             {
                 base.ResetDirty();
                 pm_props.ResetDirty();
             }
 
-            protected override void MarkDirty()
+            protected override void MakeSetDirty()
             {
                 base.MakeSetDirty();
                 pm_props.MakeSetDirty();
             }
 
-            protected override void SaveToWriter(IPersistWriter writer)
+            protected override void Save(IPersistWriter writer)
             {
                 base.Save(writer);
 
@@ -198,20 +201,20 @@ namespace SysaVo.WinForms.Data.Internal
                 writer.WriteEnum(_names[0], (ulong)Level, typeof(DateTimeLevel));
             }
 
-            protected override void LoadFromReader(IPersistReader reader)
+            protected override void Load(IPersistReader reader)
             {
                 base.Load(reader);
 
                 pm_props.Load(reader);
 
-                bool loadValuesNotSet = ((reader.Style & PersistenceStyle.ExcludeValuesNotSet) == 0);
+                bool loadValuesNotSet = ((reader.Style & PersistStyle.ApplyProperties) == 0);
                 bool levelRead = false;
 
                 if (pm_props.ShouldSerialize(reader, 0))
                 {
                     // Level is assigned only when the reader reports the value was present;
                     // otherwise it stays unchanged here and may be reset to ExactTime below.
-                    DateTimeLevel level = (DateTimeLevel)((long)reader.ReadEnum(_names[0], typeof(DateTimeLevel), out levelRead));
+                    DateTimeLevel level = (DateTimeLevel)reader.ReadEnum(_names[0], typeof(DateTimeLevel), out levelRead);
                     if (levelRead)
                         Level = level;
                 }
@@ -229,21 +232,23 @@ namespace SysaVo.WinForms.Data.Internal
                 set { _level = value; }
             }
 
-            public override DataField GetDataField()
+            public override DataField DataField
             {
-                return base.DataField;
-            }
+                get
+                {
+                    return base.DataField;
+                }
+                set
+                {
+                    base.DataField = value;
 
-            public override void SetDataField(DataField value)
-            {
-                base.DataField = value;
-
-                // The cast requires a DateTimeDataField; any other field type throws here.
-                DateTimeDataField dataField = (DateTimeDataField)value;
-                // A date-only field has no time part, so comparing by whole day is the only
-                // precision that can match; any other content type keeps the current Level.
-                if (dataField.ContentType == DateTimeContentType.Date)
-                    Level = DateTimeLevel.Day;
+                    // The cast requires a DateTimeDataField; any other field type throws here.
+                    DateTimeDataField dataField = (DateTimeDataField)value;
+                    // A date-only field has no time part, so comparing by whole day is the only
+                    // precision that can match; any other content type keeps the current Level.
+                    if (dataField.ContentType == DateTimeDataField.DateTimeContent.Date)
+                        Level = DateTimeLevel.Day;
+                }
             }
 
             private static class Defaults

@@ -1,7 +1,4 @@
-using SysaVo.WinForms.Data.Dependencies;
 using SysaVo.WinForms.Data.Expressions;
-using SysaVo.WinForms.Data.Expressions.Iterations;
-using SysaVo.WinForms.Data.Filtering;
 using SysaVo.WinForms.Internal;
 
 namespace SysaVo.WinForms.Data.Internal
@@ -12,7 +9,7 @@ namespace SysaVo.WinForms.Data.Internal
 	/// </summary>
 	internal class DateTimeLessThanEditor : TypedConditionCreator<DateTimeLessThanEditor.NotLessThanCondition>
 	{
-		public override string DisplayName
+		public override string DisplayString
 		{
 			get { return Resources.FilterConditionLessThan; }
 		}
@@ -72,7 +69,7 @@ namespace SysaVo.WinForms.Data.Internal
 				return null;
 			}
 
-			protected override SysaVo.WinForms.Data.Expressions.IOperand<bool> BuildOperand
+			protected override SysaVo.WinForms.Data.Expressions.IOperand<bool> TreeProtected
 			{
 				get
 				{
@@ -80,8 +77,7 @@ namespace SysaVo.WinForms.Data.Internal
 
 					condition.DataField = this.DataField;
 					condition.Value = this.Value;
-					// Read through the interface because Level is implemented explicitly and has
-					// no public member on this class.
+					// Read through the interface, which holds the stored level.
 					condition.Level = ((IDateTimeFilteringCondition)this).Level;
 					condition.Mandatory = this.Mandatory;
 
@@ -91,22 +87,22 @@ namespace SysaVo.WinForms.Data.Internal
 				}
 			}
 
-			protected override bool IsEmpty
+			protected override bool ShowAddChildLeaves
 			{
 				get { return false; }
 			}
 
-			public override DataField GetDataField
+			public override DataField DataField
 			{
 				get { return base.DataField; }
 			}
 
-			protected override void SaveState(System.IO.BinaryWriter writer, int codesCount, int propertiesCount, bool preserveValues, out bool anySet, out bool anyDirty)
+			protected override void ResolveNestedProperties(System.IO.BinaryWriter writer, int codesCount, int propertiesCount, bool preserveValues, out bool anySet, out bool anyDirty)
 			{
 				this.propertyManager.SaveState(writer, codesCount, propertiesCount);
 				// Nested properties start at codesCount + 1, one past the code used by this
-				// property manager. RestoreState must use the same offset.
-				this.ResolveNestedProperties(writer, codesCount + 1, 0, preserveValues, out anySet, out anyDirty);
+				// property manager. RestorePropertyManagers must use the same offset.
+				base.ResolveNestedProperties(writer, codesCount + 1, 0, preserveValues, out anySet, out anyDirty);
 
 				// Either source counts, so the flags are true if the nested properties or the
 				// property manager report a set or dirty value.
@@ -114,25 +110,25 @@ namespace SysaVo.WinForms.Data.Internal
 				anyDirty = anyDirty || propertyManager.IsAnyDirty;
 			}
 
-			protected override void RestoreState(System.IO.BinaryReader reader, int codesCount, int propertiesCount, bool ignoreValues)
+			protected override void RestorePropertyManagers(System.IO.BinaryReader reader, int codesCount, int propertiesCount, bool ignoreValues)
 			{
 				this.propertyManager.RestoreFromState(reader, codesCount, propertiesCount);
-				this.RestorePropertyManagers(reader, codesCount + 1, 0, ignoreValues);
+				base.RestorePropertyManagers(reader, codesCount + 1, 0, ignoreValues);
 			}
 
-			protected override void ResetDirty2()
+			protected override void ResetDirty()
 			{
 				base.ResetDirty();
 				this.propertyManager.ResetDirty();
 			}
 
-			protected override void MakeSetDirty2()
+			protected override void MakeSetDirty()
 			{
 				base.MakeSetDirty();
 				this.propertyManager.MakeSetDirty();
 			}
 
-			protected override void Save2(IPersistWriter writer)
+			protected override void Save(IPersistWriter writer)
 			{
 				base.Save(writer);
 				this.propertyManager.Save(writer);
@@ -142,6 +138,33 @@ namespace SysaVo.WinForms.Data.Internal
 				// Level is written separately, after the base state and the property manager, as
 				// an enum under the name "Level".
 				writer.WriteEnum("Level", (ulong)((IDateTimeFilteringCondition)this).Level, typeof(DateTimeLevel));
+			}
+
+			protected override void Load(IPersistReader reader)
+			{
+				base.Load(reader);
+				this.propertyManager.Load(reader);
+
+				// Bit 0 clear means a full load, so a level absent from the input falls back to
+				// ExactTime.
+				bool resetUnloaded = ((int)reader.Style & 1) == 0;
+				bool loaded = false;
+
+				if (this.propertyManager.ShouldSerialize(reader, 0))
+				{
+					DateTimeLevel loadedLevel = (DateTimeLevel)reader.ReadEnum("Level", typeof(DateTimeLevel), out loaded);
+					if (loaded)
+						this.level = loadedLevel;
+				}
+
+				if (resetUnloaded && !loaded)
+					this.level = DateTimeLevel.ExactTime;
+			}
+
+			public DateTimeLevel Level
+			{
+				get { return level; }
+				set { level = value; }
 			}
 
 			DateTimeLevel IDateTimeFilteringCondition.Level

@@ -7,7 +7,6 @@ using SysaVo.WinForms.Internal;
 
 namespace SysaVo.WinForms.Data.Internal
 {
-	[EditorBrowsable(EditorBrowsableState.Never), ToolboxItem(false)]
 	public partial class DateTimeWeekOfMonthEditor : ConditionEditorBase, ICheckBoxArrayProvider
 	{
 		#region Nested Types
@@ -56,41 +55,44 @@ namespace SysaVo.WinForms.Data.Internal
 
 			#region Overrides
 
-			protected override IOperand<bool> BuildWeekExpression()
+			protected override IOperand<bool> TreeProtected
 			{
-				IOperand<bool> t_oOperand = null;
-				List<int> t_oIndexes = GetSelectedWeeks();
-
-				// No week selected yields a constant false, so the filter matches nothing rather
-				// than being skipped.
-				if (t_oIndexes.Count == 0)
-					return new BooleanLeaf { Value = false };
-
-				// All five weeks selected yields a constant true, which avoids building five
-				// comparisons that would always match.
-				if (t_oIndexes.Count == 5)
-					return new BooleanLeaf { Value = true };
-
-				foreach(int i in t_oIndexes)
+				get
 				{
-					NumericEqual t_oEqual = new NumericEqual();
-					// Flags are zero-based but the week operand is compared with one-based
-					// numbers, so index 0 becomes week 1 and index 4 becomes week 5.
-					t_oEqual.LeftHandOperand = new NumericLeaf { Value = (double)(i + 1) };
-					// Every comparison shares the one cached week operand built from FieldLeaf.
-					t_oEqual.RightHandOperand = GetWeekOperand();
+					IOperand<bool> t_oOperand = null;
+					List<int> t_oIndexes = GetSelectedWeeks();
 
-					// Each comparison is ORed onto the running result; the first call receives
-					// null and starts the tree, so weeks 1 and 3 give (1 == week) OR (3 == week).
-					t_oOperand = OperandTreeHelper.CombineOperands<Or>(t_oOperand, t_oEqual);
+					// No week selected yields a constant false, so the filter matches nothing rather
+					// than being skipped.
+					if (t_oIndexes.Count == 0)
+						return new BooleanLeaf { Value = false };
+
+					// All five weeks selected yields a constant true, which avoids building five
+					// comparisons that would always match.
+					if (t_oIndexes.Count == 5)
+						return new BooleanLeaf { Value = true };
+
+					foreach(int i in t_oIndexes)
+					{
+						NumericEqual t_oEqual = new NumericEqual();
+						// Flags are zero-based but the week operand is compared with one-based
+						// numbers, so index 0 becomes week 1 and index 4 becomes week 5.
+						t_oEqual.LeftHandOperand = new NumericLeaf { Value = (double)(i + 1) };
+						// Every comparison shares the one cached week operand built from FieldLeaf.
+						t_oEqual.RightHandOperand = GetWeekOperand();
+
+						// Each comparison is ORed onto the running result; the first call receives
+						// null and starts the tree, so weeks 1 and 3 give (1 == week) OR (3 == week).
+						t_oOperand = OperandTreeHelper.CombineOperands<Or>(t_oOperand, t_oEqual);
+					}
+
+					return t_oOperand;
 				}
-
-				return t_oOperand;
 			}
 
-			protected override bool IsConditionEmpty()
+			protected override bool ShowAddChildLeaves
 			{
-				return false;
+				get { return false; }
 			}
 
 			#endregion
@@ -136,7 +138,7 @@ namespace SysaVo.WinForms.Data.Internal
 				return null;
 			}
 
-			protected override void SavePropertyManagers(
+			protected override void ResolveNestedProperties(
 				BinaryWriter A_0,
 				int A_1,
 				int A_2,
@@ -147,7 +149,7 @@ namespace SysaVo.WinForms.Data.Internal
 				m_pm.SaveState(A_0, A_1, A_2);
 				// Nested managers are written from the next position with a count of zero,
 				// matching the restore side.
-				ResolveNestedProperties(A_0, A_1 + 1, 0, A_3, out A_4, out A_5);
+				base.ResolveNestedProperties(A_0, A_1 + 1, 0, A_3, out A_4, out A_5);
 				// The out flags from nested managers are combined with this condition's own set
 				// and dirty state.
 				A_4 = A_4 || m_pm.IsAnySet;
@@ -219,8 +221,8 @@ namespace SysaVo.WinForms.Data.Internal
 				base.Load(A_0);
 				m_pm.Load(A_0);
 
-				// The flag is true when the Indexed style bit is not set, despite its name.
-				bool t_bIndexed = (A_0.Style & PersistingStyle.Indexed) == 0;
+				// The flag is true when the ApplyProperties style bit is not set, that is on a full load.
+				bool t_bIndexed = (A_0.Style & PersistStyle.ApplyProperties) == 0;
 				bool t_bFound   = false;
 				
 				if (m_pm.ShouldSerialize(A_0, 0))

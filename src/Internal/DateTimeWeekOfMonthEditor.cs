@@ -3,8 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
 
-using SysaVo.WinForms.Base;
-
 namespace SysaVo.WinForms.Data.Internal
 {
 	[ToolboxItem( false ), EditorBrowsable( EditorBrowsableState.Never )]
@@ -71,7 +69,7 @@ namespace SysaVo.WinForms.Data.Internal
 			thirdCheckBox.Text		= Resources.Third;
 			fourthCheckBox.Text	= Resources.Fourth;
 			fifthCheckBox.Text		= Resources.Fifth;
-			allCheckBox.Text		= Resources.WeekOfMonthAll;
+			allCheckBox.Text		= Resources.AllWeeks;
 		}
 
 #endregion

@@ -7,6 +7,7 @@ using System.IO;
 
 using SysaVo.WinForms.Data.Expressions;
 using SysaVo.WinForms.Internal;
+using PropertyManager = SysaVo.WinForms.Internal.PropertyManager;
 
 namespace SysaVo.WinForms.Data.Internal
 {
@@ -15,7 +16,6 @@ namespace SysaVo.WinForms.Data.Internal
 	/// <summary>
 	/// For internal usage only.
 	/// </summary>
-	[EditorBrowsable(EditorBrowsableState.Never)]
 	internal partial class DayOfWeekConditionEditor : ConditionEditorBase, ICheckBoxCollectionHolder
 	{
 		[DefaultMember("Item")]
@@ -79,44 +79,47 @@ namespace SysaVo.WinForms.Data.Internal
 			}
 			#region Overrides
 
-			protected override bool IsAlwaysFalse()
+			protected override bool ShowAddChildLeaves
 			{
-				return false;
+				get { return false; }
 			}
 			/// <summary>
 			/// An empty selection yields a constant false leaf and all seven days yield a constant
 			/// true leaf, so neither case builds a chain of comparisons.
 			/// </summary>
-			protected override IOperand<bool> BuildDaysOperand()
+			protected override IOperand<bool> TreeProtected
 			{
-				List<int> days = this.GetSelectedDayIndexes();
-				if (days.Count == 0)
+				get
 				{
-					BooleanLeaf never = new BooleanLeaf();
-					never.Value = (LeafOperand<bool, BooleanDataField>.LeafValue)false;
-					return never;
+					List<int> days = this.GetSelectedDayIndexes();
+					if (days.Count == 0)
+					{
+						BooleanLeaf never = new BooleanLeaf();
+						never.Value = (LeafOperand<bool, BooleanDataField>.LeafValue)false;
+						return never;
+					}
+					if (days.Count == 7)
+					{
+						BooleanLeaf always = new BooleanLeaf();
+						always.Value = (LeafOperand<bool, BooleanDataField>.LeafValue)true;
+						return always;
+					}
+					// Starts null so the first comparison becomes the whole result; each further
+					// selected day is joined with Or, e.g. days 1 and 3 give (1 == dow) Or (3 == dow).
+					IOperand<bool> result = null;
+					foreach (int day in days)
+					{
+						NumericEqual equal = new NumericEqual();
+						NumericLeaf dayLeaf = new NumericLeaf();
+						dayLeaf.Value = (LeafOperand<double, NumericDataField>.LeafValue)(double)day;
+						equal.LeftHandOperand = dayLeaf;
+						// Every comparison shares the one cached day-of-week operand rather than
+						// building a new one per day.
+						equal.RightHandOperand = this.BuildDayOfWeek();
+						result = OperandTreeHelper.CombineOperands<Or>(result, equal);
+					}
+					return result;
 				}
-				if (days.Count == 7)
-				{
-					BooleanLeaf always = new BooleanLeaf();
-					always.Value = (LeafOperand<bool, BooleanDataField>.LeafValue)true;
-					return always;
-				}
-				// Starts null so the first comparison becomes the whole result; each further
-				// selected day is joined with Or, e.g. days 1 and 3 give (1 == dow) Or (3 == dow).
-				IOperand<bool> result = null;
-				foreach (int day in days)
-				{
-					NumericEqual equal = new NumericEqual();
-					NumericLeaf dayLeaf = new NumericLeaf();
-					dayLeaf.Value = (LeafOperand<double, NumericDataField>.LeafValue)(double)day;
-					equal.LeftHandOperand = dayLeaf;
-					// Every comparison shares the one cached day-of-week operand rather than
-					// building a new one per day.
-					equal.RightHandOperand = this.BuildDayOfWeek();
-					result = OperandTreeHelper.CombineOperands<Or>(result, equal);
-				}
-				return result;
 			}
 			protected override void AddChildLeaves(IOperand<bool> condition)
 			{
@@ -129,7 +132,7 @@ namespace SysaVo.WinForms.Data.Internal
 			/// This object's managers are written at the given level and the base state one level
 			/// deeper at index 0; RestorePropertyManagers must keep the same order and levels.
 			/// </summary>
-			protected override void ResolveNestedProperties2(BinaryWriter writer, int level, int index, bool all, out bool anySet, out bool anyDirty)
+			protected override void ResolveNestedProperties(BinaryWriter writer, int level, int index, bool all, out bool anySet, out bool anyDirty)
 			{
 				mManagers.SaveState(writer, level, index);
 				base.ResolveNestedProperties(writer, level + 1, 0, all, out anySet, out anyDirty);

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using SysaVo.WinForms.Data.Expressions;
-using SysaVo.WinForms.Data.Resources;
 
 namespace SysaVo.WinForms.Data.Internal
 {
@@ -76,7 +75,7 @@ namespace SysaVo.WinForms.Data.Internal
          return condition;
       }
 
-      public override string GetDisplayName
+      public override string DisplayString
       {
          get { return Resources.FilterConditionDayOfWeek; }
       }

@@ -26,6 +26,10 @@ internal partial class FieldConditionEditor : ConditionEditorBase, ICheckBoxColl
             _propertyManager = new PropertyManager(_subProperties, new int[1]);
         }
 
+        private static string[] _subProperties;
+        private PropertyManager _propertyManager;
+        private DayOfWeekConditionEditor.DayOfWeekCondition _innerCondition;
+
         /// <summary>
         /// Created lazily, so a condition restored without an inner one still gets a day-of-week
         /// condition bound to the same DataField.
@@ -39,17 +43,17 @@ internal partial class FieldConditionEditor : ConditionEditorBase, ICheckBoxColl
         }
 
         /// <summary>
-        /// The negation is expressed by wrapping the inner tree in Not, so IsInverted stays false
-        /// to avoid a second inversion.
+        /// The negation is expressed by wrapping the inner tree in Not; the tree is complete, so
+        /// ShowAddChildLeaves stays false and no field and value leaves are added.
         /// </summary>
-        protected override IOperand<bool> BuildExpression()
+        protected override IOperand<bool> TreeProtected
         {
-            return new Not(GetInnerCondition().Tree);
+            get { return new Not(GetInnerCondition().Tree); }
         }
 
-        protected override bool IsInverted()
+        protected override bool ShowAddChildLeaves
         {
-            return false;
+            get { return false; }
         }
 
         protected override void AddChildLeaves(IOperand<bool> not)
@@ -85,7 +89,7 @@ internal partial class FieldConditionEditor : ConditionEditorBase, ICheckBoxColl
             return containers;
         }
 
-        protected override void SavePropertyManagers(BinaryWriter writer, int startIndex, int propertyIndex, bool ignoreDefaultValues,
+        protected override void ResolveNestedProperties(BinaryWriter writer, int startIndex, int propertyIndex, bool ignoreDefaultValues,
                                                      out bool shouldResetDefaultValues, out bool isDefaultValue)
         {
             _propertyManager.SaveState(writer, startIndex, propertyIndex);
@@ -106,7 +110,7 @@ internal partial class FieldConditionEditor : ConditionEditorBase, ICheckBoxColl
         {
             _propertyManager.RestoreFromState(reader, startIndex, propertyIndex);
 
-            // Mirrors SavePropertyManagers: own state first, then base at sub-index 0, then the
+            // Mirrors ResolveNestedProperties: own state first, then base at sub-index 0, then the
             // inner condition at sub-index 1.
             base.RestorePropertyManagers(reader, startIndex + 1, 0, matchPartial);
 
@@ -158,9 +162,8 @@ internal partial class FieldConditionEditor : ConditionEditorBase, ICheckBoxColl
 
             _propertyManager.Load(reader);
 
-            // Shallow persistence reads the inner condition by value; any other style treats it as
-            // a reference.
-            bool readAsReference = (((IPersistBase)reader).Style & PersistStyle.Shallow) == 0;
+            // Without ApplyProperties (a full load) an inner condition not read is dropped.
+            bool readAsReference = (((IPersistBase)reader).Style & PersistStyle.ApplyProperties) == 0;
             bool shouldCreate = false;
 
             // Reads the inner condition only if its property slot says it was written.

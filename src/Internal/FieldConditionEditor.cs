@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using SysaVo.WinForms.Data.Expressions;
-using SysaVo.WinForms.Data.Resources;
 
 namespace SysaVo.WinForms.Data.Internal
 {
@@ -27,7 +26,7 @@ namespace SysaVo.WinForms.Data.Internal
          get { return dayEditor.CreateDayCheckBoxes; }
       }
 
-      public override string GetDisplayName
+      public override string DisplayString
       {
          get { return Resources.FilterConditionNotDayOfWeek; }
       }

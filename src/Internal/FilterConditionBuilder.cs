@@ -366,7 +366,7 @@ namespace SysaVo.WinForms.Data.Internal
 					}
 					else
 					{
-						return new ContainsConditionEditor.StringNotEqualCondition()
+						return new ContainsConditionEditor.StringContainsCondition()
 						{
 							DataField = field,
 							Value = (string)value
@@ -377,7 +377,7 @@ namespace SysaVo.WinForms.Data.Internal
 				{
 					if (negate)
 					{
-						return new NotStartsWithConditionEditor.StringEndsWithCondition()
+						return new NotStartsWithConditionEditor.StringNotStartsWithCondition()
 						{
 							DataField = field,
 							Value = (string)value
@@ -385,7 +385,7 @@ namespace SysaVo.WinForms.Data.Internal
 					}
 					else
 					{
-						return new StartsWithConditionEditor.StringEqualCondition()
+						return new StartsWithConditionEditor.StringStartsWithCondition()
 						{
 							DataField = field,
 							Value = (string)value
@@ -396,7 +396,7 @@ namespace SysaVo.WinForms.Data.Internal
 				{
 					if (negate)
 					{
-						return new NotEndsWithConditionEditor.StringStartsWithCondition()
+						return new NotEndsWithConditionEditor.StringNotEndsWithCondition()
 						{
 							DataField = field,
 							Value = (string)value
@@ -404,7 +404,7 @@ namespace SysaVo.WinForms.Data.Internal
 					}
 					else
 					{
-						return new EndsWithConditionEditor.StringContainsCondition()
+						return new EndsWithConditionEditor.StringEndsWithCondition()
 						{
 							DataField = field,
 							Value = (string)value
@@ -485,7 +485,7 @@ namespace SysaVo.WinForms.Data.Internal
 					// lessThanEqual.
 					if (negate != (id == "greaterThan"))
 					{
-						condition = new ListOfValuesGroupMembershipControl.DateTimeGreaterThanCondition();
+						condition = new DateTimeGreaterThanEditor.DateTimeGreaterThanCondition();
 					}
 					else
 					{
@@ -666,22 +666,22 @@ namespace SysaVo.WinForms.Data.Internal
 				}
 				case "weekOfMonth":
 				{
-					// Week-of-month indexes 0 to 3 are accepted. Anything else rejects the whole
-					// filter.
-					if (number < 0 || number > 3)
+					// Weeks of month 1 to 5 are accepted, stored at the zero-based indexes the week
+					// conditions use. Anything else rejects the whole filter.
+					if (number < 1 || number > 5)
 					{
 						return null;
 					}
 					if (negate)
 					{
 						NotWeekOfMonthEditor.NegatedWeekOfMonthCondition negatedCondition = new NotWeekOfMonthEditor.NegatedWeekOfMonthCondition((DataField)field);
-						negatedCondition.SetChildFlag(number, true);
+						negatedCondition.SetChildFlag(number - 1, true);
 						return negatedCondition;
 					}
 					else
 					{
 						DateTimeWeekOfMonthEditor.WeekOfMonthCondition weekCondition = new DateTimeWeekOfMonthEditor.WeekOfMonthCondition((DataField)field);
-						weekCondition.SetWeekSelected(number, true);
+						weekCondition.SetWeekSelected(number - 1, true);
 						return weekCondition;
 					}
 				}
@@ -732,7 +732,7 @@ namespace SysaVo.WinForms.Data.Internal
 				{
 					if (negate != (operation.ID == "greaterThan"))
 					{
-						condition = new ListOfValuesGroupMembershipControl.DateTimeGreaterThanCondition();
+						condition = new DateTimeGreaterThanEditor.DateTimeGreaterThanCondition();
 					}
 					else
 					{

@@ -28,13 +28,16 @@ namespace SysaVo.WinForms.Data.Internal
 			set { innerCondition = value; }
 		}
 
-		protected override IOperand<bool> CreateTree()
+		protected override IOperand<bool> Tree
 		{
-			// Without an inner condition the tree is just the collection's tree, which avoids an
-			// And node with a null operand.
-			if (InnerCondition == null)
-				return base.Tree;
-			return new And(base.Tree, InnerCondition.Tree);
+			get
+			{
+				// Without an inner condition the tree is just the collection's tree, which avoids an
+				// And node with a null operand.
+				if (InnerCondition == null)
+					return base.Tree;
+				return new And(base.Tree, InnerCondition.Tree);
+			}
 		}
 
 		IOperand<bool> ITreeFilteringCondition.Tree
@@ -42,14 +45,14 @@ namespace SysaVo.WinForms.Data.Internal
 			get { return Tree; }
 		}
 
-		PropertyManager.ContainerCollection IPropertyManagerContainer.Containers
+		private PropertyManager.ContainerCollection Containers
 		{
 			// This container exposes no child containers; its nested state goes through the base
 			// collection instead.
 			get { return null; }
 		}
 
-		protected override void SavePropertyManagers(BinaryWriter w, int index, int version, bool serializeProperties,
+		protected override void ResolveNestedProperties(BinaryWriter w, int index, int version, bool serializeProperties,
 			out bool isSet, out bool isDirty)
 		{
 			propertyManager.SaveState(w, index, version);
@@ -114,7 +117,7 @@ namespace SysaVo.WinForms.Data.Internal
 
 			// With reference-style persistence the reader may resolve the inner condition later,
 			// so it is only cleared when refs are not supported and nothing was read.
-			bool shouldSerializeInnerCondition = (r.Style & PersistStyle.SupportRefs) == 0;
+			bool shouldSerializeInnerCondition = (r.Style & PersistStyle.ApplyProperties) == 0;
 			bool cached = false;
 			ITreeFilteringCondition val = default(ITreeFilteringCondition); 
 			if (propertyManager.ShouldSerialize(r, 0))
@@ -170,12 +173,12 @@ namespace SysaVo.WinForms.Data.Internal
 			return Evaluate(dataRow, dataFields);
 		}
 
-		PropertyManager.ContainerCollection IPropertyManagerContainer.Containers
+		private PropertyManager.ContainerCollection Containers
 		{
 			get { return null; }
 		}
 
-		protected override void SavePropertyManagers(BinaryWriter w, int index, int version, bool serializeProperties,
+		protected override void ResolveNestedProperties(BinaryWriter w, int index, int version, bool serializeProperties,
 			out bool isSet, out bool isDirty)
 		{
 			propertyManager.SaveState(w, index, version);
@@ -234,7 +237,7 @@ namespace SysaVo.WinForms.Data.Internal
 
 			// Same rule as the tree variant: the inner condition is only cleared when refs are not
 			// supported and the read produced no cached value.
-			bool shouldSerializeInnerCondition = (r.Style & PersistStyle.SupportRefs) == 0;
+			bool shouldSerializeInnerCondition = (r.Style & PersistStyle.ApplyProperties) == 0;
 			bool cached = false;
 			IFilteringCondition val = default(IFilteringCondition);
 			if (propertyManager.ShouldSerialize(r, 0))
@@ -347,9 +350,9 @@ namespace SysaVo.WinForms.Data.Internal
 	[EditorBrowsable(EditorBrowsableState.Never)]
 	internal class EqualNumericConditionEditor : TypedNumericConditionEditor<ConditionEditorBase.EqualFilteringCondition<double>>
 	{
-		public override string GetDisplayName()
+		public override string DisplayString
 		{
-			return Resources.FilterConditionEqual;
+			get { return Resources.FilterConditionEqual; }
 		}
 	}
 }

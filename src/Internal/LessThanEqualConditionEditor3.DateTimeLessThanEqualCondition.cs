@@ -12,7 +12,7 @@ namespace SysaVo.WinForms.Data.Internal
 	{
 		internal partial class DateTimeLessThanEqualCondition : ConditionEditorBase.LessThanOrEqualCondition<VariableDateTime>, IDateTimeFilteringCondition, ITypedTreeFieldFilteringCondition<VariableDateTime>, ITreeFieldFilteringCondition, ITreeFilteringCondition, IFilteringCondition, IPropertyManagerContainer
 		{
-			protected override IOperand<bool> BuildOperand
+			protected override IOperand<bool> TreeProtected
 			{
 				get
 				{
@@ -23,7 +23,7 @@ namespace SysaVo.WinForms.Data.Internal
 						case DateTimeLevel.ExactTime:
 						{
 							var dateTimeLessThanEqual = new DateTimeLessThanEqual();
-							dateTimeLessThanEqual.LeftHandOperand = FieldLeaf;
+							dateTimeLessThanEqual.LeftHandOperand = (DateTimeLeaf)FieldLeaf;
 							dateTimeLessThanEqual.RightHandOperand = Value.GetLeaf();
 							preResult = dateTimeLessThanEqual;
 							break;
@@ -36,7 +36,7 @@ namespace SysaVo.WinForms.Data.Internal
 							var and = new And();
 							var monthOfYearLessThanEqual = new NumericLessThanEqual();
 							var monthOfYear = new DateTimeMonthOfYear();
-							monthOfYear.Operand = FieldLeaf;
+							monthOfYear.Operand = (DateTimeLeaf)FieldLeaf;
 							monthOfYearLessThanEqual.LeftHandOperand = monthOfYear;
 							var monthOfYearLeafRight = new NumericLeaf();
 							monthOfYearLeafRight.Value = Value.Month;
@@ -44,7 +44,7 @@ namespace SysaVo.WinForms.Data.Internal
 							and.LeftHandOperand = monthOfYearLessThanEqual;
 							var yearLessThanEqual = new NumericLessThanEqual();
 							var year = new DateTimeYear();
-							year.Operand = FieldLeaf;
+							year.Operand = (DateTimeLeaf)FieldLeaf;
 							yearLessThanEqual.LeftHandOperand = year;
 							var yearLeafRight = new NumericLeaf();
 							yearLeafRight.Value = Value.Year;
@@ -57,7 +57,7 @@ namespace SysaVo.WinForms.Data.Internal
 						{
 							var dayOfMonthLessThanEqual = new NumericLessThanEqual();
 							var day = new DateTimeDayOfMonth();
-							day.Operand = FieldLeaf;
+							day.Operand = (DateTimeLeaf)FieldLeaf;
 							dayOfMonthLessThanEqual.LeftHandOperand = day;
 							var dayLeafRight = new NumericLeaf();
 							dayLeafRight.Value = Value.Day;
@@ -78,18 +78,17 @@ namespace SysaVo.WinForms.Data.Internal
 						case DateTimeLevel.Day:
 						{
 							var lessThanEqual = new DateTimeLessThanEqual();
-							lessThanEqual.LeftHandOperand = FieldLeaf;
+							lessThanEqual.LeftHandOperand = (DateTimeLeaf)FieldLeaf;
 							IOperand<DateTime> rightHandOperand;
 							if (Value.DateType != VariableDateTimeLeaf.VariableDateType.Fixed)
 								rightHandOperand = Value.GetLeaf();
 							else
 							{
 								var leaf = new DateTimeLeaf();
-								// For a fixed value, subtracts its time of day plus one whole day,
-								// giving midnight at the start of the previous day; e.g.
-								// 2020-03-15 14:30 becomes 2020-03-14 00:00. Non-fixed values pass
-								// through unchanged.
-								leaf.Value = ((DateTime) Value).Subtract(((DateTime) Value).TimeOfDay.Add(new TimeSpan(1, 0, 0, 0)));
+								// For a fixed value, compares with the last moment of its day, so the
+								// whole chosen day passes; e.g. 2020-03-15 14:30 becomes
+								// 2020-03-15 23:59:59.9999999. Non-fixed values pass through unchanged.
+								leaf.Value = ((DateTime) Value).Date.AddDays(1).AddTicks(-1);
 								rightHandOperand = leaf;
 							}
 							lessThanEqual.RightHandOperand = rightHandOperand;
@@ -100,7 +99,7 @@ namespace SysaVo.WinForms.Data.Internal
 						{
 							var yearLessThanEqual = new NumericLessThanEqual();
 							var year = new DateTimeYear();
-							year.Operand = FieldLeaf;
+							year.Operand = (DateTimeLeaf)FieldLeaf;
 							yearLessThanEqual.LeftHandOperand = year;
 							var yearLeafRight = new NumericLeaf();
 							yearLeafRight.Value = Value.Year;
@@ -112,7 +111,7 @@ namespace SysaVo.WinForms.Data.Internal
 						{
 							var monthOfYearLessThanEqual = new NumericLessThanEqual();
 							var monthOfYear = new DateTimeMonthOfYear();
-							monthOfYear.Operand = FieldLeaf;
+							monthOfYear.Operand = (DateTimeLeaf)FieldLeaf;
 							monthOfYearLessThanEqual.LeftHandOperand = monthOfYear;
 							var monthOfYearLeafRight = new NumericLeaf();
 							monthOfYearLeafRight.Value = Value.Month;
@@ -125,7 +124,7 @@ namespace SysaVo.WinForms.Data.Internal
 				}
 			}
 
-			protected override bool AllowsMultipleValues => false;
+			protected override bool ShowAddChildLeaves => false;
 
 			public override DataField DataField
 			{
@@ -136,7 +135,7 @@ namespace SysaVo.WinForms.Data.Internal
 					var df = (DateTimeDataField)value;
 					// Date-only fields have no meaningful time component, so the level is forced
 					// to Day whenever such a field is assigned.
-					if (df.ContentType == DateTimeContentType.Date)
+					if (df.ContentType == DateTimeDataField.DateTimeContent.Date)
 						Level = DateTimeLevel.Day;
 				}
 			}
@@ -149,12 +148,12 @@ namespace SysaVo.WinForms.Data.Internal
 				set => level = value;
 			}
 
-			protected override void SaveState(BinaryWriter writer, int literalsInUse, int groupInfosInUse, bool saveSet,
+			protected override void ResolveNestedProperties(BinaryWriter writer, int literalsInUse, int groupInfosInUse, bool saveSet,
 				out bool containsAnySet, out bool containsAnyDirty)
 			{
 				backend.SaveState(writer, literalsInUse, groupInfosInUse);
 				// Nested managers are written one literal slot deeper than this condition's own
-				// backend, and RestoreState must read them at the same offset, so keep the two in
+				// backend, and RestorePropertyManagers must read them at the same offset, so keep the two in
 				// step.
 				base.ResolveNestedProperties(writer, literalsInUse + 1, 0, saveSet, out containsAnySet,
 					out containsAnyDirty);
@@ -162,36 +161,36 @@ namespace SysaVo.WinForms.Data.Internal
 				containsAnyDirty |= backend.IsAnyDirty;
 			}
 
-			protected override void RestoreState(BinaryReader reader, int literalsInUse, int groupInfosInUse,
+			protected override void RestorePropertyManagers(BinaryReader reader, int literalsInUse, int groupInfosInUse,
 				bool restoreAllToLoaded)
 			{
-				// Restore reads in the same order SaveState wrote: backend first, then nested
+				// Restore reads in the same order ResolveNestedProperties wrote: backend first, then nested
 				// managers at literalsInUse + 1.
 				backend.RestoreFromState(reader, literalsInUse, groupInfosInUse);
 				base.RestorePropertyManagers(reader, literalsInUse + 1, 0, restoreAllToLoaded);
 			}
 
-			protected override void ResetDirtyState()
+			protected override void ResetDirty()
 			{
 				base.ResetDirty();
 				backend.ResetDirty();
 			}
 
-			protected override void MarkSetDirty()
+			protected override void MakeSetDirty()
 			{
 				base.MakeSetDirty();
 				backend.MakeSetDirty();
 			}
 
-			protected override void Save3(IPersistWriter writer)
+			protected override void Save(IPersistWriter writer)
 			{
 				base.Save(writer);
 				backend.Save(writer);
-				// Save3 writes base, backend, then Level, and Load2 reads in that same order.
+				// Save writes base, backend, then Level, and Load reads in that same order.
 				writer.WriteEnum("Level", (ulong)Level, typeof(DateTimeLevel));
 			}
 
-			protected override void Load2(IPersistReader reader)
+			protected override void Load(IPersistReader reader)
 			{
 				base.Load(reader);
 				backend.Load(reader);
@@ -218,13 +217,23 @@ namespace SysaVo.WinForms.Data.Internal
 				backend = new PropertyManager(pers, new int[1]);
 			}
 
+			public DateTimeLevel Level
+			{
+				get => level;
+				set => level = value;
+			}
+
+			private PropertyManager backend;
+			private static string[] pers;
+			private DateTimeLevel level;
+
 			static DateTimeLessThanEqualCondition()
 			{
 				pers = new[] { "Level" };
 			}
 		}
 
-		public override string DisplayName => Resources.FilterConditionLessThanEqual;
+		public override string DisplayString => Resources.FilterConditionLessThanEqual;
 
 		protected override bool SetConditionProtected(ITreeFieldFilteringCondition fc)
 		{

@@ -7,9 +7,9 @@ namespace SysaVo.WinForms.Data.Internal
 {
 	internal partial class NotEqualConditionEditor3 : TypedConditionCreator<NotEqualConditionEditor3.NotEqualDateTimeCondition>
 	{
-		public override string GetDisplayName( )
+		public override string DisplayString
 		{
-			return Resources.FilterConditionNotEqual;
+			get { return Resources.FilterConditionNotEqual; }
 		}
 
 		protected override bool SetConditionProtected( ITreeFieldFilteringCondition condition )
@@ -23,7 +23,7 @@ namespace SysaVo.WinForms.Data.Internal
 			{
 				// Level is set before Value so the value is applied at the condition's own
 				// precision.
-				SetValue( dateTimeCondition.Level );
+				SetLevel( dateTimeCondition.Level );
 				SetValue( dateTimeCondition.Value );
 				return true;
 			}
@@ -46,28 +46,37 @@ namespace SysaVo.WinForms.Data.Internal
 		/// </summary>
 		internal sealed partial class NotEqualDateTimeCondition : ConditionEditorBase.NotEqualCondition<VariableDateTime>, IDateTimeFilteringCondition, IPropertyManagerContainer
 		{
-			protected override IOperand<bool> CreateNegatedTree( )
+			protected override IOperand<bool> TreeProtected
 			{
-				// The not-equal filter is built as Not over an equal condition with the same
-				// value, field, level and mandatory flag, so both rules compare at the same
-				// precision.
-				var cond = new DateTimeEqualConditionEditor.DateTimeEqualCondition( );
-				cond.Value = Value;
-				cond.DataField = DataField;
-				cond.Level = ( (IDateTimeFilteringCondition)this ).Level;
-				cond.Mandatory = Mandatory;
-				return new Not( cond.Tree );
+				get
+				{
+					// The not-equal filter is built as Not over an equal condition with the same
+					// value, field, level and mandatory flag, so both rules compare at the same
+					// precision.
+					var cond = new DateTimeEqualConditionEditor.DateTimeEqualCondition( );
+					cond.Value = Value;
+					cond.DataField = DataField;
+					cond.Level = ( (IDateTimeFilteringCondition)this ).Level;
+					cond.Mandatory = Mandatory;
+					return new Not( cond.Tree );
+				}
 			}
 
-			protected override bool IsNullable( )
+			protected override bool ShowAddChildLeaves
 			{
-				// Null values are not treated as matching this condition.
-				return false;
+				// The tree above is complete, so no field and value leaves are added to it.
+				get { return false; }
 			}
 
-			public override DataField GetDataField( )
+			public override DataField DataField
 			{
-				return base.DataField;
+				get { return base.DataField; }
+			}
+
+			public DateTimeLevel Level
+			{
+				get { return level; }
+				set { level = value; }
 			}
 
 			DateTimeLevel IDateTimeFilteringCondition.Level
@@ -82,38 +91,38 @@ namespace SysaVo.WinForms.Data.Internal
 				}
 			}
 
-			protected override void WriteState( BinaryWriter writer, int offset, int index, bool force,
+			protected override void ResolveNestedProperties( BinaryWriter writer, int offset, int index, bool force,
 				out bool isSet, out bool isDirty )
 			{
 				manager.SaveState( writer, offset, index );
-				ResolveNestedProperties( writer, offset + 1, 0, force, out isSet, out isDirty );
+				base.ResolveNestedProperties( writer, offset + 1, 0, force, out isSet, out isDirty );
 				// Reports set or dirty if either the nested base properties or this condition's
 				// own Level flag are.
 				isSet = isSet || manager.IsAnySet;
 				isDirty = isDirty || manager.IsAnyDirty;
 			}
 
-			protected override void ReadState( BinaryReader reader, int offset, int index, bool force )
+			protected override void RestorePropertyManagers( BinaryReader reader, int offset, int index, bool force )
 			{
-				// Must read in the same order WriteState wrote: own manager at offset, then base
+				// Must read in the same order ResolveNestedProperties wrote: own manager at offset, then base
 				// properties at offset + 1.
 				manager.RestoreFromState( reader, offset, index );
 				base.RestorePropertyManagers( reader, offset + 1, 0, force );
 			}
 
-			protected override void ResetDirtyState( )
+			protected override void ResetDirty( )
 			{
 				base.ResetDirty( );
 				manager.ResetDirty( );
 			}
 
-			protected override void MakeSetDirtyState( )
+			protected override void MakeSetDirty( )
 			{
 				base.MakeSetDirty( );
 				manager.MakeSetDirty( );
 			}
 
-			protected override void SaveLevel( IPersistWriter writer )
+			protected override void Save( IPersistWriter writer )
 			{
 				base.Save( writer );
 
@@ -121,6 +130,27 @@ namespace SysaVo.WinForms.Data.Internal
 				// Level is stored as its enum value widened to ulong.
 				writer.WriteEnum( "Level", (ulong)( (IDateTimeFilteringCondition)this ).Level,
 					typeof( DateTimeLevel ) );
+			}
+
+			protected override void Load( IPersistReader reader )
+			{
+				base.Load( reader );
+
+				manager.Load( reader );
+				// Bit 0 clear means a full load: a level absent from the input falls back to
+				// ExactTime.
+				bool resetMissing = ( (int)reader.Style & 1 ) == 0;
+				bool loaded = false;
+
+				if ( manager.ShouldSerialize( reader, 0 ) )
+				{
+					var loadedLevel = (DateTimeLevel)reader.ReadEnum( "Level", typeof( DateTimeLevel ), out loaded );
+					if ( loaded )
+						level = loadedLevel;
+				}
+
+				if ( resetMissing && !loaded )
+					level = DateTimeLevel.ExactTime;
 			}
 
 			static NotEqualDateTimeCondition( )
@@ -133,6 +163,10 @@ namespace SysaVo.WinForms.Data.Internal
 			{
 				manager = new PropertyManager( properties, new int[ 1 ] );
 			}
+
+			private PropertyManager manager;
+			private static string[ ] properties;
+			private DateTimeLevel level;
 		}
 	}
 }

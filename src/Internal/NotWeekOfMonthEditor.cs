@@ -42,18 +42,20 @@ namespace SysaVo.WinForms.Data.Internal
 				return inner;
 			}
 
-			protected override IOperand<bool> BuildTree( )
+			protected override IOperand<bool> TreeProtected
 			{
-				// The tree is the negation of the inner tree, so any change to the selected weeks
-				// changes this filter.
-				return new Not( GetInnerCondition( ).Tree );
+				get
+				{
+					// The tree is the negation of the inner tree, so any change to the selected weeks
+					// changes this filter.
+					return new Not( GetInnerCondition( ).Tree );
+				}
 			}
 
-			protected override bool IsEmptyMatch( )
+			protected override bool ShowAddChildLeaves
 			{
-				// A negated week filter never counts as an empty match, even with no weeks
-				// selected.
-				return false;
+				// The negated tree is complete, so no field and value leaves are added to it.
+				get { return false; }
 			}
 
 			protected override void AddChildLeaves( IOperand<bool> operand )
@@ -84,14 +86,14 @@ namespace SysaVo.WinForms.Data.Internal
 				return result;
 			}
 
-			protected override void WriteState( BinaryWriter writer, int offset, int index, bool force,
+			protected override void ResolveNestedProperties( BinaryWriter writer, int offset, int index, bool force,
 				out bool isSet, out bool isDirty )
 			{
 				// Own flags go at offset, nested base properties at offset + 1 index 0, and the
 				// inner condition at offset + 1 index 1; RestorePropertyManagers must keep the
 				// same order.
 				manager.SaveState( writer, offset, index );
-				ResolveNestedProperties( writer, offset + 1, 0, force, out isSet, out isDirty );
+				base.ResolveNestedProperties( writer, offset + 1, 0, force, out isSet, out isDirty );
 				CreateContainers( ).ResolveNestedProperties( ref manager, writer, offset + 1, 1, force,
 					ref isSet, ref isDirty );
 			}
@@ -174,6 +176,10 @@ namespace SysaVo.WinForms.Data.Internal
 				// allocated in the constructors.
 				properties = new string[ ] { "InnerCondition" };
 			}
+
+			private PropertyManager manager;
+			private static string[ ] properties;
+			private DateTimeWeekOfMonthEditor.WeekOfMonthCondition inner;
 		}
 	}
 }

@@ -41,12 +41,12 @@ namespace SysaVo.WinForms.Data.Internal
 		}
 
 		/// <summary>
-		/// Picks a converter from the type code of whatever DataField.GetType returns for the given
-		/// type.
+		/// Picks a converter from the type code of the given type with Nullable stripped by
+		/// DataField.RemoveNullableDecorator.
 		/// </summary>
 		public static NumericConverter FromType( Type type )
 		{
-			switch ( Type.GetTypeCode( DataField.GetType( type ) ) )
+			switch ( Type.GetTypeCode( DataField.RemoveNullableDecorator( type ) ) )
 			{
 				case TypeCode.Boolean: return new BooleanConverter();
 				case TypeCode.Byte: return new ByteConverter();

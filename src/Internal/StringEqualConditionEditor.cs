@@ -8,7 +8,7 @@ namespace SysaVo.WinForms.Data.Internal
 		/// <summary>
 		/// The same display text is used for both text and time-span equality editors.
 		/// </summary>
-		public override string DisplayName
+		public override string DisplayString
 		{
 			get { return Resources.FilterConditionEqual; }
 		}

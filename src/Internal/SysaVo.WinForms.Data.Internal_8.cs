@@ -6,11 +6,12 @@ using SysaVo.WinForms.Data.Expressions;
 using SysaVo.WinForms.Data.Expressions.Internal;
 using SysaVo.WinForms.Internal;
 using System.IO;
+using PropertyManager = SysaVo.WinForms.Internal.PropertyManager;
 
 namespace SysaVo.WinForms.Data.Internal
 {
 	[ToolboxItem( false )]
-	public class ConditionEditorBase : UserControl, IFilteringConditionEditorFactory
+	public partial class ConditionEditorBase : UserControl, IFilteringConditionEditorFactory
 	{
 		#region Internals
 
@@ -307,7 +308,7 @@ namespace SysaVo.WinForms.Data.Internal
 			base.Load( reader );
 			protoValue.Load( reader );
 
-			bool	isBinary = ( reader.Style & File_Style.Xml ) == 0;
+			bool	isBinary = ( reader.Style & PersistStyle.ApplyProperties ) == 0;
 			bool	isRead = false;
 
 			// The value is only read when the manager says slot 0 was stored; otherwise the

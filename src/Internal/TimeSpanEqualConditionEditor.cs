@@ -8,7 +8,7 @@ namespace SysaVo.WinForms.Data.Internal
 	[EditorBrowsable(EditorBrowsableState.Never)]
 	internal class TimeSpanEqualConditionEditor : TimeSpanConditionEditorBase<ConditionEditorBase.EqualFilteringCondition<System.TimeSpan>>
 	{
-		public override string DisplayName
+		public override string DisplayString
 		{
 			get { return Resources.FilterConditionEqual; }
 		}

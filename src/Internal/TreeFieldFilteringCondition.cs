@@ -255,7 +255,7 @@ namespace SysaVo.WinForms.Data.Internal
 			_pm.Load(reader);
 			// In designer mode a missing value leaves the current one untouched; otherwise a
 			// missing field resets to null and a missing Mandatory goes back to true.
-			bool isdesigner = (((IPersistBase) reader).Style & PersistBaseStyle.Designer) != 0;
+			bool isdesigner = (((IPersistBase) reader).Style & PersistStyle.ApplyProperties) != 0;
 			bool isobjectset = false;
 
 			if (_pm.ShouldSerialize(reader, 0))

@@ -70,8 +70,15 @@ namespace SysaVo.WinForms.Data.Internal
 		{
 			get { return _condition; }
 			// The value goes through the property manager at index 0, so it is recorded as set and
-			// dirty for state saving.
-			set { _condition = _properties.Set(value, 0); }
+			// dirty for state saving. A new condition is reported, so a filter holding this
+			// container rebuilds its tree.
+			set
+			{
+				bool changed = _condition != value;
+				_condition = _properties.Set(value, 0);
+				if (changed)
+					OnConditionChanged(ConditionChangedEventArgs.Empty);
+			}
 		}
 
 
@@ -160,9 +167,9 @@ namespace SysaVo.WinForms.Data.Internal
         {
             _properties.Load(reader);
 
-            // A non-managed reader style means full loading, so anything absent from the stream
+            // A reader style without ApplyProperties means full loading, so anything absent from the stream
             // must fall back to its default.
-            bool full = (reader.Style & PersistStyle.Managed) == 0;
+            bool full = (reader.Style & PersistStyle.ApplyProperties) == 0;
             bool tmp = false;
 
 			if (_properties.ShouldSerialize(reader, 0))
