@@ -121,6 +121,10 @@ namespace SysaVo.WinForms.Data
 
 				InitializeTransformerChildren();
 			}
+			// The analysis transformer is looked up again in the loaded list, as a change to the list does.
+			dataAnalysisTransformer = null;
+			if (dataTransformers != null)
+				OnTransformersChanged(dataTransformers, new ListChangedEventArgs(ListChangedType.Reset, -1));
 			
 			flags &= ~ConsumerState.Working2;
         }
@@ -570,7 +574,7 @@ namespace SysaVo.WinForms.Data
 			{
 				if (dataTransformers == null)
 				{
-					dataTransformers = new MonitoredCollection<IDataTransformer>();
+					dataTransformers = manager.Set(new MonitoredCollection<IDataTransformer>(), 1);
 					InitializeTransformerChildren();
 				}
 				return dataTransformers;

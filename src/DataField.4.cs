@@ -114,8 +114,8 @@ namespace SysaVo.WinForms.Data
                 public override bool Belongs(object valueObj)
                 {
                     if (IsNullGroup())
-                        return valueObj == null;
-                    if (valueObj == null)
+                        return valueObj == null || valueObj is DBNull;
+                    if (valueObj == null || valueObj is DBNull)
                         return false;
                     // Any value that is not null must convert to a value, because reading Value on
                     // an empty result throws.

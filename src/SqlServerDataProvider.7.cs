@@ -183,7 +183,8 @@ namespace SysaVo.WinForms.Data
 				}
 
 				// The transaction is committed only if the statement affected at least one row;
-				// otherwise it is rolled back. Any exception is reported as false.
+				// otherwise it is rolled back. Any exception is reported as false, after the
+				// transaction is rolled back.
 				idbTransaction = idbConnection.BeginTransaction(IsolationLevel.RepeatableRead);
 				del.Transaction = idbTransaction;
 				int affected = del.ExecuteNonQuery();
@@ -201,6 +202,11 @@ namespace SysaVo.WinForms.Data
 			catch
 			{
 				flag = false;
+			}
+			finally
+			{
+				if (idbTransaction != null)
+					idbTransaction.Dispose();
 			}
 
 			return flag;
@@ -226,6 +232,11 @@ namespace SysaVo.WinForms.Data
 
 			try
 			{
+				if (update.Connection.State != ConnectionState.Open)
+				{
+					update.Connection.Open();
+				}
+
 				int affected = update.ExecuteNonQuery();
 				// Success means exactly one row changed. Zero rows, or more than one, both return
 				// false.
@@ -304,17 +315,20 @@ namespace SysaVo.WinForms.Data
 					else
 					{
 						idbTransaction.Commit();
+						insertedCount++;
 					}
 
 					idbTransaction.Dispose();
 
-					insertedCount++;
 					index++;
 				}
 
 			}
 			catch
 			{
+				// The row that failed is rolled back; the rows before it stay inserted.
+				if (idbTransaction != null)
+					idbTransaction.Dispose();
 			}
 
 			return insertedCount;

@@ -291,12 +291,12 @@ namespace SysaVo.WinForms.Data
         }
 
         /// <summary>
-        /// Null stays null instead of becoming an empty string, so null values remain
+        /// Null and DBNull stay null instead of becoming an empty string, so null values remain
         /// distinguishable in grouping and aggregation.
         /// </summary>
         private static string ConvertToString(object value)
         {
-            if (value == null)
+            if (value == null || value is DBNull)
                 return null;
             return value.ToString();
         }
@@ -649,14 +649,15 @@ namespace SysaVo.WinForms.Data
             /// <summary>
             /// Builds a right-nested Or of equality tests starting at index. ["a","b","c"] becomes
             /// Or(eq a, Or(eq b, eq c)). values must hold an element at index; an empty list is
-            /// never passed in by BuildGroupTree.
+            /// never passed in by BuildGroupTree. As in CreateGroupFromValue, list values are
+            /// trimmed and IgnoreCase applies.
             /// </summary>
             private IOperand<bool> BuildValuesCondition(List<string> values, int index)
             {
                 IOperand<string> leafOperand = this.FieldLeaf;
                 StringLeaf stringLeaf = new StringLeaf();
-                stringLeaf.Value = values[index];
-                IOperand<bool> rightHandOperand = (IOperand<bool>)new StringEqual(leafOperand, (IOperand<string>)stringLeaf);
+                stringLeaf.Value = string.IsNullOrEmpty(values[index]) ? values[index] : values[index].Trim();
+                IOperand<bool> rightHandOperand = (IOperand<bool>)new StringEqual(leafOperand, (IOperand<string>)stringLeaf) { IgnoreCase = this.IgnoreCase };
                 if (index == values.Count - 1)
                     return rightHandOperand;
                 return (IOperand<bool>)new Or(rightHandOperand, this.BuildValuesCondition(values, index + 1));
@@ -695,11 +696,9 @@ namespace SysaVo.WinForms.Data
             }
 
             /// <summary>
-            /// Values are trimmed and then mapped to their item's Title before being compared.
-            /// Because the loop does not stop at the first hit, the last item listing a value
-            /// decides its key. This differs from CreateGroupFromValue, where the first item wins.
-            /// The Contains lookups are case-sensitive; only the final comparison honours
-            /// IgnoreCase.
+            /// Values are trimmed and then mapped to their item's Title before being compared,
+            /// matched as in CreateGroupFromValue: the first item in list order with a value equal
+            /// to the trimmed text (honouring IgnoreCase) wins.
             /// </summary>
             int IComparer.Compare(object x, object y)
             {
@@ -707,16 +706,21 @@ namespace SysaVo.WinForms.Data
                 string yText = this.ConversionFunction.Invoke(y);
                 xText = string.IsNullOrEmpty(xText) ? xText : xText.Trim();
                 yText = string.IsNullOrEmpty(yText) ? yText : yText.Trim();
-                string xKey = xText;
-                string yKey = yText;
+                return string.Compare(this.GetItemKey(xText), this.GetItemKey(yText), this.IgnoreCase);
+            }
+
+            private string GetItemKey(string text)
+            {
                 foreach (StringDataField.ListOfValuesItem item in this.List)
                 {
-                    if (item.Values.Contains(xText))
-                        xKey = item.Title;
-                    if (item.Values.Contains(yText))
-                        yKey = item.Title;
+                    foreach (string listValue in item.Values)
+                    {
+                        string candidate = string.IsNullOrEmpty(listValue) ? listValue : listValue.Trim();
+                        if (string.Compare(text, candidate, this.IgnoreCase) == 0)
+                            return item.Title;
+                    }
                 }
-                return string.Compare(xKey, yKey, this.IgnoreCase);
+                return text;
             }
 
             protected override string DefaultTitle

@@ -1,7 +1,8 @@
 // Stand-in for a SQL Server command, data adapter and data reader, which can't be had here. A command
 // is handed on to SQLite; before it runs, only what SQLite's grammar can't take is rewritten (top (n),
 // a unit keyword as a function's first argument, + between strings). The reader gives values in the
-// types SQL Server gives for the columns' declared types, and count(*) as int.
+// types SQL Server gives for the columns' declared types, count(*) as int, and min, max, sum and avg
+// of a column in that column's type.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -48,11 +49,18 @@ namespace SqlServerStandIn
 			return this;
 		}
 
-		private void Prepare(out HashSet<string> countColumns)
+		private void Prepare(out Dictionary<string, string> resultTypes)
 		{
 			lock (Received)
 				Received.Add(CommandText);
-			m_command.CommandText = Rewrite(CommandText, out countColumns);
+			m_command.CommandText = Rewrite(CommandText, out resultTypes);
+			// SQLite gives an aggregate no declared type; SQL Server gives it the column's.
+			foreach (Match m in s_aggregate.Matches(CommandText))
+			{
+				string declared = m_connection.DeclaredType(m.Groups[1].Value);
+				if (declared != null && !resultTypes.ContainsKey(m.Groups[2].Value))
+					resultTypes.Add(m.Groups[2].Value, declared);
+			}
 		}
 
 		public int ExecuteNonQuery()
@@ -71,22 +79,23 @@ namespace SqlServerStandIn
 
 		public IDataReader ExecuteReader(CommandBehavior behavior)
 		{
-			Prepare(out var countColumns);
+			Prepare(out var resultTypes);
 			// SQLite reads the schema of a statement without running it to the end; the flags that
 			// SQL Server needs for that are not needed here.
-			return new StandInDataReader(m_command.ExecuteReader(behavior & ~(CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo)), countColumns);
+			return new StandInDataReader(m_command.ExecuteReader(behavior & ~(CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo)), resultTypes);
 		}
 
 		private static readonly Regex s_unitArgument = new Regex(@"\b(datediff|datepart|dateadd|convert)\s*\(\s*([A-Za-z_]+)\s*,", RegexOptions.IgnoreCase);
 		private static readonly Regex s_stringPlus = new Regex(@"('(?:[^']|'')*')\s*\+|\+\s*('(?:[^']|'')*')");
 		private static readonly Regex s_top = new Regex(@"\bselect\s+top\s*\(?\s*(\d+|@\w+)\s*\)?", RegexOptions.IgnoreCase);
 		private static readonly Regex s_count = new Regex(@"\bcount\s*\(\s*\*\s*\)\s+as\s+\[?(\w+)\]?", RegexOptions.IgnoreCase);
+		private static readonly Regex s_aggregate = new Regex(@"\b(?:min|max|sum|avg)\s*\(\s*\[?(\w+)\]?\s*\)\s+as\s+\[?(\w+)\]?", RegexOptions.IgnoreCase);
 
-		internal static string Rewrite(string text, out HashSet<string> countColumns)
+		internal static string Rewrite(string text, out Dictionary<string, string> resultTypes)
 		{
-			countColumns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+			resultTypes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			foreach (Match m in s_count.Matches(text))
-				countColumns.Add(m.Groups[1].Value);
+				resultTypes[m.Groups[1].Value] = "int";
 			text = s_unitArgument.Replace(text, m => m.Groups[1].Value + "('" + m.Groups[2].Value + "',");
 			text = s_stringPlus.Replace(text, m => m.Groups[1].Success ? m.Groups[1].Value + " ||" : "|| " + m.Groups[2].Value);
 			// select top (n) ... becomes select ... limit n, the limit closing that select where its
@@ -151,12 +160,12 @@ namespace SqlServerStandIn
 		private readonly SqliteDataReader m_reader;
 		private readonly Type[] m_types;
 
-		internal StandInDataReader(SqliteDataReader reader, HashSet<string> countColumns)
+		internal StandInDataReader(SqliteDataReader reader, Dictionary<string, string> resultTypes)
 		{
 			m_reader = reader;
 			m_types = new Type[reader.FieldCount];
 			for (int i = 0; i < m_types.Length; i++)
-				m_types[i] = countColumns.Contains(reader.GetName(i)) ? typeof(int) : TypeOf(reader.GetDataTypeName(i));
+				m_types[i] = TypeOf(resultTypes.TryGetValue(reader.GetName(i), out string declared) ? declared : reader.GetDataTypeName(i));
 		}
 
 		// The .NET type SQL Server gives for a column's declared type; null where SQLite's own type stands.

@@ -47,6 +47,17 @@ namespace SqlServerStandIn
 			m_keeper.Dispose();
 		}
 
+		/// <summary>The declared type of a column of that name in any table, or null.</summary>
+		internal string DeclaredType(string column)
+		{
+			using (var command = m_keeper.CreateCommand())
+			{
+				command.CommandText = "select t.type from sqlite_master m, pragma_table_info(m.name) t where m.type = 'table' and t.name = @column collate nocase";
+				command.Parameters.AddWithValue("@column", column);
+				return command.ExecuteScalar() as string;
+			}
+		}
+
 		private static void Register(SqliteConnection c)
 		{
 			c.CreateCollation("SQL_Latin1_General_CP1_CI_AS", (a, b) => string.Compare(a, b, StringComparison.OrdinalIgnoreCase));

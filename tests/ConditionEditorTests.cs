@@ -241,6 +241,19 @@ namespace SysaVo.WinForms.Data.Tests
 			});
 			Assert.Equal(new[] { 6 }, Passing(FilterOf(date, after)));
 
+			// At Month and year level the comparisons are chronological: from April 2019 on
+			// passes March 2020, up to March 2021 passes April 2020.
+			foreach (var bound in new[] { Tuple.Create("Greater than or equal", new DateTime(2019, 4, 1)), Tuple.Create("Less than or equal", new DateTime(2021, 3, 1)) })
+			{
+				var monthly = Edit(((IDataFieldEx)date).GetFilterEditor(), c =>
+				{
+					ConditionEditorBase shown = Choose(c, bound.Item1);
+					TypeSelectorOf(shown).SelectedValue = (int)DateTimeLevel.MonthAndYear;
+					Find<DateTimePicker>(shown).Value = bound.Item2;
+				});
+				Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, Passing(FilterOf(date, monthly)));
+			}
+
 			Edit(((IDataFieldEx)date).GetFilterEditor(upTo), c =>
 			{
 				Assert.Equal("Less than or equal", TypeSelector(c).Text);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
@@ -75,7 +74,8 @@ namespace SysaVo.WinForms.Data.Tests
 			return consumer;
 		}
 
-		// Region and summed amount of each group: amounts above 2.5, the two largest sums.
+		// Region and summed amount of each group, and the ids of its rows: amounts above 2.5, the
+		// two largest sums.
 		static List<string> TopRegions(object source)
 		{
 			AnalysisDataTransformer transformer;
@@ -89,9 +89,18 @@ namespace SysaVo.WinForms.Data.Tests
 			transformer.Sorting.Add(amount);
 			transformer.Top = 2;
 			consumer.ReadData();
-			return consumer.GetDataItems().Cast<object>()
-				.Select(g => region.GetValue(g) + "=" + Convert.ToDouble(amount.GetValue(g), CultureInfo.InvariantCulture))
+			DataField id = consumer.DataFields["Id"];
+			return consumer.GetDataItems().Cast<IDataGroup>()
+				.Select(g => region.GetValue(g) + "=" + Convert.ToDouble(amount.GetValue(g), CultureInfo.InvariantCulture)
+					+ " (" + string.Join(",", g.Cast<object>().Select(r => id.GetValue(r))) + ")")
 				.ToList();
+		}
+
+		// The ids of the rows the consumer reads, in order.
+		static int[] Ids(DataConsumer consumer)
+		{
+			DataField id = consumer.DataFields["Id"];
+			return consumer.GetDataItems().Cast<object>().Select(r => Convert.ToInt32(id.GetValue(r))).OrderBy(i => i).ToArray();
 		}
 
 		[Fact]
@@ -99,9 +108,75 @@ namespace SysaVo.WinForms.Data.Tests
 		{
 			StandInCommand.Received.Clear();
 			List<string> pushed = TopRegions(SqlServerDataProvider.CreateFromDataSource(adapter));
-			Assert.Equal(new[] { "West=20", "North=17" }, pushed);
+			Assert.Equal(new[] { "West=20 (6)", "North=17 (1,3)" }, pushed);
 			Assert.Equal(TopRegions(Table()), pushed);
-			foreach (var s in StandInCommand.Received) Console.WriteLine("----\n" + s);
+			// The rows came from one statement holding the filter, the grouping with its sum, the
+			// order and the page, with the values as parameters.
+			string sql = StandInCommand.Received.Last(t => t.Contains("Group by"));
+			foreach (string part in new[] { "where ([Amount] > @p0", "sum([Amount]) as [Amount]", "ORDER BY sum([Amount]) DESC", "[ROW_NUMBER] between @p1 and @p2" })
+				Assert.Contains(part, sql);
+			Assert.DoesNotContain("2.5", sql);
+
+			// A string filter compares under the collation its IgnoreCase asks for.
+			AnalysisDataTransformer transformer;
+			Consumer consumer = NewConsumer(SqlServerDataProvider.CreateFromDataSource(adapter), out transformer);
+			var equal = new StringEqual((StringDataField)consumer.DataFields["Region"], "north");
+			transformer.ItemsFilter = new TreeFilteringCondition { Tree = equal };
+			equal.IgnoreCase = true;
+			Assert.Equal(new[] { 1, 3 }, Ids(consumer));
+			Assert.Contains("COLLATE SQL_Latin1_General_CP1_CI_AS", StandInCommand.Received.Last());
+			equal.IgnoreCase = false;
+			Assert.Empty(Ids(consumer));
+
+			// Any other adapter is read as it is.
+			consumer = NewConsumer(adapter, out transformer);
+			Assert.Equal(Rows.Select(r => (int)r[0]), Ids(consumer));
+			Assert.Equal("select Id, Region, Amount from Sales", StandInCommand.Received.Last());
+		}
+
+		static EditingDetailsCollection Details(params object[] columnsAndValues)
+		{
+			var details = new EditingDetailsCollection();
+			for (int i = 0; i < columnsAndValues.Length; i += 2)
+				details.Add(new EditingDetail((string)columnsAndValues[i], columnsAndValues[i + 1]));
+			return details;
+		}
+
+		// Region and amount of the row in the table, or null.
+		string Table(int id)
+		{
+			object value = connection.CreateCommand("select Region || '=' || Amount from Sales where Id = @id").AddParameter("@id", id).ExecuteScalar();
+			return value as string;
+		}
+
+		[Fact]
+		public void RowsAreEditedThroughTheConsumer()
+		{
+			adapter.InsertCommand = connection.CreateCommand("insert into Sales (Id, Region, Amount) values (@id, @region, @amount)")
+				.AddParameter("@id", null, "Id").AddParameter("@region", null, "Region").AddParameter("@amount", null, "Amount");
+			adapter.UpdateCommand = connection.CreateCommand("update Sales set Region = @region, Amount = @amount where Id = @id")
+				.AddParameter("@id", null, "Id").AddParameter("@region", null, "Region").AddParameter("@amount", null, "Amount");
+			adapter.DeleteCommand = connection.CreateCommand("delete from Sales where Id = @id").AddParameter("@id", null, "Id");
+			AnalysisDataTransformer transformer;
+			Consumer consumer = NewConsumer(SqlServerDataProvider.CreateFromDataSource(adapter), out transformer);
+			var editing = (IUpdateableConsumer)consumer;
+			Assert.Equal(DataEditingCapability.MultiRow, editing.InsertSupport);
+			Assert.Equal(DataEditingCapability.SingleRow, editing.UpdateSupport);
+			Assert.Equal(8, Ids(consumer).Length);
+
+			Assert.Equal(2, editing.Insert(new[] { Details("Id", 9, "Region", "North", "Amount", 8.0), Details("Id", 10, "Region", null, "Amount", 1.0) }));
+			Assert.Equal("North=8.0", Table(9));
+			// A null value is stored as NULL.
+			Assert.Null(Table(10));
+			// Update opens the connection it needs.
+			connection.Close();
+			Assert.True(editing.Update(Details("Id", 2, "Region", "South", "Amount", 5.0), Details("Amount", 50.0)));
+			Assert.Equal("South=50.0", Table(2));
+			Assert.True(editing.Delete(Details("Id", 3)));
+			Assert.False(editing.Delete(Details("Id", 3)));
+			// A key already taken inserts nothing, and leaves the provider usable.
+			Assert.Equal(0, editing.Insert(new[] { Details("Id", 1, "Region", "East", "Amount", 1.0) }));
+			Assert.Equal(new[] { 1, 2, 4, 5, 6, 7, 8, 9, 10 }, Ids(consumer));
 		}
 	}
 }

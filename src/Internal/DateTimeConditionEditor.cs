@@ -74,8 +74,8 @@ namespace SysaVo.WinForms.Data.Internal {
           operand = y;
           break;
 
-        // The month test and the year test are separate and joined by And, so a row must pass
-        // both. For a value of March 2020, April 2021 passes but February 2021 fails, since 2 < 3.
+        // The year must be at least the value's year, and the month at least its month unless
+        // the year is later. For a value of March 2020, April 2020 and February 2021 pass.
         case DateTimeLevel.MonthAndYear:
           And and = new And();
           NumericGreaterThanEqual moymy = new NumericGreaterThanEqual();
@@ -85,7 +85,7 @@ namespace SysaVo.WinForms.Data.Internal {
           NumericLeaf monthLeafMy = new NumericLeaf();
           monthLeafMy.Value = (double)Value.Month;
           moymy.RightHandOperand = monthLeafMy;
-          and.LeftHandOperand = moymy;
+          and.LeftHandOperand = new Or(moymy, new NumericGreaterThan(new DateTimeYear((DateTimeLeaf)FieldLeaf), new NumericLeaf { Value = (double)Value.Year }));
           NumericGreaterThanEqual ymy = new NumericGreaterThanEqual();
           DateTimeYear yearMy = new DateTimeYear();
           yearMy.Operand = (DateTimeLeaf)FieldLeaf;

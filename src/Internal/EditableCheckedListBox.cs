@@ -222,7 +222,7 @@ namespace SysaVo.WinForms.Data.Internal
                     // Pins the button to the right edge. When the rows are taller than the control
                     // a vertical scroll bar is assumed, and its width is subtracted so the button
                     // is not drawn under it.
-                    bounds.X = this.Width - bounds.Width - (this.Items.Count * this.ItemHeight > this.Height ? ScrollBarRenderer.GetSizeBoxSize(g, ScrollBarState.Disabled).Width : 0);
+                    bounds.X = this.Width - bounds.Width - (this.Items.Count * this.ItemHeight > this.Height ? SystemInformation.VerticalScrollBarWidth : 0);
 
                     // Image 1 is the pressed look, shown while a mouse-down on the button is
                     // pending. Image 0 is the normal look.
@@ -351,7 +351,7 @@ namespace SysaVo.WinForms.Data.Internal
                 bounds.Width = 22;
 
                 // Align button right
-                bounds.X = this.Width - bounds.Width - (this.Items.Count * this.ItemHeight > this.Height ? ScrollBarRenderer.GetSizeBoxSize(g, ScrollBarState.Disabled).Width : 0);
+                bounds.X = this.Width - bounds.Width - (this.Items.Count * this.ItemHeight > this.Height ? SystemInformation.VerticalScrollBarWidth : 0);
 
             }
 

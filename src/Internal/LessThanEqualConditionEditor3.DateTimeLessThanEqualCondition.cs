@@ -28,9 +28,8 @@ namespace SysaVo.WinForms.Data.Internal
 							preResult = dateTimeLessThanEqual;
 							break;
 						}
-						// Month and year are compared separately and combined with And, so both
-						// parts must be less than or equal on their own; this is not a single
-						// chronological comparison.
+						// The year must be at most the value's year, and the month at most its
+						// month unless the year is earlier, giving a chronological comparison.
 						case DateTimeLevel.MonthAndYear:
 						{
 							var and = new And();
@@ -41,7 +40,7 @@ namespace SysaVo.WinForms.Data.Internal
 							var monthOfYearLeafRight = new NumericLeaf();
 							monthOfYearLeafRight.Value = Value.Month;
 							monthOfYearLessThanEqual.RightHandOperand = monthOfYearLeafRight;
-							and.LeftHandOperand = monthOfYearLessThanEqual;
+							and.LeftHandOperand = new Or(monthOfYearLessThanEqual, new NumericLessThan(new DateTimeYear((DateTimeLeaf)FieldLeaf), new NumericLeaf { Value = Value.Year }));
 							var yearLessThanEqual = new NumericLessThanEqual();
 							var year = new DateTimeYear();
 							year.Operand = (DateTimeLeaf)FieldLeaf;

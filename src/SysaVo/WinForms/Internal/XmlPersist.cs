@@ -282,7 +282,9 @@ namespace SysaVo.WinForms.Internal
 				return Enum.Parse(type, text);
 			if (typeof(IConvertible).IsAssignableFrom(type))
 				return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
-			return TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
+			TypeConverter converter = TypeDescriptor.GetConverter(type);
+			// An object without a text form or state of its own (an aggregation method) is stored by its type.
+			return converter.CanConvertFrom(typeof(string)) ? converter.ConvertFromInvariantString(text) : Activator.CreateInstance(type, true);
 		}
 
 		private bool ReadText<T>(string name, ref T value)

@@ -1,0 +1,165 @@
+using System;
+using System.ComponentModel;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using SysaVo.WinForms.Data;
+using SysaVo.WinForms.Data.Expressions;
+using SysaVo.WinForms.Data.Internal;
+using SysaVo.WinForms.Internal;
+using Xunit;
+
+namespace SysaVo.WinForms.Data.Tests
+{
+	/// <summary>
+	/// A consumer with its fields and transformer saved to XML and loaded into a new consumer.
+	/// </summary>
+	public class PersistenceTests
+	{
+		class Consumer : DataConsumer
+		{
+			protected override void OnReadData() { }
+			protected override Control BindingControl { get { return null; } }
+			protected override string DataMember { get { return null; } }
+			protected override void OnDataChanged(object sender, ListChangedEventArgs e) { }
+		}
+
+		static readonly DateTime StartOfMonth = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+
+		static DataTable Table()
+		{
+			var t = new DataTable("Sales");
+			t.Columns.Add("Name", typeof(string));
+			t.Columns.Add("Amount", typeof(double));
+			t.Columns.Add("When", typeof(DateTime));
+			t.Rows.Add("anna", 15.0, StartOfMonth.AddDays(-1));
+			t.Rows.Add("bob", 20.0, StartOfMonth);
+			t.Rows.Add("carl", 35.0, StartOfMonth.AddHours(5));
+			t.Rows.Add("dora", 5.0, StartOfMonth.AddHours(6));
+			t.Rows.Add("eve", 42.0, StartOfMonth.AddDays(-40));
+			return t;
+		}
+
+		static string Save(IPersistable settings)
+		{
+			var text = new StringWriter();
+			using (var xml = XmlWriter.Create(text))
+				new XmlPersistWriter(xml).WriteObject("Consumer", settings, null);
+			return text.ToString();
+		}
+
+		static void Load(IPersistable settings, string saved)
+		{
+			var document = new XmlDocument();
+			document.LoadXml(saved);
+			settings.Load(new XmlPersistReader(document.DocumentElement));
+		}
+
+		static string[] Rows(DataConsumer consumer)
+		{
+			return consumer.GetDataItems().Cast<object>().Select(r =>
+			{
+				var group = r as IDataGroup;
+				if (group != null)
+					return group.Title + ":" + group.Count;
+				return string.Join("|", consumer.DataFields.Cast<DataField>().Select(f => f.FormatValue(f.GetValue(r))));
+			}).ToArray();
+		}
+
+		[Fact]
+		public void ConsumerSettingsSavedToXmlLoadIntoANewConsumerAndReadTheSameRows()
+		{
+			System.Threading.Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+			var consumer = new Consumer { DataSource = Table() };
+			consumer.FillFromSchema();
+			var name = (StringDataField)consumer.DataFields["Name"];
+			var amount = (NumericDataField)consumer.DataFields["Amount"];
+			var when = (DateTimeDataField)consumer.DataFields["When"];
+			amount.Format = "N1";
+			amount.DisplayName = "Sum";
+			amount.AggregationMethod = NumericDataField.AggregationMethods.Sum;
+			amount.SortDirection = SortDirection.Descending;
+			var interval = NumericDataField.GroupMemberships.FixedSizeInterval;
+			interval.Size = 10;
+			interval.Origin = 5;
+			amount.GroupMembership = interval;
+			var list = StringDataField.GroupMemberships.ListOfValues;
+			list.List.Add(new StringDataField.ListOfValuesItem("early", "anna", "bob"));
+			name.GroupMembership = list;
+			var month = DateTimeDataField.GroupMemberships.Month;
+			month.MergeYears = true;
+			when.GroupMembership = month;
+
+			var transformer = new AnalysisDataTransformer();
+			transformer.Grouping.Add(name);
+			transformer.ItemsFilter = new TreeFilteringCondition
+			{
+				Tree = new And(new NumericGreaterThan((NumericLeaf)amount, (NumericLeaf)10.0),
+					new DateTimeGreaterThanEqual((DateTimeLeaf)when, new VariableDateTime
+					{
+						DateType = VariableDateTimeLeaf.VariableDateType.Today,
+						Offset = new DateTimeSpan { Days = DateTime.Today.Day - 1 },
+						OffsetDirection = VariableDateTimeLeaf.OffsetDirection.Past
+					}.GetLeaf()))
+			};
+			transformer.Top = 1;
+			consumer.Transformers.Add(transformer);
+			string[] rows = Rows(consumer);
+			string saved = Save(consumer);
+			File.WriteAllText("/tmp/b/persist/saved.xml", saved);
+
+			var loaded = new Consumer { DataSource = Table() };
+			Load(loaded, saved);
+
+			Assert.Equal(new[] { "Name", "Amount", "When" }, loaded.DataFields.Cast<DataField>().Select(f => f.ID));
+			var amount2 = (NumericDataField)loaded.DataFields["Amount"];
+			Assert.Equal("N1", amount2.Format);
+			Assert.Equal("Sum", amount2.DisplayName);
+			Assert.Equal(SortDirection.Descending, amount2.SortDirection);
+			Assert.Equal(NumericDataField.AggregationMethods.Sum.GetType(), amount2.AggregationMethod.GetType());
+			var interval2 = (NumericDataField.FixedSizeIntervalGrouping)amount2.GroupMembership;
+			Assert.Equal(10.0, interval2.Size);
+			Assert.Equal(5.0, interval2.Origin);
+			var list2 = (StringDataField.ListOfValuesGrouping)loaded.DataFields["Name"].GroupMembership;
+			Assert.Equal("early", list2.List.Single().Title);
+			Assert.Equal(new[] { "anna", "bob" }, list2.List.Single().Values);
+			Assert.True(((DateTimeDataField.MonthGroupMembership)loaded.DataFields["When"].GroupMembership).MergeYears);
+
+			var transformer2 = (AnalysisDataTransformer)loaded.DataAnalysisTransformer;
+			Assert.Equal(new[] { "Name" }, transformer2.Grouping.Cast<DataField>().Select(f => f.ID));
+			Assert.Equal(1, transformer2.Top);
+			var and = (And)((TreeFilteringCondition)transformer2.ItemsFilter).Tree;
+			Assert.Equal(10.0, ((NumericLeaf)((NumericGreaterThan)and.LeftHandOperand).RightHandOperand).GetTypedValue(null));
+			var since = (VariableDateTimeLeaf)((DateTimeGreaterThanEqual)and.RightHandOperand).RightHandOperand;
+			Assert.Equal(StartOfMonth, since.GetTypedValue(null));
+			Assert.Equal(rows, Rows(loaded));
+		}
+
+		[Fact]
+		public void DefaultSettingsAreNotWrittenAndMissingOnesLoadAtTheirDefault()
+		{
+			var consumer = new Consumer { DataSource = Table() };
+			consumer.FillFromSchema();
+			var amount = consumer.DataFields["Amount"];
+			string saved = Save(consumer);
+			Assert.DoesNotContain("<Format", saved);
+			Assert.DoesNotContain("<DisplayName", saved);
+			Assert.DoesNotContain("<Transformers", saved);
+
+			// A document written before the settings were changed loads them back at their default.
+			amount.Format = "N1";
+			amount.SortDirection = SortDirection.Descending;
+			amount.GroupMembership = NumericDataField.GroupMemberships.EqualValue;
+			consumer.Transformers.Add(new AnalysisDataTransformer { Top = 1 });
+			Load(consumer, saved);
+			amount = consumer.DataFields["Amount"];
+			Assert.Equal(amount.DefaultFormat, amount.Format);
+			Assert.Equal(SortDirection.Ascending, amount.SortDirection);
+			Assert.IsType<NumericDataField.FixedSizeIntervalGrouping>(amount.GroupMembership);
+			Assert.Null(consumer.DataAnalysisTransformer);
+		}
+	}
+}
