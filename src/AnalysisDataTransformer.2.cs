@@ -53,6 +53,10 @@ namespace SysaVo.WinForms.Data
 		/// </summary>
 		private void OnMonitoredCollectionChanged(object sender, ListChangedEventArgs e)
 		{
+			// A change to a field collection marks its slot as set, so that Save writes it.
+			int slot = sender == pivotingFields ? 0 : sender == groupingFields ? 1 : sender == sortingFields ? 2 : -1;
+			if (slot >= 0)
+				propertyManager.Set(slot);
 			allFields = null;
 			cachedSnapshot = null;
 			cachedItems = null;

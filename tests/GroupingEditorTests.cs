@@ -56,6 +56,12 @@ namespace SysaVo.WinForms.Data.Tests
 			typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
 		}
 
+		// A key typed into a control.
+		static void Press(Control control, char key)
+		{
+			typeof(Control).GetMethod("OnKeyPress", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { new KeyPressEventArgs(key) });
+		}
+
 		// Lets the form's timers and messages run for the given time.
 		static void Wait(int milliseconds)
 		{
@@ -221,11 +227,17 @@ namespace SysaVo.WinForms.Data.Tests
 				Assert.Equal(new[] { "Red", AddNew }, groups.Items.Cast<object>().Select(o => o.ToString()));
 				groups.SelectedIndex = 0;
 				Assert.Equal(new[] { "Ann", "Cy", "Di", "Ed", "Flo", "Gus", AddNew }, values.Items.Cast<string>());
-				// The user opens the "add new" row of the values, types a name and leaves the box.
+				// The user opens the "add new" row of the values, types a name and presses Enter.
 				values.SelectedIndex = 6;
 				values.ShowEditTextBox();
-				Find<TextBox>(values).Text = "Bob";
-				groups.Focus();
+				TextBox box = Find<TextBox>(values);
+				box.Text = "Bob";
+				typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { new KeyEventArgs(Keys.Return) });
+				// The user renames the group and leaves the box.
+				groups.SelectedIndex = 0;
+				groups.ShowEditTextBox();
+				Find<TextBox>(groups).Text = "Crimson";
+				values.Focus();
 				Application.DoEvents();
 				// The user clicks the remove button at the right end of the row "Cy"; the list is
 				// longer than the box, so the button sits left of the scroll bar.
@@ -235,7 +247,8 @@ namespace SysaVo.WinForms.Data.Tests
 				typeof(Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(values, new object[] { click });
 			});
 			Assert.Equal(new[] { "Ann", "Di", "Ed", "Flo", "Gus", "Bob" }, red.Values);
-			Assert.Equal("Red", Group(names, "Bob").Title);
+			Assert.Equal("Crimson", red.Title);
+			Assert.Equal("Crimson", Group(names, "Bob").Title);
 			Assert.Equal("Cy", Group(names, "Cy").Title);
 		}
 
@@ -290,12 +303,22 @@ namespace SysaVo.WinForms.Data.Tests
 				MacroEditUserControl title = Find<MacroEditUserControl>(editor);
 				Assert.Equal(before, title.Text);
 				Assert.Equal(new[] { "From", "To" }, title.Macros.OrderBy(m => m));
-				// Typing "{" drops down the list of these macros.
+				// Typing "{" drops down the list of these macros; the user types "Fr" into the list
+				// and takes the macro it selects with Enter.
 				RichTextBox box = Find<RichTextBox>(title);
-				typeof(Control).GetMethod("OnKeyPress", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { new KeyPressEventArgs('{') });
+				box.Text = string.Empty;
+				Press(box, '{');
+				box.SelectedText = "{";
 				Assert.True(title.IsDropDownVisible);
-				typeof(Control).GetMethod("OnKeyPress", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { new KeyPressEventArgs('}') });
-				title.Text = "{From} to {To}";
+				var list = (ListBox)typeof(MacroEditUserControl).GetField("m_listBoxMacros", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(title);
+				Assert.Equal(new[] { "From", "To" }, list.Items.Cast<string>());
+				Press(list, 'F');
+				Press(list, 'r');
+				Assert.Equal("From", list.SelectedItem);
+				Press(list, '\r');
+				Assert.False(title.IsDropDownVisible);
+				Assert.Equal("{From}", title.Text);
+				title.Text += " to {To}";
 				// The title is written once the user pauses typing.
 				Assert.Equal(before, byTen.Title);
 				Wait(1500);

@@ -110,6 +110,7 @@ namespace SysaVo.WinForms.Data.Tests
 			string[] rows = Rows(consumer);
 			string saved = Save(consumer);
 			File.WriteAllText("/tmp/b/persist/saved.xml", saved);
+			File.WriteAllText("/tmp/b/persist/rows.txt", string.Join("\n", rows));
 
 			var loaded = new Consumer { DataSource = Table() };
 			Load(loaded, saved);

@@ -104,7 +104,7 @@ namespace SysaVo.WinForms.Data.Tests
 			intervals.Title = "{From} - {To}";
 			Amount.GroupMembership = intervals;
 			transformer.Grouping.Add(Amount);
-			Assert.Equal(new[] { "0 - 100: 205 3 4", "100 - 200: 220 1 2", "200 - 300: 250 2 1", "300 - 400: 300 4 1" },
+			Assert.Equal(new[] { "0.00 - 100.00: 205 3 4", "100.00 - 200.00: 220 1 2", "200.00 - 300.00: 250 2 1", "300.00 - 400.00: 300 4 1" },
 				Read().Select(Row).ToArray());
 		}
 
@@ -144,6 +144,33 @@ namespace SysaVo.WinForms.Data.Tests
 
 			// A page of leaf rows, ordered by region, then amount descending.
 			Assert.Equal(new object[] { 100.0, 50.0, 80.0 }, consumer.Range(1, 3, true).Select(r => Amount.GetValue(r)).ToArray());
+		}
+
+		[Fact]
+		public void NestedGroupsRereadsAndLeafRangesKeepTheirSettings()
+		{
+			// Two levels: the groups of the deepest level are the rows, each under its region.
+			transformer.Grouping.Add(Region);
+			transformer.Grouping.Add(Product);
+			List<IDataGroup> rows = Read();
+			Assert.Equal(new[] { "East/Gadget 250", "East/Widget 150", "North/Gadget 80", "South/Gadget 45", "South/Widget 30", "West/Gadget 120", "West/Widget 300" },
+				rows.Select(g => ((IDataGroupItem)g).Parent.Title + "/" + g.Title + " " + Amount.GetValue(g)).ToArray());
+			IDataGroup east = ((IDataGroupItem)rows[0]).Parent;
+			Assert.Equal(new object[] { "East", 400.0, 2 }, new[] { east.Title, Amount.GetValue(east), east.Count });
+
+			// Read again, the threshold group is built afresh, not added to the one of the last read.
+			transformer.Grouping.Remove(Product);
+			transformer.ThresholdGroupFilter = new TreeFilteringCondition { Tree = new NumericLessThan(Amount, 100.0) };
+			transformer.ThresholdGroupTitle = "Others";
+			Read();
+			Assert.Equal(new[] { "East: 400 1.67 3", "West: 420 2.5 2", "Others: 155 3 2" }, Read().Select(Row).ToArray());
+
+			// A grouping field already in Sorting keeps its place, and its direction, after a range of leaf rows.
+			Region.SortDirection = SortDirection.Descending;
+			transformer.Sorting.Add(Region);
+			Assert.Equal(new object[] { "West", "West", "South" }, consumer.Range(0, 3, true).Select(r => Region.GetValue(r)).ToArray());
+			Assert.Equal(new[] { Region }, transformer.Sorting.Cast<DataField>().ToArray());
+			Assert.Equal(new[] { "West", "Others", "East" }, Read().Select(g => g.Title).ToArray());
 		}
 	}
 }

@@ -591,9 +591,9 @@ namespace SysaVo.WinForms.Data.Internal
         TextBox _text;
 
         /// <summary>
-        /// Escape and Enter only hide the box. Hiding the focused box moves focus away, which calls
+        /// Escape only hides the box. Hiding the focused box moves focus away, which calls
         /// OnItemTextChanged while _text.Visible may already be false. In that case no event is
-        /// raised.
+        /// raised. Enter applies the edit, as leaving the box does.
         /// </summary>
         private void _text_KeyDown(object sender, KeyEventArgs e)
         {
@@ -606,7 +606,7 @@ namespace SysaVo.WinForms.Data.Internal
 
             if (e.KeyData == Keys.Return)
             {
-                _text.Visible = false;
+                OnItemTextChanged();
                 return;
             }
 
