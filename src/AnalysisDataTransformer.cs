@@ -47,7 +47,9 @@ namespace SysaVo.WinForms.Data
         public AnalysisDataTransformer()
       : base()
         {
-            Top = 0;
+            // Paging starts off through the resets, so a new transformer does not count it as set.
+            ResetPagingStartIndex();
+            ResetPagingPageSize();
             EnableUI = true;
         }
 
