@@ -105,12 +105,11 @@ namespace SysaVo.WinForms.Data.Tests
 						OffsetDirection = VariableDateTimeLeaf.OffsetDirection.Past
 					}.GetLeaf()))
 			};
-			transformer.Top = 1;
+			transformer.Top = 2;
 			consumer.Transformers.Add(transformer);
 			string[] rows = Rows(consumer);
+			Assert.Equal(new[] { "carl:1", "early:1" }, rows);
 			string saved = Save(consumer);
-			File.WriteAllText("/tmp/b/persist/saved.xml", saved);
-			File.WriteAllText("/tmp/b/persist/rows.txt", string.Join("\n", rows));
 
 			var loaded = new Consumer { DataSource = Table() };
 			Load(loaded, saved);
@@ -131,7 +130,7 @@ namespace SysaVo.WinForms.Data.Tests
 
 			var transformer2 = (AnalysisDataTransformer)loaded.DataAnalysisTransformer;
 			Assert.Equal(new[] { "Name" }, transformer2.Grouping.Cast<DataField>().Select(f => f.ID));
-			Assert.Equal(1, transformer2.Top);
+			Assert.Equal(2, transformer2.Top);
 			var and = (And)((TreeFilteringCondition)transformer2.ItemsFilter).Tree;
 			Assert.Equal(10.0, ((NumericLeaf)((NumericGreaterThan)and.LeftHandOperand).RightHandOperand).GetTypedValue(null));
 			var since = (VariableDateTimeLeaf)((DateTimeGreaterThanEqual)and.RightHandOperand).RightHandOperand;
@@ -144,23 +143,28 @@ namespace SysaVo.WinForms.Data.Tests
 		{
 			var consumer = new Consumer { DataSource = Table() };
 			consumer.FillFromSchema();
-			var amount = consumer.DataFields["Amount"];
+			consumer.Transformers.Add(new AnalysisDataTransformer());
 			string saved = Save(consumer);
-			Assert.DoesNotContain("<Format", saved);
-			Assert.DoesNotContain("<DisplayName", saved);
-			Assert.DoesNotContain("<Transformers", saved);
+			foreach (string setting in new[] { "<Format", "<DisplayName", "<SortDirection", "<GroupMembership", "<Grouping", "<ItemsFilter", "<Paging" })
+				Assert.DoesNotContain(setting, saved);
 
-			// A document written before the settings were changed loads them back at their default.
+			// Settings changed after the document was written load back at their default.
+			var amount = consumer.DataFields["Amount"];
 			amount.Format = "N1";
 			amount.SortDirection = SortDirection.Descending;
 			amount.GroupMembership = NumericDataField.GroupMemberships.EqualValue;
-			consumer.Transformers.Add(new AnalysisDataTransformer { Top = 1 });
+			var transformer = (AnalysisDataTransformer)consumer.DataAnalysisTransformer;
+			transformer.Grouping.Add(amount);
+			transformer.Top = 1;
 			Load(consumer, saved);
 			amount = consumer.DataFields["Amount"];
 			Assert.Equal(amount.DefaultFormat, amount.Format);
 			Assert.Equal(SortDirection.Ascending, amount.SortDirection);
 			Assert.IsType<NumericDataField.FixedSizeIntervalGrouping>(amount.GroupMembership);
-			Assert.Null(consumer.DataAnalysisTransformer);
+			transformer = (AnalysisDataTransformer)consumer.DataAnalysisTransformer;
+			Assert.Empty(transformer.Grouping);
+			Assert.Equal(new AnalysisDataTransformer().Top, transformer.Top);
+			Assert.Equal(5, Rows(consumer).Length);
 		}
 	}
 }
