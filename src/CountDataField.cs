@@ -49,10 +49,11 @@ namespace SysaVo.WinForms.Data
 
 		protected internal override object AggregateGroup(IDataGroup group)
 		{
-			// Only the constant and indexed descriptors give one per record, so the group size is
-			// the count; any other descriptor falls back to the base aggregation.
+			// Only the constant and indexed descriptors give one per record, so the size of a group
+			// of records is the count; a group of groups sums its groups' counts, and any other
+			// descriptor falls back to the base aggregation.
 			PropertyDescriptor descriptor = this.PropertyDescriptors[0];
-			if (descriptor is ConstantPropertyDescriptor || descriptor is AnalysisDataTransformer.IndexedPropertyDescriptor)
+			if (!group.ContainsGroups && (descriptor is ConstantPropertyDescriptor || descriptor is AnalysisDataTransformer.IndexedPropertyDescriptor))
 				return group.Count;
 			return base.AggregateGroup(group);
 		}

@@ -163,7 +163,7 @@ namespace SysaVo.WinForms.Data.Tests
 			transformer.ThresholdGroupFilter = new TreeFilteringCondition { Tree = new NumericLessThan(Amount, 100.0) };
 			transformer.ThresholdGroupTitle = "Others";
 			Read();
-			Assert.Equal(new[] { "East: 400 1.67 3", "West: 420 2.5 2", "Others: 155 3 2" }, Read().Select(Row).ToArray());
+			Assert.Equal(new[] { "East: 400 1.67 3", "West: 420 2.5 2", "Others: 155 3 3" }, Read().Select(Row).ToArray());
 
 			// A grouping field already in Sorting keeps its place, and its direction, after a range of leaf rows.
 			Region.SortDirection = SortDirection.Descending;
