@@ -187,6 +187,7 @@ namespace SysaVo.WinForms.Data
 			private int itemCount;
 			private List<DataField> groupingFields;
 			private IDbCommand detailCommand;
+			private IIndexableEnumerable<DataField> allFields;
 			private List<IDataGroupItem> items;
 			private IDataGroup parent;
 
@@ -198,6 +199,7 @@ namespace SysaVo.WinForms.Data
 				this.itemCount = itemCount;
 				this.groupingFields = groupingFields;
 				this.detailCommand = detailCommand;
+				this.allFields = allFields;
 			}
 
 			public object[] GetValues()
@@ -264,8 +266,13 @@ namespace SysaVo.WinForms.Data
 				get { return GetDisplayValue(groupingFields[groupingFields.Count - 1]); }
 			}
 
+			/// <summary>
+			/// A grouping field shows the title of its group, made from the group's first row as in memory.
+			/// </summary>
 			public string GetDisplayValue(DataField field)
 			{
+				if (groupingFields.Contains(field) && Count > 0)
+					return field.GroupMembership.CreateGroupFromValue(field.GetValue(this[0]), field.SortDirection, allFields as DataFieldCollection).Title;
 				return field.FormatValue(field.GetValue(this));
 			}
 

@@ -276,6 +276,8 @@ namespace SysaVo.WinForms.Data
 			{
 				builder.AppendFormat("{0}{1}", "\r\n", whereClause);
 			}
+			// A group's rows come in the order the grouping fields sort them in memory.
+			builder.AppendFormat("{0}order by {1}", "\r\n", JoinWithComma(groupingFields, new DataFieldList<DataField>(ResolveFieldExpression)));
 			FormattingGrouping = false;
 			return builder.ToString();
 		}

@@ -137,27 +137,16 @@ namespace SysaVo.WinForms.Data
         {
             string key, dt;
 
-            // First always needs an ordered subquery. Last and Sum do too, but only for fields
-            // grouped by an expression. All other methods map through AggregateNames, and unknown
-            // ones throw.
+            // First always needs an ordered subquery. Last is never pushed (ApplyGroupping refuses
+            // it). All other methods map through AggregateNames, and unknown ones throw.
             if (field is CountDataField)
                 return string.Format("count(*)");
             dt = field.AggregationMethod.Key;
             if (dt == "First")
                 return BuildTopValueSubquery(field);
-            if (GroupingFieldsWithExpression.Contains(field))
-            {
-                switch (dt)
-                {
-                    case "Last":
-                        return BuildTopValueSubquery(field);
-                    case "Sum":
-                        return BuildTopValueSubquery(field);
-                }
-            }
             if (AggregateNames.TryGetValue(dt, out key))
                 return string.Format("{0}([{1}])", key, field.DataPath);
-            throw new NotSupportedException(string.Format(Resources.AggregationMethodNotSupported, dt));
+            throw new NotSupportedException(string.Format(Resources.AggregationMethodNotSupported, dt, field.DataPath));
         }
         /// <summary>
         /// Builds a correlated subquery that re-reads the source and keeps only rows matching the
@@ -193,15 +182,16 @@ namespace SysaVo.WinForms.Data
                     expression = Format(formatExpr[param].Tree);
                     q.AppendFormat("{0} {1},", expression, sort);
                     tableAlias = string.Format("[{0}]", param.DataPath);
-                    // When the key expression is not just the column itself, the raw column is
-                    // added as a further ordering term in the same direction.
-                    if (param.DataPath != expression && tableAlias != expression)
+                    // When the key takes its origin from the data, the records are sorted by the
+                    // raw column in memory, so it is added as a further ordering term in the same
+                    // direction; other keys keep the source order within a group.
+                    if (ContainsFirstOperand(formatExpr[param].Tree))
                         q.AppendFormat("[{0}] {1},", param.DataPath, sort);
                 }
                 else
                 {
                     tableField = string.Format("tbl.[{0}]", param.DataPath);
-                    q.AppendFormat("{0},", param.DataPath);
+                    q.AppendFormat("[{0}],", param.DataPath);
                 }
                 agrFields.Add(param, tableField);
             }

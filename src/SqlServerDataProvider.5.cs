@@ -71,8 +71,8 @@ namespace SysaVo.WinForms.Data
       if (methodInfo == null) return false;
       if (string.IsNullOrEmpty(methodInfo.Key)) return false;
       
-      // The "last" aggregation is not treated as valid here.
-      return methodInfo.Key != Resources.LastAggregationMethodName;
+      // Only the methods FormatAggregate writes are valid; "Last" is not among them.
+      return methodInfo.Key == "First" || AggregateNames.ContainsKey(methodInfo.Key);
     }
     
     private IDbCommand CreateSelectCommand(IDbConnection connection)

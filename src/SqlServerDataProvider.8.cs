@@ -171,10 +171,10 @@ namespace SysaVo.WinForms.Data
             {
                 // A count field selects the constant 1 under its ID, so summing that column counts
                 // rows.
-                return string.Format("1 as {0}", field.ID);
+                return string.Format("1 as [{0}]", field.ID);
             }
 
-            return field.DataPath;
+            return string.Format("[{0}]", field.DataPath);
         }
 
         private string FormatGroupingPair(KeyValuePair<DataField, TreeGroupingExpression> level)
@@ -191,15 +191,17 @@ namespace SysaVo.WinForms.Data
         private string ResolveFieldExpression(DataField field)
         {
             TreeGroupingExpression level = default(TreeGroupingExpression);
+            string direction = field.SortDirection == SortDirection.Descending ? " DESC" : string.Empty;
 
             // The stored grouping tree replaces the raw path only when it contains no first
-            // operand. Otherwise the plain column path is used.
+            // operand. Otherwise the plain column path is used. Either is ordered in the field's
+            // direction, as the records are sorted in memory.
             if (GroupingExpressions.TryGetValue(field, out level) && !ContainsFirstOperand(level.Tree))
             {
-                return Format(level.Tree);
+                return Format(level.Tree) + direction;
             }
 
-            return field.DataPath;
+            return string.Format("[{0}]{1}", field.DataPath, direction);
         }
 
         private sealed partial class ColumnDescriptor : TypedPropertyDescriptor, IDataBoundPropertyDescriptor

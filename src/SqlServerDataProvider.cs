@@ -163,7 +163,7 @@ namespace SysaVo.WinForms.Data {
 							continue;
 						}
 						TreeGroupingExpression treeExpression = expression as TreeGroupingExpression;
-						if (treeExpression == null || !EvaluateCondition(treeExpression.Tree, allFields)) {
+						if (treeExpression == null || !EvaluateCondition(treeExpression.Tree, allFields) || !IsValidAggregation(field.AggregationMethod)) {
 							applied = false;
 							break;
 						}

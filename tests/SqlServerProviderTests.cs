@@ -178,5 +178,87 @@ namespace SysaVo.WinForms.Data.Tests
 			Assert.Equal(0, editing.Insert(new[] { Details("Id", 1, "Region", "East", "Amount", 1.0) }));
 			Assert.Equal(new[] { 1, 2, 4, 5, 6, 7, 8, 9, 10 }, Ids(consumer));
 		}
+
+		// Deals put in memory (a DataTable) or into the stand-in's database; a column name holds a space.
+		object Deals(bool sql)
+		{
+			object[][] rows =
+			{
+				new object[] { 1, "North", 12.0, new DateTime(2024, 1, 5) }, new object[] { 2, "South", 5.0, new DateTime(2024, 2, 9) },
+				new object[] { 3, "North", 7.0, new DateTime(2024, 1, 20) }, new object[] { 4, "East", 4.0, new DateTime(2024, 3, 1) },
+				new object[] { 5, "South", 3.0, new DateTime(2024, 2, 1) }, new object[] { 6, "West", 20.0, new DateTime(2024, 1, 31) },
+				new object[] { 7, "East", 1.0, new DateTime(2024, 3, 15) }, new object[] { 8, "West", 10.0, new DateTime(2024, 2, 28) },
+			};
+			if (!sql)
+			{
+				var t = new DataTable("Deals");
+				t.Columns.Add("Id", typeof(int));
+				t.Columns.Add("Region", typeof(string));
+				t.Columns.Add("Amount", typeof(double));
+				t.Columns.Add("Sold On", typeof(DateTime));
+				foreach (object[] row in rows)
+					t.Rows.Add(row);
+				return t;
+			}
+			connection.CreateCommand("create table if not exists Deals (Id int primary key, Region nvarchar(20), Amount float, [Sold On] datetime)").ExecuteNonQuery();
+			connection.CreateCommand("delete from Deals").ExecuteNonQuery();
+			foreach (object[] row in rows)
+				connection.CreateCommand("insert into Deals values (@id, @region, @amount, @sold)")
+					.AddParameter("@id", row[0]).AddParameter("@region", row[1]).AddParameter("@amount", row[2]).AddParameter("@sold", row[3]).ExecuteNonQuery();
+			var deals = new StandInDataAdapter();
+			deals.SelectCommand = connection.CreateCommand("select Id, Region, Amount, [Sold On] from Deals");
+			return SqlServerDataProvider.CreateFromDataSource(deals);
+		}
+
+		class Median : DataField.IAggregationMethod<double?>
+		{
+			public double? Aggregate(double? current, double? lastResult, int index, bool last) { return current; }
+			public string DisplayName { get { return Key; } }
+			public string Key { get { return "Median"; } }
+		}
+
+		// Title, region and amount of each group, and the ids of its rows.
+		static List<string> Groups(object source, Action<DataFieldCollection, AnalysisDataTransformer> setup)
+		{
+			AnalysisDataTransformer transformer;
+			Consumer consumer = NewConsumer(source, out transformer);
+			setup(consumer.DataFields, transformer);
+			consumer.ReadData();
+			DataField id = consumer.DataFields["Id"], region = consumer.DataFields["Region"], amount = consumer.DataFields["Amount"];
+			return consumer.GetDataItems().Cast<IDataGroup>()
+				.Select(g => g.Title + ": " + region.GetValue(g) + "=" + amount.GetValue(g) + " (" + string.Join(",", g.Cast<object>().Select(r => id.GetValue(r))) + ")")
+				.ToList();
+		}
+
+		static void ByFive(DataFieldCollection fields, IntervalOriginMode origin)
+		{
+			var byFive = NumericDataField.GroupMemberships.FixedSizeInterval;
+			byFive.Size = 5;
+			byFive.OriginMode = origin;
+			fields["Amount"].GroupMembership = byFive;
+		}
+
+		[Fact]
+		public void GroupingsByExpressionGiveTheInMemoryGroupsAndAggregates()
+		{
+			var cases = new Action<DataFieldCollection, AnalysisDataTransformer>[]
+			{
+				// Sum of the grouped field itself; First follows the rows' order within an interval.
+				(fields, t) => { ByFive(fields, IntervalOriginMode.Fixed); fields["Amount"].AggregationMethod = NumericDataField.AggregationMethods.Sum;
+					fields["Region"].AggregationMethod = StringDataField.AggregationMethods.First; t.Grouping.Add(fields["Amount"]); },
+				(fields, t) => { ByFive(fields, IntervalOriginMode.Fixed); fields["Amount"].AggregationMethod = NumericDataField.AggregationMethods.Last; t.Grouping.Add(fields["Amount"]); },
+				// The origin taken from the first record in descending order.
+				(fields, t) => { ByFive(fields, IntervalOriginMode.FirstRecord); fields["Amount"].SortDirection = SortDirection.Descending; t.Grouping.Add(fields["Amount"]); },
+				// Months of a column whose name holds a space, titled as in memory.
+				(fields, t) => { fields["Sold On"].GroupMembership = DateTimeDataField.GroupMemberships.Month; fields["Amount"].AggregationMethod = NumericDataField.AggregationMethods.First;
+					t.Grouping.Add(fields["Sold On"]); },
+				// An aggregation SQL can't write is left to the transformer.
+				(fields, t) => { fields["Amount"].AggregationMethod = new Median(); t.Grouping.Add(fields["Region"]); },
+			};
+			foreach (var setup in cases)
+				Assert.Equal(Groups(Deals(false), setup), Groups(Deals(true), setup));
+			Assert.EndsWith(": East=8 (4,5,7)", Groups(Deals(true), cases[0])[0]);
+			Assert.Equal("2024 March: East=4 (4,7)", Groups(Deals(true), cases[3])[2]);
+		}
 	}
 }
