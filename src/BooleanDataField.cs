@@ -407,6 +407,7 @@ namespace SysaVo.WinForms.Data
 					{
 						GroupMembershipList.RemoveAt(i);
 						GroupMembershipList.Insert(i, (IGroupMembership)group);
+						InvalidateData();
 						return;
 					}
 				GroupMembershipList.Add((IGroupMembership)group);

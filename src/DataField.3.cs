@@ -286,10 +286,8 @@ namespace SysaVo.WinForms.Data
                     if (found)
                         PrecisionDigits = digits;
                 }
-                // Missing precision resets to 0, not to the constructor's 10; likewise Epsilon
-                // resets to 0 rather than 1e-10.
                 if (resetMissing && !found)
-                    PrecisionDigits = 0;
+                    PrecisionDigits = 10;
                 found = false;
                 if (propertyManager.ShouldSerialize(reader, 4))
                 {
@@ -299,7 +297,7 @@ namespace SysaVo.WinForms.Data
                         Epsilon = eps;
                 }
                 if (resetMissing && !found)
-                    Epsilon = 0d;
+                    Epsilon = 1e-10;
             }
             #region Properties
             private bool ShouldSerializeOriginMode()

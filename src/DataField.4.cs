@@ -122,20 +122,24 @@ namespace SysaVo.WinForms.Data
                     T value = conversionFunction(valueObj).Value;
                     // When the open end is on the start side (left open and ascending, or right
                     // open and descending), the start is normally excluded. In that case a value
-                    // equal to minValue is still let into the range that starts at minValue.
-                    // Otherwise the smallest value would fall into no range. Example: ascending
-                    // (0,10] with minValue 0 accepts 0.
+                    // equal to the first value of the order (minValue ascending, maxValue
+                    // descending) is still let into the range that starts at it. Otherwise that
+                    // value would fall into no range. Example: ascending (0,10] with minValue 0
+                    // accepts 0.
+                    T first = GetSortDirection() == SortDirection.Ascending ? minValue : maxValue;
+                    T last = GetSortDirection() == SortDirection.Ascending ? maxValue : minValue;
                     if ((GetOpenEndPoint() == EndPoint.Left) == (GetSortDirection() == SortDirection.Ascending))
                     {
-                        if (GetStart().Equals(minValue) && value.Equals(minValue))
+                        if (GetStart().Equals(first) && value.Equals(first))
                             return true;
                     }
                     else
                     {
-                        // In the other case the end side is open, so a value equal to maxValue
-                        // would fall out of the last range. It is accepted when this range ends at
-                        // maxValue. Example: ascending [90,100) with maxValue 100 accepts 100.
-                        if (GetEnd().Equals(maxValue) && value.Equals(maxValue))
+                        // In the other case the end side is open, so a value equal to the last
+                        // value of the order would fall out of the last range. It is accepted when
+                        // this range ends at it. Example: ascending [90,100) with maxValue 100
+                        // accepts 100.
+                        if (GetEnd().Equals(last) && value.Equals(last))
                             return true;
                     }
                     if (GetSortDirection() == SortDirection.Ascending)

@@ -150,10 +150,10 @@ namespace SysaVo.WinForms.Data {
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     public override IGroupMembership GroupMembership {
       get {
-        // The default EqualDate grouping is created lazily and must be initialized with the
-        // converter and this field before use.
+        // The default EqualDate grouping (EqualTime for times of day) is created lazily and must
+        // be initialized with the converter and this field before use.
         if(groupMembership == null) {
-          groupMembership = GroupMemberships.EqualDate;
+          groupMembership = content == DateTimeContent.Time ? (IGroupMembership<DateTime?>) GroupMemberships.EqualTime : GroupMemberships.EqualDate;
           groupMembership.Initialize(
               new ConversionFunction<System.Nullable<System.DateTime>>(ConvertToNullableDateTime),
               this);

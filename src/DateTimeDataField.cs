@@ -205,10 +205,13 @@ namespace SysaVo.WinForms.Data
 				// the group membership list depends on the content type; if the
 				// current group membership is no longer in it, the first one is used.
 				ResetGroupMembershipList( );
-				// After the list is rebuilt for the new content, a membership that is no longer
+				// After the list is rebuilt for the new content, a membership whose kind is no longer
 				// offered falls back to the list's first entry.
-				if( groupMembership != null && !GroupMembershipList.Contains( groupMembership ) )
+				if( groupMembership != null && !GroupMembershipList.Any( g => g.GetType( ) == groupMembership.GetType( ) ) )
+				{
 					groupMembership = (IGroupMembership<DateTime?>) GroupMembershipList[ 0 ];
+					groupMembership.Initialize( new ConversionFunction<DateTime?>( ConvertToNullableDateTime ), this );
+				}
 			}
 		}
 

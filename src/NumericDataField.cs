@@ -659,6 +659,7 @@ namespace SysaVo.WinForms.Data
         public void ResetPrecision()
         {
             precision = _propertyManager.Reset(PropertyIndices.PrecisionIndex, 0);
+            UpdatePrecision();
         }
 
         #endregion

@@ -217,6 +217,7 @@ namespace SysaVo.WinForms.Data
                     {
                         GroupMembershipList.RemoveAt(i);
                         GroupMembershipList.Insert(i, groupMembership);
+                        InvalidateData();
                         return;
                     }
                 }
@@ -1040,8 +1041,8 @@ namespace SysaVo.WinForms.Data
             }
 
             /// <summary>
-            /// The filter spans the whole interval that contains the value, bounded inclusively at
-            /// both ends by greaterThanEqual and lessThanEqual. A value in no interval becomes the
+            /// The filter spans the whole interval that contains the value, [From, To) with
+            /// IgnoreCase applied, as CreateGroupFromValue groups. A value in no interval becomes the
             /// degenerate range [value, value], which acts as an equality test.
             /// </summary>
             protected override IOperand<bool> CreateFilterConditionInternal(ILeafOperand left, ILeafOperand right)
@@ -1049,14 +1050,15 @@ namespace SysaVo.WinForms.Data
                 string str = (string)right.Value;
                 ILeafOperand leafOperand1 = null;
                 ILeafOperand leafOperand2 = null;
+                string upperBound = "lessThanEqual";
                 foreach (StringDataField.IntervalDefinition interval in this.Intervals)
                 {
-                    // This lookup uses String.CompareTo, which ignores the IgnoreCase setting and
-                    // treats To as inclusive. The first interval that matches wins.
-                    if (str.CompareTo(interval.From) >= 0 && str.CompareTo(interval.To) <= 0)
+                    // The first interval that matches wins.
+                    if (string.Compare(str, interval.From, this.IgnoreCase) >= 0 && string.Compare(str, interval.To, this.IgnoreCase) < 0)
                     {
                         leafOperand1 = this.DataField.CreateLeafOperand((object)interval.From);
                         leafOperand2 = this.DataField.CreateLeafOperand((object)interval.To);
+                        upperBound = "lessThan";
                         break;
                     }
                 }
@@ -1065,7 +1067,10 @@ namespace SysaVo.WinForms.Data
                     leafOperand1 = this.DataField.CreateLeafOperand((object)str);
                     leafOperand2 = this.DataField.CreateLeafOperand((object)str);
                 }
-                return new And(this.CreateConditionOperand("greaterThanEqual", left, leafOperand1), this.CreateConditionOperand("lessThanEqual", left, leafOperand2));
+                Expressions.StringComparison lower = (Expressions.StringComparison)this.CreateConditionOperand("greaterThanEqual", left, leafOperand1);
+                Expressions.StringComparison upper = (Expressions.StringComparison)this.CreateConditionOperand(upperBound, left, leafOperand2);
+                lower.IgnoreCase = upper.IgnoreCase = this.IgnoreCase;
+                return new And(lower, upper);
             }
 
             /// <summary>

@@ -164,7 +164,10 @@ namespace SysaVo.WinForms.Data.Tests
 		{
 			var name = Field("Name");
 			var grouping = StringDataField.GroupMemberships.EqualValue;
+			consumer.Changes = 0;
 			name.GroupMembership = grouping;
+			Field("Paid").GroupMembership = BooleanDataField.GroupMemberships.Constant;
+			Assert.Equal(2, consumer.Changes);
 
 			var group = name.GroupMembership.CreateGroupFromValue("Bob", SortDirection.Ascending, consumer.DataFields);
 			Assert.Equal("Bob", group.Title);
@@ -206,6 +209,23 @@ namespace SysaVo.WinForms.Data.Tests
 			// Descending groups still name their lower bound first.
 			var down = amount.GroupMembership.CreateGroupFromValue(25.0, SortDirection.Descending, consumer.DataFields);
 			Assert.Equal("20.00 - 30.00", down.Title);
+		}
+
+		[Fact]
+		public void ExtremeValuesBelongToTheOuterIntervalsInBothDirections()
+		{
+			var amount = Field("Amount");
+			var grouping = NumericDataField.GroupMemberships.VariableSizeInterval;
+			grouping.Intervals.Add(new DataField.IntervalDefinition<double> { Size = 10 });
+			amount.GroupMembership = grouping;
+			foreach (EndPoint open in new[] { EndPoint.Right, EndPoint.Left })
+				foreach (SortDirection direction in new[] { SortDirection.Ascending, SortDirection.Descending })
+					foreach (double extreme in new[] { double.MinValue, double.MaxValue })
+					{
+						grouping.OpenEndPoint = open;
+						var group = amount.GroupMembership.CreateGroupFromValue(extreme, direction, consumer.DataFields);
+						Assert.True(group.Belongs(extreme), string.Format("{0} {1} {2}", open, direction, extreme));
+					}
 		}
 
 		[Fact]

@@ -159,12 +159,21 @@ namespace SysaVo.WinForms.Data.Tests
 			Load(consumer, saved);
 			amount = consumer.DataFields["Amount"];
 			Assert.Equal(amount.DefaultFormat, amount.Format);
+			Assert.Equal("F2", amount.Format);
 			Assert.Equal(SortDirection.Ascending, amount.SortDirection);
 			Assert.IsType<NumericDataField.FixedSizeIntervalGrouping>(amount.GroupMembership);
 			transformer = (AnalysisDataTransformer)consumer.DataAnalysisTransformer;
 			Assert.Empty(transformer.Grouping);
 			Assert.Equal(new AnalysisDataTransformer().Top, transformer.Top);
 			Assert.Equal(5, Rows(consumer).Length);
+
+			// A grouping without PrecisionDigits and Epsilon loads them at their defaults: 0.3 is in [0.3, 0.4).
+			var interval = NumericDataField.GroupMemberships.FixedSizeInterval;
+			interval.Size = 0.1;
+			var loadedInterval = new NumericDataField.FixedSizeIntervalGrouping();
+			Load(loadedInterval, System.Text.RegularExpressions.Regex.Replace(Save(interval), "<(PrecisionDigits|Epsilon)>[^<]*</\\1>", ""));
+			amount.GroupMembership = loadedInterval;
+			Assert.True(amount.GroupMembership.CreateGroupFromValue(0.3, SortDirection.Ascending, consumer.DataFields).Belongs(0.3));
 		}
 	}
 }

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Windows.Forms;
 using SysaVo.WinForms.Data;
 using SysaVo.WinForms.Data.Expressions;
+using SysaVo.WinForms.Data.Internal;
 using Xunit;
 
 namespace SysaVo.WinForms.Data.Tests
@@ -106,6 +107,20 @@ namespace SysaVo.WinForms.Data.Tests
 			}
 		}
 
+		// The filter that a group's grouping gives for a value (as a caller filters by a group)
+		// passes exactly the rows of the value's group.
+		void FilterAgrees(DataField field)
+		{
+			var ex = (IDataFieldEx)field;
+			foreach (object value in rows.Select(field.GetValue).Where(v => !(v is DBNull)))
+			{
+				var filter = ((IGroupMembershipEx)field.GroupMembership).CreateFilterCondition(ex.CreateLeafOperand(), ex.CreateLeafOperand(value));
+				DataField.GroupDefinition group = field.GroupMembership.CreateGroupFromValue(value, SortDirection.Ascending, consumer.DataFields);
+				foreach (object row in rows)
+					Assert.True(group.Belongs(field.GetValue(row)) == (bool)filter.GetValue(row), string.Format("group '{0}' and value {1}", group.Title, field.GetValue(row)));
+			}
+		}
+
 		// The field's aggregate of each region's rows, as a transformer grouping by region gives it.
 		Dictionary<string, object> ByRegion(DataField field)
 		{
@@ -131,6 +146,12 @@ namespace SysaVo.WinForms.Data.Tests
 			name.GroupMembership = intervals;
 			Assert.Equal(new[] { "A to L", "m to y", "A to L", "Null values", "zucchini" }, Groups(name));
 			TreeAgrees(name);
+			// A group's filter passes its values only: "kiwi" is in the upper interval when case
+			// is ignored, else in the lower one.
+			intervals.Intervals[0].To = intervals.Intervals[1].From = "Kiwi";
+			FilterAgrees(name);
+			intervals.IgnoreCase = false;
+			FilterAgrees(name);
 
 			var list = StringDataField.GroupMemberships.ListOfValues;
 			list.IgnoreCase = true;
@@ -219,6 +240,41 @@ namespace SysaVo.WinForms.Data.Tests
 
 			date.AggregationMethod = DateTimeDataField.AggregationMethods.Max;
 			Assert.Equal(new DateTime(2025, 3, 4), ByRegion(date)["S"]);
+		}
+
+		[Fact]
+		public void DateTimeContentTypeDecidesTheGroupings()
+		{
+			// A time of day is grouped by its time by default, whatever the day.
+			var date = (DateTimeDataField)Field("Date");
+			date.ContentType = DateTimeDataField.DateTimeContent.Time;
+			Assert.Equal(new[] { "09:00:00", "00:00:00", "00:00:00", "Null values", "00:00:00" }, Groups(date));
+
+			// A new content keeps a grouping it offers, and replaces one it does not with a working one.
+			date.GroupMembership = DateTimeDataField.GroupMemberships.Month;
+			date.ContentType = DateTimeDataField.DateTimeContent.DateTime;
+			Assert.Equal(new[] { "2024 March", "2024 March", "2025 March", "Null values", "2024 April" }, Groups(date));
+			date.ContentType = DateTimeDataField.DateTimeContent.Time;
+			Assert.Equal(new[] { "09:00:00", "00:00:00", "00:00:00", "Null values", "00:00:00" }, Groups(date));
+		}
+
+		[Fact]
+		public void SByteColumnIsReadAndAggregatedAsANumber()
+		{
+			var t = new DataTable("Levels");
+			t.Columns.Add("Region", typeof(string));
+			t.Columns.Add("Level", typeof(sbyte));
+			t.Rows.Add("N", (sbyte)-3);
+			t.Rows.Add("N", (sbyte)7);
+			t.Rows.Add("S", (sbyte)5);
+			var levels = new Consumer { DataSource = t };
+			levels.FillFromSchema();
+			var level = (NumericDataField)levels.DataFields["Level"];
+			level.AggregationMethod = NumericDataField.AggregationMethods.Sum;
+			var transformer = new AnalysisDataTransformer();
+			transformer.Grouping.Add(levels.DataFields["Region"]);
+			levels.Transformers.Add(transformer);
+			Assert.Equal(new object[] { (sbyte)4, (sbyte)5 }, levels.GetDataItems().Cast<object>().Select(level.GetValue).ToArray());
 		}
 
 		[Fact]

@@ -57,7 +57,7 @@ namespace SysaVo.WinForms.Data.Internal
 				case TypeCode.Int16: return new Int16Converter();
 				case TypeCode.Int32: return new Int32Converter();
 				case TypeCode.Int64: return new Int64Converter();
-				case TypeCode.SByte: return new ByteConverter();
+				case TypeCode.SByte: return new SByteConverter();
 				case TypeCode.Single: return new SingleConverter();
 				case TypeCode.String: return new StringConverter();
 				case TypeCode.UInt16: return new UInt16Converter();
@@ -102,6 +102,19 @@ namespace SysaVo.WinForms.Data.Internal
 			protected override Double? ConvertToDoubleNotNull( object value, IFormatProvider formatProvider )
 			{
 				return new System.Nullable<double>( ( Double ) ( ( Byte ) value ) );
+			}
+		}
+
+		private sealed class SByteConverter : NumericConverter
+		{
+			protected override Object ConvertFromDoubleNotNull( Double value, IFormatProvider formatProvider )
+			{
+				return ( SByte ) value;
+			}
+
+			protected override Double? ConvertToDoubleNotNull( object value, IFormatProvider formatProvider )
+			{
+				return new System.Nullable<double>( ( Double ) ( ( SByte ) value ) );
 			}
 		}
 
