@@ -252,12 +252,13 @@ namespace SysaVo.WinForms.Data
 				if (bindingManager != null)
 					return new BindingManagerProvider(bindingManager);
 			}
+			// A DataTable is an IListSource too: it is taken before, for its own provider.
+			if (dataSource is DataTable dataTable)
+				return new DataTableProvider(dataTable);
 			if (dataSource is IListSource list)
 				return new ListSourceProvider(list, DataMember);
 			if (dataSource is IDataReader dataReader)
 				return new DataReaderProvider(dataReader);
-			if (dataSource is DataTable dataTable)
-				return new DataTableProvider(dataTable);
 			if (dataSource is DataView dataView)
 				return new DataViewProvider(dataView);
 			// IEnumerable is the catch-all and must stay last; otherwise it would claim tables,

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Collections;
 using System.Windows.Forms;
 using System.Collections.Generic;
+using System.Linq;
 
 using SysaVo.WinForms.Data.Internal;
 
@@ -13,6 +14,8 @@ namespace SysaVo.WinForms.Data
         SysaVo.WinForms.Internal.IIndexableEnumerable
     {
         DataTable m_dataTable;
+        // The rows not marked Deleted, in Rows order; built on first use after each change.
+        DataRow[] m_currentRows;
 
         private DataRowChangeEventHandler m_deleteEventHandler;
         private DataColumnChangeEventHandler m_columnChangedEventHandler;
@@ -87,6 +90,7 @@ namespace SysaVo.WinForms.Data
                 // field to unhook it.
                 ChangeDataTable(value);
                 m_dataTable = value;
+                m_currentRows = null;
             }
         }
 
@@ -127,6 +131,7 @@ namespace SysaVo.WinForms.Data
 
         void OnDataChanged(ListChangedEventArgs args)
         {
+            m_currentRows = null;
             // The field is read twice, so a concurrent remove of the last handler between the
             // check and the call could leave it null.
             if (_DataChanged != null)
@@ -136,7 +141,13 @@ namespace SysaVo.WinForms.Data
         #region Implementation of IDataProvider
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return m_dataTable.Rows.GetEnumerator();
+            return CurrentRows.GetEnumerator();
+        }
+
+        // Rows keeps a deleted row until its deletion is accepted, and its values can't be read.
+        DataRow[] CurrentRows
+        {
+            get { return m_currentRows ?? (m_currentRows = m_dataTable.Rows.Cast<DataRow>().Where(row => row.RowState != DataRowState.Deleted).ToArray()); }
         }
 
         /// <summary>
@@ -245,14 +256,14 @@ namespace SysaVo.WinForms.Data
 
         object SysaVo.WinForms.Internal.IIndexableEnumerable.this[int index]
         {
-            // Index must be within 0 to Count - 1; indexing follows Rows, not any sorted or
-            // filtered view.
-            get { return m_dataTable.Rows[index]; }
+            // Index must be within 0 to Count - 1; indexing follows Rows less the deleted rows, not
+            // any sorted or filtered view.
+            get { return CurrentRows[index]; }
         }
 
         int SysaVo.WinForms.Internal.IIndexableEnumerable.Count
         {
-            get { return m_dataTable.Rows.Count; }
+            get { return CurrentRows.Length; }
         }
         #endregion
     }

@@ -77,7 +77,7 @@ namespace SysaVo.WinForms.Data.Tests
 			consumer.ReadData();
 			var ids = new List<int>();
 			foreach (object item in consumer.GetDataItems())
-				ids.Add((int)((DataRowView)item)["Id"]);
+				ids.Add((int)((DataRow)item)["Id"]);
 			ids.Sort();
 			return ids.ToArray();
 		}

@@ -38,6 +38,7 @@ namespace SysaVo.WinForms.Data.Tests
 			protected override string DataMember { get { return Member; } }
 			protected override void OnDataChanged(object sender, ListChangedEventArgs e) { Changes++; }
 			public bool Failed { get { return Error; } }
+			public Internal.IDataProvider Provider { get { return DataProvider; } }
 			public int RangeCount(int start, int count) { return GetItemRange(start, count, false).Cast<object>().Count(); }
 		}
 
@@ -78,7 +79,7 @@ namespace SysaVo.WinForms.Data.Tests
 		[Fact]
 		public void ConsumerReadsEveryKindOfSource()
 		{
-			// DataTable (through its list): field types from the schema, count and items by index.
+			// DataTable: field types from the schema, count and items by index.
 			DataTable table = Table("T");
 			Consumer consumer = Read(table);
 			Assert.Equal(new[] { typeof(StringDataField), typeof(NumericDataField), typeof(DateTimeDataField), typeof(TimeSpanDataField), typeof(BooleanDataField), typeof(ImageDataField) },
@@ -144,6 +145,36 @@ namespace SysaVo.WinForms.Data.Tests
 			consumer = Read(list.AsQueryable());
 			Assert.Equal(2, consumer.Count);
 			Assert.Equal("x", consumer.Fields[0].GetValue(consumer.GetDataItem(0, 0)));
+		}
+
+		[Fact]
+		public void DataTableProviderServesABareTableAndLeavesOutDeletedRows()
+		{
+			// A bare table gets its own provider: the column's caption is the field's display name.
+			DataTable table = Table("T");
+			table.Columns["Amount"].Caption = "Unit price";
+			Consumer consumer = Read(table);
+			Assert.IsType<DataTableProvider>(consumer.Provider);
+			Assert.Equal("Unit price", consumer.Fields[1].DisplayName);
+
+			// A row deleted from an accepted table is left out of the next read; enumeration,
+			// count, index and range agree. An added row reads as before.
+			var set = new DataSet();
+			set.Tables.Add(Table("T"));
+			set.Tables[0].Rows.Add("c", 3.5, new DateTime(2022, 5, 6), TimeSpan.Zero, true, null);
+			set.AcceptChanges();
+			consumer = Read(set);
+			set.Tables[0].Rows[0].Delete();
+			Assert.True(consumer.Changes > 0);
+			consumer.ReadData();
+			Assert.False(consumer.Failed);
+			Assert.Equal(new[] { "b", "c" }, consumer.Rows.Select(r => r[0]).ToArray());
+			Assert.Equal(2, consumer.Count);
+			Assert.Equal("c", consumer.Fields[0].GetValue(consumer.GetDataItem(1, 0)));
+			Assert.Equal(1, consumer.RangeCount(1, 5));
+			set.Tables[0].Rows.Add("d", 4.5, new DateTime(2023, 7, 8), TimeSpan.Zero, false, null);
+			consumer.ReadData();
+			Assert.Equal(new[] { "b", "c", "d" }, consumer.Rows.Select(r => r[0]).ToArray());
 		}
 
 		private const string Xml =
