@@ -167,6 +167,8 @@ namespace SysaVo.WinForms.Data
 		#region Updateable Data Provider Overrides
 		bool IUpdateableDataProvider.Delete(EditingDetailsCollection details)
 		{
+			// The rows read before the change are read again on the next read.
+			CachedValues = null;
 			IDbTransaction idbTransaction = default(IDbTransaction);
 
 			bool flag = false;
@@ -219,6 +221,8 @@ namespace SysaVo.WinForms.Data
 
 		bool IUpdateableDataProvider.Update(EditingDetailsCollection originalDetails, EditingDetailsCollection newDetails)
 		{
+			// The rows read before the change are read again on the next read.
+			CachedValues = null;
 			bool flag = false;
 			IDbCommand update = this.DataSource.UpdateCommand;
 			IDataParameterCollection parameter = update.Parameters;
@@ -278,6 +282,8 @@ namespace SysaVo.WinForms.Data
 
 		int IUpdateableDataProvider.Insert(EditingDetailsCollection[] rows)
 		{
+			// The rows read before the change are read again on the next read.
+			CachedValues = null;
 			IDbTransaction idbTransaction = default(IDbTransaction);
 
 			IDbCommand insert = this.DataSource.InsertCommand;

@@ -46,7 +46,7 @@ namespace SysaVo.WinForms.Data {
 		List<IDbDataParameter> parameterList = new List<IDbDataParameter>();
 
 		string SortingSql;
-		List<object> CachedValues = new List<object>();
+		List<object> CachedValues;
 		IDataReader Reader;
 		ItemProperties CachedItemProperties;
 		Dictionary<string, IDbDataParameter> fieldParameterNames = new Dictionary<string, IDbDataParameter>();

@@ -157,12 +157,13 @@ namespace SysaVo.WinForms.Data.Tests
 			adapter.UpdateCommand = connection.CreateCommand("update Sales set Region = @region, Amount = @amount where Id = @id")
 				.AddParameter("@id", null, "Id").AddParameter("@region", null, "Region").AddParameter("@amount", null, "Amount");
 			adapter.DeleteCommand = connection.CreateCommand("delete from Sales where Id = @id").AddParameter("@id", null, "Id");
-			AnalysisDataTransformer transformer;
-			Consumer consumer = NewConsumer(SqlServerDataProvider.CreateFromDataSource(adapter), out transformer);
+			// A consumer with no transformer reads the select's rows as they are.
+			var consumer = new Consumer { DataSource = SqlServerDataProvider.CreateFromDataSource(adapter) };
+			consumer.FillFromSchema();
 			var editing = (IUpdateableConsumer)consumer;
 			Assert.Equal(DataEditingCapability.MultiRow, editing.InsertSupport);
 			Assert.Equal(DataEditingCapability.SingleRow, editing.UpdateSupport);
-			Assert.Equal(8, Ids(consumer).Length);
+			Assert.Equal(Rows.Select(r => string.Join(" ", r)), Read(consumer));
 
 			Assert.Equal(2, editing.Insert(new[] { Details("Id", 9, "Region", "North", "Amount", 8.0), Details("Id", 10, "Region", null, "Amount", 1.0) }));
 			Assert.Equal("North=8.0", Table(9));
@@ -176,7 +177,16 @@ namespace SysaVo.WinForms.Data.Tests
 			Assert.False(editing.Delete(Details("Id", 3)));
 			// A key already taken inserts nothing, and leaves the provider usable.
 			Assert.Equal(0, editing.Insert(new[] { Details("Id", 1, "Region", "East", "Amount", 1.0) }));
+			// The next read shows the changes.
 			Assert.Equal(new[] { 1, 2, 4, 5, 6, 7, 8, 9, 10 }, Ids(consumer));
+			Assert.Equal(new[] { "2 South 50", "9 North 8", "10  1" }, Read(consumer).Where(r => r.StartsWith("2 ") || r.StartsWith("9 ") || r.StartsWith("10 ")));
+		}
+
+		// Each row the consumer reads, its values joined by blanks.
+		static IEnumerable<string> Read(DataConsumer consumer)
+		{
+			consumer.ReadData();
+			return consumer.GetDataItems().Cast<object>().Select(r => string.Join(" ", consumer.DataFields.Cast<DataField>().Select(f => f.GetValue(r)))).ToList();
 		}
 
 		// Deals put in memory (a DataTable) or into the stand-in's database; a column name holds a space.
