@@ -251,7 +251,7 @@ namespace SysaVo.WinForms.Data
 				IDataGroup group = (IDataGroup)item;
 				List<int> indexes = new List<int>();
 				List<IDataGroupItem> items = CollectGroupItems(levels, group, indexes, keyIndexes, keys);
-				records[recordIndex++] = new GroupRecord(group, items, indexes.ToArray(), group.Title);
+				records[recordIndex++] = new GroupRecord(group, items, indexes.ToArray(), keys, group.Title);
 			}
 
 			cachedSnapshot.a(levels, records);

@@ -148,9 +148,9 @@ namespace SysaVo.WinForms.Data
             if (groupTreeFormed)
                 tempList = (IIndexableEnumerable)OrderItems(tempList, false);
             // The end is clamped to the record count, e.g. offset 90, count 20 over 100 records
-            // returns 10 items.
+            // returns 10 items; an offset past the end returns none.
             int to = Math.Min(offset+count, tempList.Count);
-            List<object> result = new List<object>(to - offset);
+            List<object> result = new List<object>(Math.Max(to - offset, 0));
             for (int i = offset; i < to; i++)
                 result.Add(tempList[i]);
             return IndexableEnumerable<object>.FromList(result);

@@ -320,14 +320,19 @@ namespace SysaVo.WinForms.Data
 			private IDataGroup group;
 			private List<IDataGroupItem> items;
 			private int[] slotToItem;
+			private ICollection pivotKeys;
 			private string title;
 			private IDataGroup parent;
 
-			public GroupRecord(IDataGroup group, List<IDataGroupItem> items, int[] slotToItem, string title)
+			/// <summary>
+			/// pivotKeys holds the keys of every pivot column, also those this record has none of.
+			/// </summary>
+			public GroupRecord(IDataGroup group, List<IDataGroupItem> items, int[] slotToItem, ICollection pivotKeys, string title)
 			{
 				this.group = group;
 				this.items = items;
 				this.slotToItem = slotToItem;
+				this.pivotKeys = pivotKeys;
 				this.title = title;
 				parent = ((IDataGroupItem)group).Parent;
 			}
@@ -357,7 +362,7 @@ namespace SysaVo.WinForms.Data
 
 			public int PivotCount
 			{
-				get { return slotToItem.Length; }
+				get { return pivotKeys.Count; }
 			}
 
 			public bool ContainsGroups

@@ -122,6 +122,11 @@ namespace SysaVo.WinForms.Data.Tests
 			// The consumer reads a record's cell by column.
 			var west = rows.FindIndex(r => r.Title == "West");
 			Assert.Equal(300.0, Amount.GetValue(consumer.GetDataItem(west, 1)));
+			// Every record has a cell per product: North, which has Gadget only, has none in Widget's.
+			var north = rows.FindIndex(r => r.Title == "North");
+			Assert.Equal(2, ((IColumnarDataGroup)rows[north]).PivotCount);
+			Assert.Equal(80.0, Amount.GetValue(consumer.GetDataItem(north, 0)));
+			Assert.Null(consumer.GetDataItem(north, 1));
 		}
 
 		[Fact]
@@ -141,6 +146,8 @@ namespace SysaVo.WinForms.Data.Tests
 			transformer.Top = 2;
 			Assert.Equal(new[] { "East: 400 1.67 3", "West: 300 4 1" }, Read().Select(Row).ToArray());
 			Assert.Equal(new[] { "West: 300 4 1", "Others: 80 2 1" }, consumer.Range(1, 5, false).Cast<IDataGroup>().Select(Row).ToArray());
+			// A page that starts past the last group is empty.
+			Assert.Empty(consumer.Range(10, 2, false));
 
 			// A page of leaf rows, ordered by region, then amount descending.
 			Assert.Equal(new object[] { 100.0, 50.0, 80.0 }, consumer.Range(1, 3, true).Select(r => Amount.GetValue(r)).ToArray());
