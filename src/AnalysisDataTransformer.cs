@@ -209,6 +209,8 @@ namespace SysaVo.WinForms.Data
                 pivotingFields.Restore(owner);
             if (groupingFields != null)
                 groupingFields.Restore(owner);
+            if (sortingFields != null)
+                sortingFields.Restore(owner);
         }
 
         /// <summary>

@@ -139,6 +139,31 @@ namespace SysaVo.WinForms.Data.Tests
 		}
 
 		[Fact]
+		public void GroupsComeBackInTheSavedSortOrder()
+		{
+			// Sorted by the summed amount, then by the grouping key, both descending.
+			var expected = new[] { new[] { "eve:1", "carl:1", "bob:1", "anna:1", "dora:1" }, new[] { "eve:1", "dora:1", "carl:1", "bob:1", "anna:1" } };
+			string[] sortBy = { "Amount", "Name" };
+			for (int i = 0; i < sortBy.Length; i++)
+			{
+				var consumer = new Consumer { DataSource = Table() };
+				consumer.FillFromSchema();
+				((NumericDataField)consumer.DataFields["Amount"]).AggregationMethod = NumericDataField.AggregationMethods.Sum;
+				consumer.DataFields[sortBy[i]].SortDirection = SortDirection.Descending;
+				var transformer = new AnalysisDataTransformer();
+				transformer.Grouping.Add(consumer.DataFields["Name"]);
+				transformer.Sorting.Add(consumer.DataFields[sortBy[i]]);
+				consumer.Transformers.Add(transformer);
+				Assert.Equal(expected[i], Rows(consumer));
+
+				var loaded = new Consumer { DataSource = Table() };
+				Load(loaded, Save(consumer));
+				Assert.Same(loaded.DataFields[sortBy[i]], ((AnalysisDataTransformer)loaded.DataAnalysisTransformer).Sorting[0]);
+				Assert.Equal(expected[i], Rows(loaded));
+			}
+		}
+
+		[Fact]
 		public void DefaultSettingsAreNotWrittenAndMissingOnesLoadAtTheirDefault()
 		{
 			var consumer = new Consumer { DataSource = Table() };
