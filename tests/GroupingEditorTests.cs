@@ -73,6 +73,15 @@ namespace SysaVo.WinForms.Data.Tests
 			}
 		}
 
+		// The unit boxes of a time span editor, each of which must lie inside it.
+		static NumericUpDown[] Units(TimeSpanEditUserControl editor)
+		{
+			NumericUpDown[] units = All(editor).OfType<NumericUpDown>().ToArray();
+			foreach (NumericUpDown unit in units)
+				Assert.True(editor.ClientRectangle.Contains(editor.RectangleToClient(unit.RectangleToScreen(unit.ClientRectangle))), editor.Format + ": a box lies outside");
+			return units;
+		}
+
 		// Opens the grouping's editor on a shown form and lets the caller drive it.
 		static void Edit(DataField field, Action<Control> drive)
 		{
@@ -120,13 +129,13 @@ namespace SysaVo.WinForms.Data.Tests
 				TimeSpanEditUserControl size = Find<TimeSpanEditUserControl>(editor, "m_timeSpanEditUserControlSize");
 				Assert.Equal(TimeSpan.FromHours(1), size.Value);
 				Assert.Equal("0:1:00:00.000", size.Text);
-				// The user enters 30 minutes and 0 hours in the unit boxes (days, hours, minutes, seconds, ms).
-				NumericUpDown[] units = All(size).OfType<NumericUpDown>().ToArray();
+				// The user enters 1 hour 30 minutes in the unit boxes (days, hours, minutes, seconds, ms).
+				NumericUpDown[] units = Units(size);
 				units[2].Value = 30;
-				units[1].Value = 0;
 			});
-			Assert.Equal(TimeSpan.FromMinutes(30), byHour.Size);
-			Assert.False(Together(durations, TimeSpan.FromMinutes(10), TimeSpan.FromMinutes(50)));
+			Assert.Equal(new TimeSpan(1, 30, 0), byHour.Size);
+			Assert.True(Together(durations, TimeSpan.FromMinutes(10), TimeSpan.FromMinutes(80)));
+			Assert.False(Together(durations, TimeSpan.FromMinutes(10), TimeSpan.FromMinutes(100)));
 
 			var dates = new DateTimeDataField();
 			var byDay = DateTimeDataField.GroupMemberships.FixedSizeInterval;
@@ -135,6 +144,7 @@ namespace SysaVo.WinForms.Data.Tests
 			Edit(dates, editor =>
 			{
 				TimeSpanEditUserControl size = Find<TimeSpanEditUserControl>(editor);
+				Units(size);
 				Assert.Equal(TimeSpan.FromDays(1), size.Value);
 				size.Value = TimeSpan.FromDays(7);
 			});
@@ -188,6 +198,7 @@ namespace SysaVo.WinForms.Data.Tests
 				Edit(field, editor =>
 				{
 					TimeSpanEditUserControl size = Find<TimeSpanEditUserControl>(editor, "m_timeSpanEditUserControlSize");
+					Units(size);
 					Assert.Equal(TimeSpan.FromHours(1), size.Value);
 					size.Value = TimeSpan.FromHours(2);
 				});

@@ -26,7 +26,7 @@ namespace SysaVo.WinForms.Internal.UI
 			public NumericUpDown Editor;
 		}
 
-		private readonly FlowLayoutPanel m_panel;
+		private readonly TableLayoutPanel m_panel;
 		private readonly List<Part> m_parts = new List<Part>();
 		private string m_format = DEFAULT_FORMAT;
 		private TimeSpan m_value = TimeSpan.Zero;
@@ -36,9 +36,11 @@ namespace SysaVo.WinForms.Internal.UI
 
 		public TimeSpanEditUserControl()
 		{
-			m_panel = new FlowLayoutPanel();
+			// One row: the literals and the boxes of the smaller units take their own width, the box
+			// of the largest unit the rest.
+			m_panel = new TableLayoutPanel();
 			m_panel.Dock = DockStyle.Fill;
-			m_panel.WrapContents = false;
+			m_panel.RowCount = 1;
 			m_panel.Margin = new Padding( 0 );
 			Controls.Add( m_panel );
 			BuildParts();
@@ -188,6 +190,8 @@ namespace SysaVo.WinForms.Internal.UI
 
 			m_panel.SuspendLayout();
 			m_panel.Controls.Clear();
+			m_panel.ColumnStyles.Clear();
+			m_panel.ColumnCount = m_parts.Count;
 			foreach( Part part in m_parts )
 			{
 				if( part.Literal != null )
@@ -197,11 +201,15 @@ namespace SysaVo.WinForms.Internal.UI
 					label.Text = part.Literal;
 					label.Margin = new Padding( 0, 4, 0, 0 );
 					m_panel.Controls.Add( label );
+					m_panel.ColumnStyles.Add( new ColumnStyle( SizeType.AutoSize ) );
 					continue;
 				}
 				part.Editor = new NumericUpDown();
 				part.Editor.Margin = new Padding( 0 );
-				part.Editor.TextAlign = HorizontalAlignment.Right;
+				part.Editor.Anchor = AnchorStyles.Left | AnchorStyles.Right;
+				// The digits are typed, or stepped with the arrow keys and the wheel: the buttons
+				// would leave too little room to show them.
+				part.Editor.Controls[0].Visible = false;
 				part.Editor.ValueChanged += new EventHandler( PartValueChanged );
 				m_panel.Controls.Add( part.Editor );
 			}
@@ -212,7 +220,8 @@ namespace SysaVo.WinForms.Internal.UI
 					long enclosing = EnclosingTicks( part.Unit );
 					long unit = UnitTicks( part.Unit );
 					part.Editor.Maximum = enclosing == 0 ? m_maxValue.Ticks / unit : enclosing / unit - 1;
-					part.Editor.Width = TextRenderer.MeasureText( part.Editor.Maximum.ToString(), Font ).Width + 22;
+					int width = TextRenderer.MeasureText( part.Editor.Maximum.ToString(), Font, Size.Empty, TextFormatFlags.NoPadding ).Width + 8;
+					m_panel.ColumnStyles.Insert( m_parts.IndexOf( part ), enclosing == 0 ? new ColumnStyle( SizeType.Percent, 100 ) : new ColumnStyle( SizeType.Absolute, width ) );
 				}
 			}
 			m_panel.ResumeLayout();
