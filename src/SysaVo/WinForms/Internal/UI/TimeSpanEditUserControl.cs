@@ -201,7 +201,6 @@ namespace SysaVo.WinForms.Internal.UI
 					label.Text = part.Literal;
 					label.Margin = new Padding( 0, 4, 0, 0 );
 					m_panel.Controls.Add( label );
-					m_panel.ColumnStyles.Add( new ColumnStyle( SizeType.AutoSize ) );
 					continue;
 				}
 				part.Editor = new NumericUpDown();
@@ -220,8 +219,12 @@ namespace SysaVo.WinForms.Internal.UI
 					long enclosing = EnclosingTicks( part.Unit );
 					long unit = UnitTicks( part.Unit );
 					part.Editor.Maximum = enclosing == 0 ? m_maxValue.Ticks / unit : enclosing / unit - 1;
-					int width = TextRenderer.MeasureText( part.Editor.Maximum.ToString(), Font, Size.Empty, TextFormatFlags.NoPadding ).Width + 8;
-					m_panel.ColumnStyles.Insert( m_parts.IndexOf( part ), enclosing == 0 ? new ColumnStyle( SizeType.Percent, 100 ) : new ColumnStyle( SizeType.Absolute, width ) );
+					m_panel.ColumnStyles.Add( enclosing == 0 ? new ColumnStyle( SizeType.Percent, 100 )
+						: new ColumnStyle( SizeType.Absolute, TextRenderer.MeasureText( part.Editor.Maximum.ToString(), Font, Size.Empty, TextFormatFlags.NoPadding ).Width + 8 ) );
+				}
+				else
+				{
+					m_panel.ColumnStyles.Add( new ColumnStyle( SizeType.AutoSize ) );
 				}
 			}
 			m_panel.ResumeLayout();
