@@ -78,7 +78,10 @@ namespace SysaVo.WinForms.Data
 
 							// An expression on a field takes precedence over its plain value
 							// comparison.
-							res = xExpValue.CompareTo(yExpValue);
+							if (xExpValue == null)
+								res = (yExpValue == null) ? 0 : -1;
+							else
+								res = xExpValue.CompareTo(yExpValue);
 						}
 
 						if (res != 0)
