@@ -99,7 +99,7 @@ namespace SysaVo.WinForms.Data {
         }
 
         public object this[int rowIndex, int columnIndex] {
-            get { return dataView[rowIndex]; }
+            get { return dataView[rowIndex][columnIndex]; }
         }
         #endregion
 
