@@ -42,11 +42,12 @@ namespace SysaVo.WinForms.Data.Expressions {
 			// Week numbers are compared modulo 52, so week 53 counts as equal to week 1 and week
 			// 52 as equal to week 0.
 			if (j % 52 == k % 52) {
-				TimeSpan difference = left.Subtract(right);
+				int leftOffset = ((int)left.DayOfWeek - (int)firstDayOfWeek + 7) % 7;
+				int rightOffset = ((int)right.DayOfWeek - (int)firstDayOfWeek + 7) % 7;
 
-				// Equal week numbers also need the dates to lie less than 8 days apart. Without
+				// Equal week numbers also need the dates to share the same week start. Without
 				// this, week 5 of one year would match week 5 of any other year.
-				return Math.Abs(difference.TotalDays) < 8;
+				return left.Date.AddDays(-leftOffset) == right.Date.AddDays(-rightOffset);
 			}
 
 			return false;
