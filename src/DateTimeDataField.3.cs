@@ -223,6 +223,19 @@ namespace SysaVo.WinForms.Data
             }
 
             /// <summary>
+            /// Week of year of the date minus week of year of the 1st of its month, plus 1.
+            /// </summary>
+            private static int GetWeekOfMonth(DateTime date)
+            {
+                int week = GetWeekOfYear(date);
+                int firstWeek = GetWeekOfYear(date.AddDays(1 - date.Day));
+                // In January the first day may still belong to the prior year's last week.
+                if (firstWeek > week)
+                    firstWeek = 0;
+                return (week - firstWeek) + 1;
+            }
+
+            /// <summary>
             /// Rows whose value equals null take the true branch. That branch gives the key of the
             /// field's NullValue when NullUsage is AssumeValue, and a null key otherwise, so those
             /// rows form the null group.
@@ -281,22 +294,22 @@ namespace SysaVo.WinForms.Data
                 if (MergeYears)
                 {
                     if (MergeMonths)
-                        Result += (GetWeekOfYear(value) - GetWeekOfYear(value.AddDays(1 - value.Day))) + 1;
+                        Result += GetWeekOfMonth(value);
                     else
                     {
                         Result += value.Month * MonthKeyFactor;
-                        Result += (GetWeekOfYear(value) - GetWeekOfYear(value.AddDays(1 - value.Day))) + 1;
+                        Result += GetWeekOfMonth(value);
                     }
                 }
                 else
                 {
                     Result += value.Year * YearKeyFactor;
                     if (MergeMonths)
-                        Result += (GetWeekOfYear(value) - GetWeekOfYear(value.AddDays(1 - value.Day))) + 1;
+                        Result += GetWeekOfMonth(value);
                     else
                     {
                         Result += value.Month * MonthKeyFactor;
-                        Result += (GetWeekOfYear(value) - GetWeekOfYear(value.AddDays(1 - value.Day))) + 1;
+                        Result += GetWeekOfMonth(value);
                     }
                 }
                 return Result;

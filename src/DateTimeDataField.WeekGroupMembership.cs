@@ -106,7 +106,7 @@ namespace SysaVo.WinForms.Data
 					}
 
 					DateTime date = value.Value;
-					int week = (GetWeekOfYear(date) - GetWeekOfYear(date.AddDays(1 - date.Day))) + 1;
+					int week = GetWeekOfMonth(date);
 					string text;
 					if (token.Value == KnownMacroNames[1])
 						text = string.Format(culture, Resources.WeekOfMonthIn, week);

@@ -33,8 +33,12 @@ namespace SysaVo.WinForms.Data.Expressions {
 			// The week of year of the first day of the month is subtracted, so the first day of a
 			// month always gives 1. For example, a date in year week 10 whose month starts in week
 			// 9 gives 10 - 9 + 1 = 2.
-			return ((calendar.GetWeekOfYear(date, weekRule, firstDayOfWeek) -
-				calendar.GetWeekOfYear(date.AddDays(1 - date.Day), weekRule, firstDayOfWeek)) + 1);
+			int week = calendar.GetWeekOfYear(date, weekRule, firstDayOfWeek);
+			int firstWeek = calendar.GetWeekOfYear(date.AddDays(1 - date.Day), weekRule, firstDayOfWeek);
+			// In January the first day may still belong to the prior year's last week.
+			if (firstWeek > week)
+				firstWeek = 0;
+			return ((week - firstWeek) + 1);
 		}
 	}
 }
