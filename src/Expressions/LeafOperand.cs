@@ -230,7 +230,7 @@ namespace SysaVo.WinForms.Data.Expressions
 
 		public override string ToString()
 		{
-			return Value.ToString();
+			return Value == null ? string.Empty : Value.ToString();
 		}
 
 		void IOperand.UpdateDataFields(DataFieldCollection dataFields)
