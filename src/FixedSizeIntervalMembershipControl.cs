@@ -15,10 +15,26 @@ namespace SysaVo.WinForms.Data
         private Label m_labelSize;
         private DateTimePicker m_dateTimePickerOrigin;
         private SysaVo.WinForms.Internal.UI.TimeSpanEditUserControl m_timeSpanEditUserControlSize;
+        private DateTimeDataField.FixedSizeIntervalGrouping m_fixedSizeIntervalGrouping;
 
         public FixedSizeIntervalMembershipControl()
         {
             this.InitializeComponent();
+
+            m_dateTimePickerOrigin.ValueChanged += (System.Object sender, System.EventArgs args) =>
+            {
+                if (m_fixedSizeIntervalGrouping != null)
+                {
+                    m_fixedSizeIntervalGrouping.Origin = m_dateTimePickerOrigin.Value;
+                }
+            };
+            m_timeSpanEditUserControlSize.ValueChanged += (System.Object sender, System.EventArgs args) =>
+            {
+                if (m_fixedSizeIntervalGrouping != null)
+                {
+                    m_fixedSizeIntervalGrouping.Size = m_timeSpanEditUserControlSize.Value;
+                }
+            };
         }
 
         public override DataField.IGroupMembership GroupMembership
@@ -29,6 +45,7 @@ namespace SysaVo.WinForms.Data
             }
             set
             {
+                m_fixedSizeIntervalGrouping = null;
                 base.GroupMembership = value;
 
                 // The cast throws InvalidCastException if this control is given any other grouping
@@ -38,19 +55,12 @@ namespace SysaVo.WinForms.Data
                 // Origins at or before the picker's MinDate are shown as MinDate, because a
                 // DateTimePicker rejects a Value below MinDate.
                 m_dateTimePickerOrigin.Value = (fixedSizeIntervalGrouping.Origin > m_dateTimePickerOrigin.MinDate) ? fixedSizeIntervalGrouping.Origin : m_dateTimePickerOrigin.MinDate;
-                // Handlers are added on every assignment and none are removed, so each grouping
-                // ever assigned keeps receiving edits.
-                m_dateTimePickerOrigin.ValueChanged += (System.Object sender, System.EventArgs args) =>
-                {
-                    fixedSizeIntervalGrouping.Origin = m_dateTimePickerOrigin.Value;
-                };
+                // The handlers subscribed once in the constructor send edits only to the grouping
+                // assigned last.
 
                 m_labelSize.Text = Resources.UIGroupingSize;
                 m_timeSpanEditUserControlSize.Value = fixedSizeIntervalGrouping.Size;
-                m_timeSpanEditUserControlSize.ValueChanged += (System.Object sender, System.EventArgs args) =>
-                {
-                    fixedSizeIntervalGrouping.Size = m_timeSpanEditUserControlSize.Value;
-                };
+                m_fixedSizeIntervalGrouping = fixedSizeIntervalGrouping;
 
                 if (!String.IsNullOrEmpty(fixedSizeIntervalGrouping.DateTimeDisplayFormat))
                 {
