@@ -84,6 +84,7 @@ namespace SysaVo.WinForms.Data
 				// another set of handlers.
 				this.dateTimePickerOrigin.ValueChanged += delegate(object sender, EventArgs e)
 				{
+					if (!object.ReferenceEquals(this.membership, grouping)) return;
 					grouping.Origin = this.dateTimePickerOrigin.Value;
 				};
 				this.timeSpanEditSize.ValueChanged += new EventHandler(this.OnSizeValueChanged);

@@ -41,6 +41,7 @@ namespace SysaVo.WinForms.Data
                 // changes as the user types, with no separate apply step.
                 m_timeSpanEditUserControlOrigin.ValueChanged += delegate(object sender, EventArgs e)
                 {
+                    if (!Object.ReferenceEquals(GroupMembership, fixedSizeIntervalGrouping)) return;
                     fixedSizeIntervalGrouping.Origin = m_timeSpanEditUserControlOrigin.Value;
                 };
                 m_labelSize.Text = Resources.UIGroupingSize;
@@ -49,6 +50,7 @@ namespace SysaVo.WinForms.Data
                 m_timeSpanEditUserControlSize.Value = fixedSizeIntervalGrouping.Size;
                 m_timeSpanEditUserControlSize.ValueChanged += delegate(object sender, EventArgs e)
                 {
+                    if (!Object.ReferenceEquals(GroupMembership, fixedSizeIntervalGrouping)) return;
                     fixedSizeIntervalGrouping.Size = m_timeSpanEditUserControlSize.Value;
                 };
                 // A null or empty DisplayFormat keeps the formats set in InitializeComponent.

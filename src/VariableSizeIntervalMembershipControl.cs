@@ -49,6 +49,7 @@ namespace SysaVo.WinForms.Data
 				m_timeSpanEditUserControlOrigin.Value = variableSizeIntervalGrouping.Origin;
 				m_timeSpanEditUserControlOrigin.ValueChanged += delegate(object sender, EventArgs e)
 				{
+					if (!Object.ReferenceEquals(GroupMembership, variableSizeIntervalGrouping)) return;
 					variableSizeIntervalGrouping.Origin = m_timeSpanEditUserControlOrigin.Value;
 				};
 				m_timeSpanEditUserControlSize.ValueChanged += new EventHandler(TimeSpanEditUserControlSelectedSizeChanged);
