@@ -15,10 +15,22 @@ namespace SysaVo.WinForms.Data
         private Label m_labelSize;
         private DateTimePicker m_dateTimePickerOrigin;
         private SysaVo.WinForms.Internal.UI.TimeSpanEditUserControl m_timeSpanEditUserControlSize;
+        private DateTimeDataField.FixedSizeTimeIntervalGrouping m_fixedSizeTimeIntervalGrouping;
 
         public FixedSizeTimeIntervalMembershipControl()
         {
             InitializeComponent();
+
+            m_dateTimePickerOrigin.ValueChanged += (System.Object sender, System.EventArgs args) =>
+            {
+                if (m_fixedSizeTimeIntervalGrouping != null)
+                    m_fixedSizeTimeIntervalGrouping.Origin = m_dateTimePickerOrigin.Value;
+            };
+            m_timeSpanEditUserControlSize.ValueChanged += (System.Object sender, System.EventArgs args) =>
+            {
+                if (m_fixedSizeTimeIntervalGrouping != null)
+                    m_fixedSizeTimeIntervalGrouping.Size = m_timeSpanEditUserControlSize.Value;
+            };
         }
 
         public override DataField.IGroupMembership GroupMembership
@@ -30,6 +42,7 @@ namespace SysaVo.WinForms.Data
             set
             {
                 base.GroupMembership = value;
+                m_fixedSizeTimeIntervalGrouping = null;
 
                 // The cast throws InvalidCastException if this control is given a grouping of
                 // another type.
@@ -38,19 +51,11 @@ namespace SysaVo.WinForms.Data
                 // Clamped to the picker's MinDate because a smaller Value makes the DateTimePicker
                 // throw.
                 m_dateTimePickerOrigin.Value = (fixedSizeTimeIntervalGrouping.Origin > m_dateTimePickerOrigin.MinDate) ? fixedSizeTimeIntervalGrouping.Origin : m_dateTimePickerOrigin.MinDate;
-                // Handlers pile up across repeated assignments; earlier groupings keep receiving
-                // edits made here.
-                m_dateTimePickerOrigin.ValueChanged += (System.Object sender, System.EventArgs args) =>
-                {
-                    fixedSizeTimeIntervalGrouping.Origin = m_dateTimePickerOrigin.Value;
-                };
+                // Edits made here are written only to the grouping assigned last.
 
                 m_labelSize.Text = Resources.UIGroupingSize;
                 m_timeSpanEditUserControlSize.Value = fixedSizeTimeIntervalGrouping.Size;
-                m_timeSpanEditUserControlSize.ValueChanged += (System.Object sender, System.EventArgs args) =>
-                {
-                    fixedSizeTimeIntervalGrouping.Size = m_timeSpanEditUserControlSize.Value;
-                };
+                m_fixedSizeTimeIntervalGrouping = fixedSizeTimeIntervalGrouping;
 
                 if (!String.IsNullOrEmpty(fixedSizeTimeIntervalGrouping.DateTimeDisplayFormat))
                 {
