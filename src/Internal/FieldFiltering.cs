@@ -316,9 +316,9 @@ namespace SysaVo.WinForms.Data.Internal
                     Conditions = properties.Set(conditionsValue, PropertyIndexes.ConditionsIndex);
             }
             // With defaulting on and no Conditions in the stream, the slot is reset and the
-            // collection becomes whatever Reset returns for a null default.
+            // collection becomes whatever Reset returns for an empty default collection.
             if (defaulting && !loaded)
-                Conditions = properties.Reset(PropertyIndexes.ConditionsIndex, (MonitoredCollection<TreeFieldFilteringConditionContainer>)null);
+                Conditions = properties.Reset(PropertyIndexes.ConditionsIndex, new MonitoredCollection<TreeFieldFilteringConditionContainer>());
 
             loaded = false;
             if (properties.ShouldSerialize(reader, PropertyIndexes.DataFieldIndex))
