@@ -276,10 +276,31 @@ namespace SysaVo.WinForms.Data.Internal
 			}
 			return null;
 		}
+		private static string GetFieldSideId(IBinaryOperation operation)
+		{
+			// With the constant on the left, the comparison is mirrored so it reads from the field side.
+			ILeafOperand left = operation.LeftHandOperand as ILeafOperand;
+			if (left == null || left.DataField != null)
+			{
+				return operation.ID;
+			}
+			switch (operation.ID)
+			{
+				case "lessThan":
+					return "greaterThan";
+				case "greaterThan":
+					return "lessThan";
+				case "lessThanEqual":
+					return "greaterThanEqual";
+				case "greaterThanEqual":
+					return "lessThanEqual";
+			}
+			return operation.ID;
+		}
 		private static ITreeFieldFilteringCondition CreateTypedCondition(IBinaryOperation operation, DataField field, bool negate, object value)
 		{
 			Type conditionType = null;
-			string id = operation.ID;
+			string id = GetFieldSideId(operation);
 			switch (id)
 			{
 				case "equal":
@@ -461,7 +482,7 @@ namespace SysaVo.WinForms.Data.Internal
 		private static ITreeFieldFilteringCondition CreateVariableDateCondition(IBinaryOperation operation, DateTimeDataField field, bool negate, VariableDateTime value)
 		{
 			TypedTreeFieldFilteringCondition<VariableDateTime> condition;
-			string id = operation.ID;
+			string id = GetFieldSideId(operation);
 			switch (id)
 			{
 				case "equal":
@@ -616,6 +637,10 @@ namespace SysaVo.WinForms.Data.Internal
 					{
 						// A bare year N becomes January 1 of N. At Year level only the year is
 						// compared. For example, 2020 gives 2020-01-01.
+						if (number < DateTime.MinValue.Year || number > DateTime.MaxValue.Year)
+						{
+							return null;
+						}
 						dateValue = (VariableDateTime)new DateTime(number, 1, 1);
 					}
 					break;
@@ -627,7 +652,11 @@ namespace SysaVo.WinForms.Data.Internal
 					{
 						// A bare month becomes day 1 of that month in the placeholder year 1900,
 						// so 3 gives 1900-03-01. Only the month counts at MonthOfYear level. A
-						// number outside 1 to 12 makes the DateTime constructor throw.
+						// number outside 1 to 12 rejects the whole filter.
+						if (number < 1 || number > 12)
+						{
+							return null;
+						}
 						dateValue = (VariableDateTime)new DateTime(1900, number, 1);
 					}
 					break;
@@ -638,13 +667,22 @@ namespace SysaVo.WinForms.Data.Internal
 					if (!dateValue.HasValue)
 					{
 						// A bare day becomes that day of January 1900. A number outside 1 to 31
-						// throws from the DateTime constructor.
+						// rejects the whole filter.
+						if (number < 1 || number > DateTime.DaysInMonth(1900, 1))
+						{
+							return null;
+						}
 						dateValue = (VariableDateTime)new DateTime(1900, 1, number);
 					}
 					break;
 				}
 				case "dayOfWeek":
 				{
+					if (operation.ID != "equal" && operation.ID != "notEqual")
+					{
+						return null;
+					}
+					negate ^= operation.ID == "notEqual";
 					// Day-of-week indexes 0 to 6 are accepted. Anything else rejects the whole
 					// filter.
 					if (number < 0 || number > 6)
@@ -666,6 +704,11 @@ namespace SysaVo.WinForms.Data.Internal
 				}
 				case "weekOfMonth":
 				{
+					if (operation.ID != "equal" && operation.ID != "notEqual")
+					{
+						return null;
+					}
+					negate ^= operation.ID == "notEqual";
 					// Weeks of month 1 to 5 are accepted, stored at the zero-based indexes the week
 					// conditions use. Anything else rejects the whole filter.
 					if (number < 1 || number > 5)
@@ -697,12 +740,13 @@ namespace SysaVo.WinForms.Data.Internal
 		private static ITreeFieldFilteringCondition CreateLevelCondition(IBinaryOperation operation, DateTimeDataField field, bool negate, DateTimeLevel level, VariableDateTime? value)
 		{
 			TypedTreeFieldFilteringCondition<VariableDateTime> condition;
-			switch (operation.ID)
+			string id = GetFieldSideId(operation);
+			switch (id)
 			{
 				case "equal":
 				case "notEqual":
 				{
-					if (negate != (operation.ID == "equal"))
+					if (negate != (id == "equal"))
 					{
 						condition = new DateTimeEqualConditionEditor.DateTimeEqualCondition();
 					}
@@ -717,7 +761,7 @@ namespace SysaVo.WinForms.Data.Internal
 				{
 					// This uses the same negate-versus-id pairing as the whole-date comparisons,
 					// so date-part and whole-date comparisons map alike.
-					if (negate != (operation.ID == "lessThan"))
+					if (negate != (id == "lessThan"))
 					{
 						condition = new DateTimeLessThanEditor.NotLessThanCondition();
 					}
@@ -730,7 +774,7 @@ namespace SysaVo.WinForms.Data.Internal
 				case "greaterThan":
 				case "lessThanEqual":
 				{
-					if (negate != (operation.ID == "greaterThan"))
+					if (negate != (id == "greaterThan"))
 					{
 						condition = new DateTimeGreaterThanEditor.DateTimeGreaterThanCondition();
 					}
