@@ -339,6 +339,8 @@ namespace SysaVo.WinForms.Data.Internal
       // After a load the dictionary may hold new FieldFiltering instances, so their change events
       // are wired here. Otherwise edits made after loading would leave the cached tree stale.
       AttachConditionEvents (reader);
+
+      tree = null;
     }
 
     #endregion
