@@ -166,8 +166,8 @@ namespace SysaVo.WinForms.Data.Internal
             fa.CheckedBackColor = CheckedBackColor;
         }
         /// <summary>
-        /// Restores the resting unchecked colours; BackColor is reassigned because OnMouseDown
-        /// overwrites it with the pressed colour.
+        /// Restores the resting unchecked colours; BackColor is reassigned so the unchecked
+        /// background is applied again.
         /// </summary>
         void _setUnCheckedColors( )
         {
@@ -225,7 +225,7 @@ namespace SysaVo.WinForms.Data.Internal
             // pressed colour has to go there; it stays until mouse-up or mouse-leave calls
             // _setCheckedColors and restores it.
             if (Checked) FlatAppearance.CheckedBackColor = CheckedMouseDownBackColor;
-            else BackColor = UnCheckedMouseDownBackColor;
+            else FlatAppearance.MouseDownBackColor = UnCheckedMouseDownBackColor;
             FlatAppearance.BorderColor
                 = Checked ? CheckedMouseDownBorderColor 
                 : UnCheckedMouseDownBorderColor;
