@@ -78,7 +78,7 @@ namespace SysaVo.WinForms.Data
 				if (m_varsizeIntervalGrouping.Intervals.Count > 0)
 				{
 					SetNumericSelected(m_varsizeIntervalGrouping.Intervals[0]);
-					IntervalAddedEvent(this, EventArgs.Empty);
+					if (IntervalAddedEvent != null) IntervalAddedEvent(this, EventArgs.Empty);
 				}
 			}
 		}
@@ -110,7 +110,7 @@ namespace SysaVo.WinForms.Data
 				if (m_stringIntervalGrouping.Intervals.Count > 0)
 				{
 					SetStringSelected(m_stringIntervalGrouping.Intervals[0]);
-					IntervalAddedEvent(this, EventArgs.Empty);
+					if (IntervalAddedEvent != null) IntervalAddedEvent(this, EventArgs.Empty);
 				}
 			}
 		}
@@ -214,7 +214,7 @@ namespace SysaVo.WinForms.Data
 			{
 				m_areaSelectedInterval = Rectangle.Empty;
 				ResetSegments();
-				IntervalAddedEvent(this, EventArgs.Empty);
+				if (IntervalAddedEvent != null) IntervalAddedEvent(this, EventArgs.Empty);
 			}
 		}
 
@@ -383,7 +383,7 @@ namespace SysaVo.WinForms.Data
 					htmlSizeSum += m_stringIntervalGrouping.CompareText(stringIntervalDefinition.From, stringIntervalDefinition.To) + 1;
 				}
 			}
-			else
+			else if (m_varsizeIntervalGrouping != null)
 			{
 				htmlSizeCount = m_varsizeIntervalGrouping.Intervals.Count;
 
@@ -735,7 +735,7 @@ namespace SysaVo.WinForms.Data
 					}
 				}
 			}
-			else
+			else if (m_varsizeIntervalGrouping != null)
 			{
 				if (index < m_varsizeIntervalGrouping.Intervals.Count)
 				{
@@ -759,7 +759,7 @@ namespace SysaVo.WinForms.Data
 			if (saveChanges == true)
 			{
 				Invalidate();
-				IntervalAddedEvent(this, EventArgs.Empty);
+				if (IntervalAddedEvent != null) IntervalAddedEvent(this, EventArgs.Empty);
 			}
 		}
 
