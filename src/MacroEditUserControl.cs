@@ -111,6 +111,7 @@ namespace SysaVo.WinForms.Data
                 //  Nothing more to be deleted?  Then get out of here
                 if (m_elementText.Length <= 0)
                 {
+                    m_richTextBox.SelectionStart = m_elementStart;
                     m_toolStripDropDownMacros.Hide();
                     OnTextChanged(EventArgs.Empty);
                     return;
@@ -161,6 +162,7 @@ namespace SysaVo.WinForms.Data
                 // This is the caret position before the brace is inserted, so it ends up as the
                 // brace's index.
                 m_elementStart = m_richTextBox.SelectionStart;
+                m_elementText = String.Empty;
 
                 //  Place the macro names into the list
                 m_macroNames.Sort(StringComparer.Ordinal);
