@@ -33,25 +33,31 @@ namespace SysaVo.WinForms.Data
 
                 this.m_labelOrigin.Text = global::SysaVo.WinForms.Data.Resources.UIGroupingOrigin;
                 this.m_numericUpDownOrigin.Value = (decimal)gm.Origin;
-                // The handlers are added on every set and are never removed. Each one writes to
-                // the grouping captured when it was added.
-                this.m_numericUpDownOrigin.ValueChanged += (sender, e) => 
-                {
-                    gm.Origin = (double)m_numericUpDownOrigin.Value;
-                };
+                // The handlers are detached before being added again, so only one of each is
+                // attached. Each one writes to the current grouping.
+                this.m_numericUpDownOrigin.ValueChanged -= m_numericUpDownOrigin_ValueChanged;
+                this.m_numericUpDownOrigin.ValueChanged += m_numericUpDownOrigin_ValueChanged;
 
                 this.m_labelSize.Text = global::SysaVo.WinForms.Data.Resources.UIGroupingSize;
-                // Setting Value here raises ValueChanged and writes back to gm. A Size below the
+                // Setting Value here can raise ValueChanged and write back to gm. A Size below the
                 // designer minimum of 1 throws ArgumentOutOfRangeException.
                 this.m_numericUpDownSize.Value = (decimal)gm.Size;
-                this.m_numericUpDownSize.ValueChanged += (sender, e) =>
-                {
-                    gm.Size = (double)m_numericUpDownSize.Value;
-                };
+                this.m_numericUpDownSize.ValueChanged -= m_numericUpDownSize_ValueChanged;
+                this.m_numericUpDownSize.ValueChanged += m_numericUpDownSize_ValueChanged;
                 // DecimalPlaces is set after Value, so the number of places shown comes from the
                 // field's precision.
                 this.m_numericUpDownSize.DecimalPlaces = ((NumericDataField)gm.DataField).Precision;
             }
+        }
+
+        private void m_numericUpDownOrigin_ValueChanged(object sender, System.EventArgs e)
+        {
+            ((NumericDataField.FixedSizeIntervalGrouping)this.GroupMembership).Origin = (double)m_numericUpDownOrigin.Value;
+        }
+
+        private void m_numericUpDownSize_ValueChanged(object sender, System.EventArgs e)
+        {
+            ((NumericDataField.FixedSizeIntervalGrouping)this.GroupMembership).Size = (double)m_numericUpDownSize.Value;
         }
 
         protected override void Dispose(bool disposing)
