@@ -109,6 +109,7 @@ namespace SysaVo.WinForms.Data
     internal static DataTable ReadSchemaTable(IDbCommand command)
     {
       IDbConnection connection = null;
+      bool opened = false;
       
       DataTable table = null;
       
@@ -119,6 +120,7 @@ namespace SysaVo.WinForms.Data
         if (connection.State != ConnectionState.Open)
         {
           connection.Open();
+          opened = true;
         }
         
         // SchemaOnly with KeyInfo returns column metadata, including key columns, without reading
@@ -131,6 +133,13 @@ namespace SysaVo.WinForms.Data
       }
       catch
       {
+      }
+      finally
+      {
+        if (opened)
+        {
+          connection.Close();
+        }
       }
       
       // This is null when opening the connection, executing or reading the schema throws.
@@ -279,8 +288,8 @@ namespace SysaVo.WinForms.Data
       // expression tree keeps its parent links.
       if (equal != null)
       {
-        rightCondition.Parent = equal;
-        leftCondition.Parent = equal;
+        equal.RightHandOperand.Parent = equal;
+        equal.LeftHandOperand.Parent = equal;
       }
       
       return result;
