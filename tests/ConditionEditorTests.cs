@@ -363,6 +363,15 @@ namespace SysaVo.WinForms.Data.Tests
 			filter[name].FilterOn = false;
 			Assert.Equal(new[] { 1, 6 }, Passing(filter));
 
+			// Conditions loaded into the collection replace those it filtered by before.
+			var saved = new System.IO.StringWriter();
+			using (var xml = System.Xml.XmlWriter.Create(saved))
+				new SysaVo.WinForms.Internal.XmlPersistWriter(xml).WriteObject("Filter", FilterOf(amount, high), null);
+			var document = new System.Xml.XmlDocument();
+			document.LoadXml(saved.ToString());
+			((SysaVo.WinForms.Internal.IPersistable)filter).Load(new SysaVo.WinForms.Internal.XmlPersistReader(document.DocumentElement));
+			Assert.Equal(new[] { 6 }, Passing(filter));
+
 			// Create splits a tree into per-field conditions: an And of a mandatory comparison
 			// and an Or group of optional ones, and a week of month read back as the same week.
 			DataField date = Field("Date");
@@ -389,6 +398,21 @@ namespace SysaVo.WinForms.Data.Tests
 				Assert.True(Find<CheckBox>(Shown(c), "m_thirdCheck").Checked);
 				Assert.False(Find<CheckBox>(Shown(c), "m_fourthCheck").Checked);
 			});
+
+			// A constant on the left reads from the field's side: 20 < Amount is Amount > 20. Not
+			// Sunday (day 0) is a negated day of week.
+			var mirrored = new TreeFilteringCondition
+			{
+				Tree = new And(
+					new NumericLessThan(new NumericLeaf { Value = 20.0 }, (NumericLeaf)(NumericDataField)amount),
+					new NumericNotEqual(new DateTimeDayOfWeek((DateTimeDataField)date), new NumericLeaf { Value = 0.0 }))
+			};
+			Assert.Equal(new[] { 5, 6 }, Passing(mirrored));
+			Assert.Equal(new[] { 5, 6 }, Passing(FilterConditionCollection.Create(mirrored, consumer.DataFields)));
+
+			// A month of 13 names no month: the tree is kept whole and passes no row.
+			var noMonth = new TreeFilteringCondition { Tree = new NumericEqual(new DateTimeMonthOfYear((DateTimeDataField)date), new NumericLeaf { Value = 13.0 }) };
+			Assert.Empty(Passing(FilterConditionCollection.Create(noMonth, consumer.DataFields)));
 
 			// A collection is taken as it is; anything else is wrapped.
 			Assert.Same(created, FilterConditionCollection.Create(created, consumer.DataFields));

@@ -200,6 +200,18 @@ namespace SysaVo.WinForms.Data.Tests
 		static bool Evaluate(IOperand<bool> operation) { return operation.GetTypedValue(null); }
 
 		[Fact]
+		public void FieldSortedByItsExpressionPutsEmptyValuesFirst()
+		{
+			DataField amount = consumer.DataFields["Amount"];
+			amount.SortingExpression = new TreeDataFieldSortingExpression { Tree = Amount };
+			var transformer = new AnalysisDataTransformer();
+			transformer.Sorting.Add(amount);
+			consumer.Transformers.Add(transformer);
+			consumer.ReadData();
+			Assert.Equal(new[] { "Al", "Anna", "ada", "Alex", "bob" }, consumer.GetDataItems().Cast<object>().Select(r => consumer.DataFields["Name"].GetValue(r)).ToArray());
+		}
+
+		[Fact]
 		public void SameQuarterAndSameDayAndDayBeforeCountCalendarUnitsAsSqlDoes()
 		{
 			Func<int, int, int, DateTimeLeaf> at = (m, d, h) => (DateTimeLeaf)new DateTime(2024, m, d, h, 0, 0);
@@ -212,6 +224,33 @@ namespace SysaVo.WinForms.Data.Tests
 			Assert.True(Evaluate(new DateTimeSameDayAndDayBefore(at(7, 1, 1), at(7, 2, 23))));
 			Assert.False(Evaluate(new DateTimeSameDayAndDayBefore(at(7, 1, 23), at(7, 3, 1))));
 			Assert.False(Evaluate(new DateTimeSameDayAndDayBefore(at(7, 2, 1), at(7, 1, 23))));
+		}
+
+		[Fact]
+		public void WeeksAtTheYearEndFollowTheCulturesWeekRule()
+		{
+			// Weeks start on Monday and the first week of a year is the first with four days, so
+			// Friday 1 January 2021 lies in week 53 and Monday 4 January starts week 1.
+			var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+			culture.DateTimeFormat.CalendarWeekRule = CalendarWeekRule.FirstFourDayWeek;
+			culture.DateTimeFormat.FirstDayOfWeek = DayOfWeek.Monday;
+			CultureInfo before = CultureInfo.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			try
+			{
+				Func<int, int, int, DateTimeLeaf> at = (y, m, d) => (DateTimeLeaf)new DateTime(y, m, d);
+				Assert.Equal(1.0, new DateTimeWeekOfMonth(at(2021, 1, 3)).GetTypedValue(null));
+				Assert.Equal(2.0, new DateTimeWeekOfMonth(at(2021, 1, 4)).GetTypedValue(null));
+				var dates = new DateTimeDataField { GroupMembership = DateTimeDataField.GroupMemberships.Week };
+				Assert.StartsWith("In week 2,", dates.GroupMembership.CreateGroupFromValue(new DateTime(2021, 1, 4), SortDirection.Ascending, new DataFieldCollection()).Title);
+
+				Assert.True(Evaluate(new DateTimeSameWeek(at(2020, 12, 31), at(2021, 1, 3))));
+				Assert.False(Evaluate(new DateTimeSameWeek(at(2020, 12, 31), at(2021, 1, 4))));
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = before;
+			}
 		}
 
 		[Fact]
