@@ -5,7 +5,7 @@ namespace SysaVo.WinForms.Data.Internal
 {
 	/// <summary>
 	/// Editor for the "less than" choice on date and time fields. It produces NotLessThanCondition,
-	/// whose filter is the negation of the date condition at the stored level.
+	/// whose filter is the negation of "greater than or equal" at the stored level.
 	/// </summary>
 	internal class DateTimeLessThanEditor : TypedConditionCreator<DateTimeLessThanEditor.NotLessThanCondition>
 	{
@@ -81,8 +81,8 @@ namespace SysaVo.WinForms.Data.Internal
 					condition.Level = ((IDateTimeFilteringCondition)this).Level;
 					condition.Mandatory = this.Mandatory;
 
-					// The date condition is wrapped in Not, so the filter keeps values not
-					// matching the given date at this level rather than values below it.
+					// The date condition is "greater than or equal" at this level, so its negation
+					// keeps the values below the given date at that level.
 					return new SysaVo.WinForms.Data.Expressions.Not(condition.Tree);
 				}
 			}
