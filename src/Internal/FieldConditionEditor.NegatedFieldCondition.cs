@@ -164,23 +164,23 @@ internal partial class FieldConditionEditor : ConditionEditorBase, ICheckBoxColl
 
             // Without ApplyProperties (a full load) an inner condition not read is dropped.
             bool readAsReference = (((IPersistBase)reader).Style & PersistStyle.ApplyProperties) == 0;
-            bool shouldCreate = false;
+            bool read = false;
 
             // Reads the inner condition only if its property slot says it was written.
             if (_propertyManager.ShouldSerialize(reader, 0))
             {
                 DayOfWeekConditionEditor.DayOfWeekCondition temp =
                     (DayOfWeekConditionEditor.DayOfWeekCondition)
-                    reader.ReadObject("InnerCondition", _innerCondition, typeof (DayOfWeekConditionEditor.DayOfWeekCondition), out shouldCreate);
+                    reader.ReadObject("InnerCondition", _innerCondition, typeof (DayOfWeekConditionEditor.DayOfWeekCondition), out read);
 
-                if (shouldCreate)
+                if (read)
                     _innerCondition = temp;
             }
 
-            // Under reference reading, when the reader did not create a new instance, the inner
-            // condition is dropped; the next GetInnerCondition call then builds a fresh one from
+            // Under reference reading, when no inner condition was read, the inner condition is
+            // dropped; the next GetInnerCondition call then builds a fresh one from
             // DataField.
-            if (readAsReference && !shouldCreate)
+            if (readAsReference && !read)
                 _innerCondition = null;
         }
     }
