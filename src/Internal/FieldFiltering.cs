@@ -316,7 +316,7 @@ namespace SysaVo.WinForms.Data.Internal
                     Conditions = properties.Set(conditionsValue, PropertyIndexes.ConditionsIndex);
             }
             // With defaulting on and no Conditions in the stream, the slot is reset and the
-            // collection becomes whatever Reset returns for an empty default collection.
+            // collection becomes a new empty one.
             if (defaulting && !loaded)
                 Conditions = properties.Reset(PropertyIndexes.ConditionsIndex, new MonitoredCollection<TreeFieldFilteringConditionContainer>());
 
