@@ -152,12 +152,12 @@ namespace SysaVo.WinForms.Data
 			#region Methods
 
 			/// <summary>
-			/// Equality is delegated to c. The cast yields null for objects that are not
+			/// Equality is delegated to AreEqual. The cast yields null for objects that are not
 			/// GroupKey&lt;T&gt;.
 			/// </summary>
 			public override bool Equals(object obj)
 			{
-				return c(this, obj as GroupKey<T>);
+				return AreEqual(this, obj as GroupKey<T>);
 			}
 
 			#endregion

@@ -44,15 +44,15 @@ namespace SysaVo.WinForms.Data
 
 			PropertyDescriptorCollection properties = allFields.GetPropertyDescriptors();
 			cachedSnapshot = new GroupTree(visibleFields.Count, properties, groupingApplied);
-			jf = null;
+			thresholdGroup = null;
 			// The group tree depth minus two gives the number of grouping levels the template
 			// arrays must hold.
-			int aggregateColumnsOffset = cachedSnapshot.d() - 2;
+			int aggregateColumnsOffset = cachedSnapshot.GetLevelCount() - 2;
 			DataField.GroupDefinition[] template = new DataField.GroupDefinition[aggregateColumnsOffset];
 			DataField.GroupDefinition[] tempGroups = new DataField.GroupDefinition[aggregateColumnsOffset];
 
 			bool first = true;
-			GroupNode group = cachedSnapshot.b();
+			GroupNode group = cachedSnapshot.GetRoot();
 			foreach (object item in data)
 			{
 				first = false;
@@ -67,10 +67,10 @@ namespace SysaVo.WinForms.Data
 				int shift = ResolveGroupIndex(template, tempGroups, groupItem, visibleFields);
 				if (shift >= 0)
 				{
-					if (group != cachedSnapshot.b())
+					if (group != cachedSnapshot.GetRoot())
 						AssignGroupRanges(group, groupFilterPending, ref shift, aggregateColumnsOffset);
 
-					group = cachedSnapshot.a(aggregateColumnsOffset - shift, properties, template, visibleFields);
+					group = cachedSnapshot.OpenNodes(aggregateColumnsOffset - shift, properties, template, visibleFields);
 					// Swapping keeps the definitions just resolved as the baseline for the next
 					// item without allocating new arrays.
 					SwapGroupDefinitions(ref template, ref tempGroups);
@@ -81,7 +81,7 @@ namespace SysaVo.WinForms.Data
 					skip = !GroupsFilter.Evaluate((IDataGroup)groupItem, allFields);
 
 				if (!skip)
-					group.a(groupItem);
+					group.AddItem(groupItem);
 			}
 
 			if (!first)
@@ -93,45 +93,45 @@ namespace SysaVo.WinForms.Data
 
 			if (HasThresholdGrouping)
 			{
-				IIndexableEnumerable nonBoundGroups = cachedSnapshot.c();
+				IIndexableEnumerable nonBoundGroups = cachedSnapshot.GetDeepestGroups();
 				for (int i = 0; i < nonBoundGroups.Count; ++i)
 				{
 					IDataGroup gi = (IDataGroup)nonBoundGroups[i];
 					// The catch-all group itself is never moved into itself.
-					bool allow = gi != jf && ThresholdGroupFilter.Evaluate(gi, allFields);
+					bool allow = gi != thresholdGroup && ThresholdGroupFilter.Evaluate(gi, allFields);
 					if (!allow)
 						continue;
 
 					IDataGroup parent = ((IDataGroupItem)gi).Parent;
-					GroupNode.a(gi);
+					GroupNode.Detach(gi);
 					// Detaching the group shrinks the collection, so the index steps back to avoid
 					// skipping the next group.
 					--i;
-					if (jf == null)
+					if (thresholdGroup == null)
 					{
 						int searchStart = visibleFields.Count;
 						if (groupingApplied)
 						{
 							// When the provider grouped the data, the catch-all node is built by
 							// hand and attached under the parent of the first moved group.
-							jf = new GroupNode(properties, null, new List<IDataGroupItem>(), visibleFields[searchStart - 1]);
-							jf.a(ThresholdGroupTitle);
-							((GroupNode)parent).b((IDataGroup)jf);
+							thresholdGroup = new GroupNode(properties, null, new List<IDataGroupItem>(), visibleFields[searchStart - 1]);
+							thresholdGroup.SetTitle(ThresholdGroupTitle);
+							((GroupNode)parent).AddGroup(thresholdGroup);
 						}
 						else
 						{
-							jf = cachedSnapshot.a(searchStart, properties, template, visibleFields);
-							jf.a(ThresholdGroupTitle);
+							thresholdGroup = cachedSnapshot.OpenNodes(searchStart, properties, template, visibleFields);
+							thresholdGroup.SetTitle(ThresholdGroupTitle);
 						}
 					}
-					jf.b(gi);
+					thresholdGroup.AddGroup(gi);
 				}
-				if (jf != null)
+				if (thresholdGroup != null)
 				{
 					// Ranges for the catch-all group are computed last, after all qualifying
 					// groups have been moved into it.
-					int start = cachedSnapshot.a();
-					AssignGroupRanges(jf, groupFilterPending, ref start, visibleFields.Count);
+					int start = cachedSnapshot.GetThresholdStartLevel();
+					AssignGroupRanges(thresholdGroup, groupFilterPending, ref start, visibleFields.Count);
 				}
 			}
 		}
@@ -172,11 +172,11 @@ namespace SysaVo.WinForms.Data
 		private void AssignGroupRanges(GroupNode node, bool filterGroups, ref int startLevel, int levels)
 		{
 			AggregateColumns(node);
-			IDataGroup parent = node.u();
+			IDataGroup parent = node.GetParent();
 			if (filterGroups && !GroupsFilter.Evaluate(node, allFields))
 			{
-				int depth = node.f();
-				GroupNode.a(node);
+				int depth = node.GetDepth();
+				GroupNode.Detach(node);
 				// A filtered-out node is detached and keeps the start level at or above its own
 				// depth, so its ancestors are re-aggregated without it.
 				startLevel = Math.Min(startLevel, levels - depth);
@@ -194,7 +194,7 @@ namespace SysaVo.WinForms.Data
 		private void AggregateColumns(GroupNode node)
 		{
 			for (int i = 0; i < allFields.Count; i++)
-				node.a(i, allFields[i].AggregateGroup(node));
+				node.SetData(i, allFields[i].AggregateGroup(node));
 		}
 
 		/// <summary>
@@ -243,7 +243,7 @@ namespace SysaVo.WinForms.Data
 			if (HasGrouping)
 				levels += groupingFields.Count;
 
-			IIndexableEnumerable groups = cachedSnapshot.a(levels);
+			IIndexableEnumerable groups = cachedSnapshot.GetGroups(levels);
 			IDataGroup[] records = new IDataGroup[groups.Count];
 			int recordIndex = 0;
 			foreach (IDataGroupItem item in (IEnumerable)groups)
@@ -254,7 +254,7 @@ namespace SysaVo.WinForms.Data
 				records[recordIndex++] = new GroupRecord(group, items, indexes.ToArray(), keys, group.Title);
 			}
 
-			cachedSnapshot.a(levels, records);
+			cachedSnapshot.SetRecords(levels, records);
 			ApplyPropertyDescriptors(keys);
 		}
 	}

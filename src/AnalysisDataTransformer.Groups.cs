@@ -30,18 +30,18 @@ namespace SysaVo.WinForms.Data
 				this.levelCount = levelCount;
 				this.providerGrouped = providerGrouped;
 				root = new GroupNode(properties, null, new List<IDataGroupItem>(), null);
-				open = new GroupNode[d() - 2];
+				open = new GroupNode[GetLevelCount() - 2];
 			}
 
 			/// <summary>
 			/// The number of tree levels: the root, the group node levels and the items.
 			/// </summary>
-			public int d()
+			public int GetLevelCount()
 			{
 				return providerGrouped ? levelCount + 1 : levelCount + 2;
 			}
 
-			public GroupNode b()
+			public GroupNode GetRoot()
 			{
 				return root;
 			}
@@ -50,14 +50,14 @@ namespace SysaVo.WinForms.Data
 			/// Opens new nodes for the last <paramref name="count"/> node levels, each under the node
 			/// just opened above it, and returns the deepest one.
 			/// </summary>
-			public GroupNode a(int count, PropertyDescriptorCollection properties, DataField.GroupDefinition[] definitions, IIndexableEnumerable<DataField> fields)
+			public GroupNode OpenNodes(int count, PropertyDescriptorCollection properties, DataField.GroupDefinition[] definitions, IIndexableEnumerable<DataField> fields)
 			{
 				int first = open.Length - count;
 				GroupNode parent = first == 0 ? root : open[first - 1];
 				for (int i = first; i < open.Length; i++)
 				{
 					GroupNode node = new GroupNode(properties, definitions[i], new List<IDataGroupItem>(), fields[i]);
-					parent.b(node);
+					parent.AddGroup(node);
 					open[i] = node;
 					parent = node;
 				}
@@ -68,7 +68,7 @@ namespace SysaVo.WinForms.Data
 			/// The deepest groups, read afresh on each access, so groups moved or added meanwhile
 			/// are seen.
 			/// </summary>
-			public IIndexableEnumerable c()
+			public IIndexableEnumerable GetDeepestGroups()
 			{
 				return new LevelView(this, levelCount);
 			}
@@ -76,12 +76,12 @@ namespace SysaVo.WinForms.Data
 			/// <summary>
 			/// The level the threshold group's ranges start from: every ancestor up to the root.
 			/// </summary>
-			public int a()
+			public int GetThresholdStartLevel()
 			{
 				return -1;
 			}
 
-			public IIndexableEnumerable a(int level)
+			public IIndexableEnumerable GetGroups(int level)
 			{
 				return DeepLeaves(level);
 			}
@@ -89,7 +89,7 @@ namespace SysaVo.WinForms.Data
 			/// <summary>
 			/// Puts the pivot records in place of the groups of the given level.
 			/// </summary>
-			public void a(int level, IDataGroup[] records)
+			public void SetRecords(int level, IDataGroup[] records)
 			{
 				this.records = IndexableEnumerable<IDataGroup>.FromArray(records);
 			}
@@ -183,7 +183,7 @@ namespace SysaVo.WinForms.Data
 			/// <summary>
 			/// Adds an item.
 			/// </summary>
-			public void a(IDataGroupItem item)
+			public void AddItem(IDataGroupItem item)
 			{
 				items.Add(item);
 				item.Parent = this;
@@ -192,16 +192,16 @@ namespace SysaVo.WinForms.Data
 			/// <summary>
 			/// Adds a child group.
 			/// </summary>
-			public void b(IDataGroup group)
+			public void AddGroup(IDataGroup group)
 			{
 				containsGroups = true;
-				a((IDataGroupItem)group);
+				AddItem(group);
 			}
 
 			/// <summary>
 			/// Detaches the group from its parent.
 			/// </summary>
-			public static void a(IDataGroup group)
+			public static void Detach(IDataGroup group)
 			{
 				GroupNode parent = ((IDataGroupItem)group).Parent as GroupNode;
 				if (parent != null)
@@ -212,12 +212,12 @@ namespace SysaVo.WinForms.Data
 			/// <summary>
 			/// Sets the title, which then replaces the group definition's one.
 			/// </summary>
-			public void a(string title)
+			public void SetTitle(string title)
 			{
 				this.title = title;
 			}
 
-			public IDataGroup u()
+			public IDataGroup GetParent()
 			{
 				return parent;
 			}
@@ -225,7 +225,7 @@ namespace SysaVo.WinForms.Data
 			/// <summary>
 			/// The depth below the root (the root is depth 0).
 			/// </summary>
-			public int f()
+			public int GetDepth()
 			{
 				int depth = 0;
 				for (IDataGroup p = parent; p != null; p = ((IDataGroupItem)p).Parent)
@@ -236,7 +236,7 @@ namespace SysaVo.WinForms.Data
 			/// <summary>
 			/// Stores the aggregate of the field at the given position.
 			/// </summary>
-			public void a(int column, object aggregate)
+			public void SetData(int column, object aggregate)
 			{
 				if (data == null || data.Length <= column)
 					Array.Resize(ref data, column + 1);
@@ -517,7 +517,7 @@ namespace SysaVo.WinForms.Data
 
 		private partial class GroupKey<T>
 		{
-			public static bool c(GroupKey<T> left, GroupKey<T> right)
+			public static bool AreEqual(GroupKey<T> left, GroupKey<T> right)
 			{
 				if (ReferenceEquals(left, right))
 					return true;

@@ -29,7 +29,7 @@ namespace SysaVo.WinForms.Data
         private string lookupKey;
         private IEnumerable cachedItems;
         private GroupTree cachedSnapshot;
-        private GroupNode jf;
+        private GroupNode thresholdGroup;
         private IEnumerable dataSource;
         private bool groupTreeFormed;
         private bool groupFilterPending;
