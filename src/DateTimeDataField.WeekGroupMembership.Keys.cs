@@ -290,29 +290,29 @@ namespace SysaVo.WinForms.Data
             /// </summary>
             protected override int? GetKeyFromValue(DateTime value)
             {
-                int Result = 0;
+                int result = 0;
                 if (MergeYears)
                 {
                     if (MergeMonths)
-                        Result += GetWeekOfMonth(value);
+                        result += GetWeekOfMonth(value);
                     else
                     {
-                        Result += value.Month * MonthKeyFactor;
-                        Result += GetWeekOfMonth(value);
+                        result += value.Month * MonthKeyFactor;
+                        result += GetWeekOfMonth(value);
                     }
                 }
                 else
                 {
-                    Result += value.Year * YearKeyFactor;
+                    result += value.Year * YearKeyFactor;
                     if (MergeMonths)
-                        Result += GetWeekOfMonth(value);
+                        result += GetWeekOfMonth(value);
                     else
                     {
-                        Result += value.Month * MonthKeyFactor;
-                        Result += GetWeekOfMonth(value);
+                        result += value.Month * MonthKeyFactor;
+                        result += GetWeekOfMonth(value);
                     }
                 }
-                return Result;
+                return result;
             }
 
             /// <summary>
@@ -329,25 +329,25 @@ namespace SysaVo.WinForms.Data
             protected override GroupDefinition CreateGroupFromValue(object value, SortDirection sortDirection,
                 FormatStringExpander formatStringExpander, DataFieldCollection dataFields)
             {
-                int? Key;
-                WeekGroupDefinition Result;
+                int? key;
+                WeekGroupDefinition result;
                 // The group definition keeps the source value and both merge flags, captured at
                 // creation time, so its title can be rendered later.
-                Key = GetKeyFromValue(value);
-                Result = CreateGroupDefinition(Key, sortDirection, formatStringExpander, dataFields);
-                Result.a(value as DateTime?);
-                Result.b(MergeYears);
-                Result.a(MergeMonths);
-                return Result;
+                key = GetKeyFromValue(value);
+                result = CreateGroupDefinition(key, sortDirection, formatStringExpander, dataFields);
+                result.SetValue(value as DateTime?);
+                result.SetMergeYears(MergeYears);
+                result.SetMergeMonths(MergeMonths);
+                return result;
             }
 
             protected override ICollection<string> GetMacros()
             {
-                ICollection<string> Result = base.GetMacros();
+                ICollection<string> result = base.GetMacros();
                 // Only "Name" and "FullName" are added here. "Key" is expanded by
                 // DateTimeGroupDefinition.
-                Result.Add(KnownMacroNames[1]); Result.Add(KnownMacroNames[2]);
-                return Result;
+                result.Add(KnownMacroNames[1]); result.Add(KnownMacroNames[2]);
+                return result;
             }
 
             #endregion

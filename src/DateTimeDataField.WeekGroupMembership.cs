@@ -66,19 +66,19 @@ namespace SysaVo.WinForms.Data
 				}
 
 				/// <summary>Stores the value the group was made from.</summary>
-				internal void a(DateTime? value)
+				internal void SetValue(DateTime? value)
 				{
 					this.value = value;
 				}
 
 				/// <summary>Stores MergeYears.</summary>
-				internal void b(bool mergeYears)
+				internal void SetMergeYears(bool mergeYears)
 				{
 					this.mergeYears = mergeYears;
 				}
 
 				/// <summary>Stores MergeMonths.</summary>
-				internal void a(bool mergeMonths)
+				internal void SetMergeMonths(bool mergeMonths)
 				{
 					this.mergeMonths = mergeMonths;
 				}
