@@ -529,19 +529,19 @@ namespace SysaVo.WinForms.Data
       #endregion
 
       #region Collection support methods
-      void WFInt.IPropertyManagerContainer.ResolveNestedProperties (System.IO.BinaryWriter A_0, int A_1, int A_2, bool A_3, out bool A_4, out bool A_5) =>
-                                        ResolveNestedProperties (A_0,A_1,A_2,A_3,out A_4,out A_5);
+      void WFInt.IPropertyManagerContainer.ResolveNestedProperties (System.IO.BinaryWriter savedPropertyManagers, int level, int index, bool reverseOperations, out bool isAnyPropertySet, out bool isAnyPropertyDirty) =>
+                                        ResolveNestedProperties (savedPropertyManagers,level,index,reverseOperations,out isAnyPropertySet,out isAnyPropertyDirty);
 
-      void WFInt.IPropertyManagerContainer.RestorePropertyManagers (System.IO.BinaryReader A_0, int A_1, int A_2, bool A_3) =>
-                                        RestorePropertyManagers (A_0,A_1,A_2,A_3);
+      void WFInt.IPropertyManagerContainer.RestorePropertyManagers (System.IO.BinaryReader savedPropertyManagers, int level, int index, bool reverseOperations) =>
+                                        RestorePropertyManagers (savedPropertyManagers,level,index,reverseOperations);
 
       void WFInt.IPropertyManagerContainer.ResetDirty () => ResetDirty ();
 
       void WFInt.IPropertyManagerContainer.MakeSetDirty () => MakeSetDirty ();
 
-      void WFInt.IPersistable.Save (WFInt.IPersistWriter A_0)=>Save (A_0);
+      void WFInt.IPersistable.Save (WFInt.IPersistWriter writer)=>Save (writer);
 
-      void WFInt.IPersistable.Load (WFInt.IPersistReader A_0)=>Load (A_0);
+      void WFInt.IPersistable.Load (WFInt.IPersistReader reader)=>Load (reader);
       #endregion
 
       #region Backing store support

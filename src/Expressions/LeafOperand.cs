@@ -46,9 +46,9 @@ namespace SysaVo.WinForms.Data.Expressions
 			// RestorePropertyManagers must walk the same level and index to read it back.
 			_GetPropertyManagerContainers().ResolveNestedProperties(ref _PropertyManager, savedPropertyManagers, level + 1, 0, reverseOperations, ref isAnyPropertySet, ref isAnyPropertyDirty);
 		}
-		void IPropertyManagerContainer.ResolveNestedProperties(BinaryWriter A_0, int A_1, int A_2, bool A_3, out bool A_4, out bool A_5)
+		void IPropertyManagerContainer.ResolveNestedProperties(BinaryWriter savedPropertyManagers, int level, int index, bool reverseOperations, out bool isAnyPropertySet, out bool isAnyPropertyDirty)
 		{
-			ResolveNestedProperties(A_0, A_1, A_2, A_3, out A_4, out A_5);
+			ResolveNestedProperties(savedPropertyManagers, level, index, reverseOperations, out isAnyPropertySet, out isAnyPropertyDirty);
 		}
 
 		[CLSCompliant(false)]
@@ -60,9 +60,9 @@ namespace SysaVo.WinForms.Data.Expressions
 			// Recursively restore containers of nested property values.
 			_GetPropertyManagerContainers().RestorePropertyManagers(ref _PropertyManager, savedPropertyManagers, level + 1, 0, reverseOperations);
 		}
-		void IPropertyManagerContainer.RestorePropertyManagers(BinaryReader A_0, int A_1, int A_2, bool A_3)
+		void IPropertyManagerContainer.RestorePropertyManagers(BinaryReader savedPropertyManagers, int level, int index, bool reverseOperations)
 		{
-			RestorePropertyManagers(A_0, A_1, A_2, A_3);
+			RestorePropertyManagers(savedPropertyManagers, level, index, reverseOperations);
 		}
 
 		protected virtual void ResetDirty()
@@ -85,9 +85,9 @@ namespace SysaVo.WinForms.Data.Expressions
 			MakeSetDirty();
 		}
 
-		void IPersistable.Save(IPersistWriter A_0)
+		void IPersistable.Save(IPersistWriter writer)
 		{
-			Save(A_0);
+			Save(writer);
 		}
 		[CLSCompliant(false)]
 		protected virtual void Save(IPersistWriter writer)
@@ -102,9 +102,9 @@ namespace SysaVo.WinForms.Data.Expressions
 			// end, and the parent operation sets it when it takes the loaded leaf.
 		}
 
-		void IPersistable.Load(IPersistReader A_0)
+		void IPersistable.Load(IPersistReader reader)
 		{
-			Load(A_0);
+			Load(reader);
 		}
 		[CLSCompliant(false)]
 		protected virtual void Load(IPersistReader reader)
@@ -271,9 +271,9 @@ namespace SysaVo.WinForms.Data.Expressions
 				isAnyPropertySet = _PropertyManager.IsAnySet;
 				isAnyPropertyDirty = _PropertyManager.IsAnyDirty;
 			}
-			void IPropertyManagerContainer.ResolveNestedProperties(BinaryWriter A_0, int A_1, int A_2, bool A_3, out bool A_4, out bool A_5)
+			void IPropertyManagerContainer.ResolveNestedProperties(BinaryWriter savedPropertyManagers, int level, int index, bool reverseOperations, out bool isAnyPropertySet, out bool isAnyPropertyDirty)
 			{
-				ResolveNestedProperties(A_0, A_1, A_2, A_3, out A_4, out A_5);
+				ResolveNestedProperties(savedPropertyManagers, level, index, reverseOperations, out isAnyPropertySet, out isAnyPropertyDirty);
 			}
 
 			[CLSCompliant(false)]
@@ -282,9 +282,9 @@ namespace SysaVo.WinForms.Data.Expressions
 				// Restore this property manager's state.
 				_PropertyManager.RestoreFromState(savedPropertyManagers, level, index);
 			}
-			void IPropertyManagerContainer.RestorePropertyManagers(BinaryReader A_0, int A_1, int A_2, bool A_3)
+			void IPropertyManagerContainer.RestorePropertyManagers(BinaryReader savedPropertyManagers, int level, int index, bool reverseOperations)
 			{
-				RestorePropertyManagers(A_0, A_1, A_2, A_3);
+				RestorePropertyManagers(savedPropertyManagers, level, index, reverseOperations);
 			}
 
 			protected virtual void ResetDirty()
@@ -307,9 +307,9 @@ namespace SysaVo.WinForms.Data.Expressions
 				MakeSetDirty();
 			}
 
-			void IPersistable.Save(IPersistWriter A_0)
+			void IPersistable.Save(IPersistWriter writer)
 			{
-				Save(A_0);
+				Save(writer);
 			}
 			[CLSCompliant(false)]
 			protected virtual void Save(IPersistWriter writer)
@@ -325,9 +325,9 @@ namespace SysaVo.WinForms.Data.Expressions
 				_WriteData(writer);
 			}
 
-			void IPersistable.Load(IPersistReader A_0)
+			void IPersistable.Load(IPersistReader reader)
 			{
-				Load(A_0);
+				Load(reader);
 			}
 			[CLSCompliant(false)]
 			protected virtual void Load(IPersistReader reader)

@@ -400,14 +400,14 @@ public abstract class OperationBase : IPropertyManagerContainer, IOperand, IPers
 
 	#region IPropertyManagerContainer Members
 
-	void IPropertyManagerContainer.ResolveNestedProperties(BinaryWriter A_0, int A_1, int A_2, bool A_3, out bool A_4, out bool A_5) {
+	void IPropertyManagerContainer.ResolveNestedProperties(BinaryWriter savedPropertyManagers, int level, int index, bool reverseOperations, out bool isAnyPropertySet, out bool isAnyPropertyDirty) {
 		// The interface members are implemented explicitly and forward to the protected virtuals,
 		// keeping these methods off the public surface while letting subclasses override them.
-		ResolveNestedProperties(A_0, A_1, A_2, A_3, out A_4, out A_5);
+		ResolveNestedProperties(savedPropertyManagers, level, index, reverseOperations, out isAnyPropertySet, out isAnyPropertyDirty);
 	}
 
-	void IPropertyManagerContainer.RestorePropertyManagers(BinaryReader A_0, int A_1, int A_2, bool A_3) {
-		RestorePropertyManagers(A_0, A_1, A_2, A_3);
+	void IPropertyManagerContainer.RestorePropertyManagers(BinaryReader savedPropertyManagers, int level, int index, bool reverseOperations) {
+		RestorePropertyManagers(savedPropertyManagers, level, index, reverseOperations);
 	}
 
 	void IPropertyManagerContainer.ResetDirty() {
@@ -422,12 +422,12 @@ public abstract class OperationBase : IPropertyManagerContainer, IOperand, IPers
 
 	#region IPersistable Members
 
-	void IPersistable.Save(IPersistWriter A_0) {
-			Save(A_0);
+	void IPersistable.Save(IPersistWriter writer) {
+			Save(writer);
 	}
 
-	void IPersistable.Load(IPersistReader A_0) {
-		Load(A_0);
+	void IPersistable.Load(IPersistReader reader) {
+		Load(reader);
 	}
 
 	#endregion

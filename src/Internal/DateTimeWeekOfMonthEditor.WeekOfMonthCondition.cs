@@ -20,7 +20,7 @@ namespace SysaVo.WinForms.Data.Internal
 				m_pm = new SysaVo.WinForms.Internal.PropertyManager(m_sPersistedProperties, new int[]{0});
 			}
 
-			public WeekOfMonthCondition(Data.DataField A_0): base(A_0)
+			public WeekOfMonthCondition(Data.DataField field): base(field)
 			{
 				m_pm = new SysaVo.WinForms.Internal.PropertyManager(m_sPersistedProperties, new int[]{0});
 			}
@@ -99,18 +99,18 @@ namespace SysaVo.WinForms.Data.Internal
 
 			#region Public Properties
 
-			public bool IsWeekSelected(int A_0)
+			public bool IsWeekSelected(int index)
 			{
-				return GetWeekFlags()[A_0];
+				return GetWeekFlags()[index];
 			}
 
 			/// <summary>
 			/// The index must lie in 0..4; marking the condition changed lets the expression be
 			/// rebuilt.
 			/// </summary>
-			public void SetWeekSelected(int A_0, bool A_1)
+			public void SetWeekSelected(int index, bool selected)
 			{
-				GetWeekFlags()[A_0] = A_1;
+				GetWeekFlags()[index] = selected;
 				ConditionChanged = true;
 			}
 
@@ -128,7 +128,7 @@ namespace SysaVo.WinForms.Data.Internal
 			#endregion
 
 			#region overrides
-			protected override void AddChildLeaves(IOperand<bool> A_0)
+			protected override void AddChildLeaves(IOperand<bool> tree)
 			{
 			}
 			#endregion
@@ -139,47 +139,47 @@ namespace SysaVo.WinForms.Data.Internal
 			}
 
 			protected override void ResolveNestedProperties(
-				BinaryWriter A_0,
-				int A_1,
-				int A_2,
-				bool A_3,
-				out bool A_4,
-				out bool A_5)
+				BinaryWriter savedPropertyManagers,
+				int level,
+				int index,
+				bool reverseOperations,
+				out bool isAnyPropertySet,
+				out bool isAnyPropertyDirty)
 			{
-				m_pm.SaveState(A_0, A_1, A_2);
+				m_pm.SaveState(savedPropertyManagers, level, index);
 				// Nested managers are written from the next position with a count of zero,
 				// matching the restore side.
-				base.ResolveNestedProperties(A_0, A_1 + 1, 0, A_3, out A_4, out A_5);
+				base.ResolveNestedProperties(savedPropertyManagers, level + 1, 0, reverseOperations, out isAnyPropertySet, out isAnyPropertyDirty);
 				// The out flags from nested managers are combined with this condition's own set
 				// and dirty state.
-				A_4 = A_4 || m_pm.IsAnySet;
-				A_5 = A_5 || m_pm.IsAnyDirty;
+				isAnyPropertySet = isAnyPropertySet || m_pm.IsAnySet;
+				isAnyPropertyDirty = isAnyPropertyDirty || m_pm.IsAnyDirty;
 			}
 			
 			protected override void RestorePropertyManagers(
-				BinaryReader A_0,
-				int          A_1,
-				int          A_2,
-				bool         A_3)
+				BinaryReader savedPropertyManagers,
+				int          level,
+				int          index,
+				bool         reverseOperations)
 			{
-				m_pm.RestoreFromState(A_0, A_1, A_2);
+				m_pm.RestoreFromState(savedPropertyManagers, level, index);
 				
 				// Restore mirrors save: this manager reads first, then nested managers from the
 				// next position with a count of zero.
 				base.RestorePropertyManagers(
-					A_0,     // the reader
-					A_1 + 1, // start position
-					0,       // count property managers
-					A_3);
+					savedPropertyManagers,
+					level + 1,
+					0,
+					reverseOperations);
 			}
 			
 			void SysaVo.WinForms.Internal.IPropertyManagerContainer.RestorePropertyManagers(
-				BinaryReader A_0,
-				int          A_1,
-				int          A_2, 
-				bool         A_3)
+				BinaryReader savedPropertyManagers,
+				int          level,
+				int          index, 
+				bool         reverseOperations)
 			{
-				this.RestorePropertyManagers(A_0, A_1, A_2, A_3);
+				this.RestorePropertyManagers(savedPropertyManagers, level, index, reverseOperations);
 			}
 			
 			protected override void ResetDirty()
@@ -204,30 +204,30 @@ namespace SysaVo.WinForms.Data.Internal
 				this.MakeSetDirty();
 			}
 			
-			protected override void Save(SysaVo.WinForms.Internal.IPersistWriter A_0)
+			protected override void Save(SysaVo.WinForms.Internal.IPersistWriter writer)
 			{
-				base.Save(A_0);
-				m_pm.Save(A_0);
+				base.Save(writer);
+				m_pm.Save(writer);
 				
-				A_0.WriteArray(
+				writer.WriteArray(
 					"Weeks",
 					m_wWeeks,
 					typeof(bool[]),
 					null);
 			}
 			
-			protected override void Load(SysaVo.WinForms.Internal.IPersistReader A_0)
+			protected override void Load(SysaVo.WinForms.Internal.IPersistReader reader)
 			{
-				base.Load(A_0);
-				m_pm.Load(A_0);
+				base.Load(reader);
+				m_pm.Load(reader);
 
 				// The flag is true when the ApplyProperties style bit is not set, that is on a full load.
-				bool t_bIndexed = (A_0.Style & PersistStyle.ApplyProperties) == 0;
+				bool t_bIndexed = (reader.Style & PersistStyle.ApplyProperties) == 0;
 				bool t_bFound   = false;
 				
-				if (m_pm.ShouldSerialize(A_0, 0))
+				if (m_pm.ShouldSerialize(reader, 0))
 				{
-					bool[] t_aWeeks = (bool[])A_0.ReadArray(
+					bool[] t_aWeeks = (bool[])reader.ReadArray(
 						"Weeks",
 						null,
 						typeof(bool[]),
