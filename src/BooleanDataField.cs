@@ -14,12 +14,12 @@ namespace SysaVo.WinForms.Data
 {
 	/// <summary>
 	/// Settings are kept by a PropertyManager whose slot 0 is AggregationMethod and slot 1 is
-	/// GroupMembership, in the order of pl. The 0x0 and 0x1 indexes used below must keep matching
+	/// GroupMembership, in the order of propertyNames. The 0x0 and 0x1 indexes used below must keep matching
 	/// that order.
 	/// </summary>
 	public sealed class BooleanDataField : DataField, IPropertyManagerContainer
 	{
-		static readonly string[] pl = new string[] { "AggregationMethod", "GroupMembership" };
+		static readonly string[] propertyNames = new string[] { "AggregationMethod", "GroupMembership" };
 
 		private IAggregationMethod<bool?> aggMethod;
 		private IGroupMembership<bool?> group;
@@ -149,7 +149,7 @@ namespace SysaVo.WinForms.Data
 			return new IFilteringConditionEditorFactory[] { EditorFactories.Equal };
 		}
 
-		private SysaVo.WinForms.Internal.PropertyManager pm = new SysaVo.WinForms.Internal.PropertyManager(pl, new int[] {  });
+		private SysaVo.WinForms.Internal.PropertyManager pm = new SysaVo.WinForms.Internal.PropertyManager(propertyNames, new int[] {  });
 
 		public BooleanDataField()
 		{
@@ -165,9 +165,9 @@ namespace SysaVo.WinForms.Data
 	set {
 		// Assigning descriptors in the base class can change Type. The bool type is saved first
 		// and put back afterwards.
-		Type T = this.Type;
+		Type savedType = this.Type;
 		base.PropertyDescriptors = value;
-		this.Type = T;
+		this.Type = savedType;
 	}
 	}
 
@@ -224,9 +224,9 @@ namespace SysaVo.WinForms.Data
 		public override object GetValue(object item) { return GetBoolean(base.GetValue(item)); }
 		PropertyManager.ContainerCollection GetContainerCollection()
 		{
-			PropertyManager.ContainerCollection c1 = new PropertyManager.ContainerCollection(1);
-			c1.Add(group as IPropertyManagerContainer, 1);
-			return c1;
+			PropertyManager.ContainerCollection containers = new PropertyManager.ContainerCollection(1);
+			containers.Add(group as IPropertyManagerContainer, 1);
+			return containers;
 		}
 
 		[CLSCompliant(false)]

@@ -26,12 +26,12 @@ namespace SysaVo.WinForms.Data.Internal
 			private PropertyManager mManagers;
 			
 			protected DayOfWeekCondition() : 
-					base() { this.mManagers = new PropertyManager(__names, new int[1]); }
+					base() { this.mManagers = new PropertyManager(propertyNames, new int[1]); }
 			
 			public DayOfWeekCondition(DataField field) : 
-					base(field) { this.mManagers = new PropertyManager(__names, new int[1]); }
+					base(field) { this.mManagers = new PropertyManager(propertyNames, new int[1]); }
 			
-			readonly static string[] __names = new String[] { 
+			readonly static string[] propertyNames = new String[] { 
 					"Days"
 				};
 			
