@@ -183,36 +183,36 @@ namespace SysaVo.WinForms.Data
 
 		private void ReadProperties(IPersistReader reader)
 		{
-			bool hasOwnStyle;
+			bool resetMissing;
 			bool found;
-			DataFieldCollection dfc;
-			DataFieldCollection dfc2;
-			DataFieldCollection dfc3;
-			ISortingExpression se;
-			IFilteringCondition fc;
-			IFilteringCondition fc2;
-			IFilteringCondition fc3;
-			string ttgt;
-			int val;
-			int si;
+			DataFieldCollection loadedPivoting;
+			DataFieldCollection loadedGrouping;
+			DataFieldCollection loadedSorting;
+			ISortingExpression loadedSortingExpression;
+			IFilteringCondition loadedItemsFilter;
+			IFilteringCondition loadedGroupsFilter;
+			IFilteringCondition loadedThresholdFilter;
+			string loadedTitle;
+			int loadedPageSize;
+			int loadedStartIndex;
 			bool enableUI;
 			// Loads the property manager's state before any ShouldSerialize or IsSet query below.
 			propertyManager.Load(reader);
 
 			// Resets happen only when the ApplyProperties bit is clear in the reader's style; with the
 			// bit set, properties missing from the stream keep their current values.
-			hasOwnStyle = ((reader.Style & PersistStyle.ApplyProperties) == 0);
+			resetMissing = ((reader.Style & PersistStyle.ApplyProperties) == 0);
 			found = false;
 
 			if (propertyManager.ShouldSerialize(reader, 0))
 			{
-				dfc = (DataFieldCollection) reader.ReadCollection("Pivoting", pivotingFields, typeof(DataFieldCollection), null, out found);
+				loadedPivoting = (DataFieldCollection) reader.ReadCollection("Pivoting", pivotingFields, typeof(DataFieldCollection), null, out found);
 
 				if (found)
-					pivotingFields = propertyManager.Set<DataFieldCollection>(dfc, 0);
+					pivotingFields = propertyManager.Set<DataFieldCollection>(loadedPivoting, 0);
 			}
 
-			if (hasOwnStyle && !found)
+			if (resetMissing && !found)
 				pivotingFields = propertyManager.Reset<DataFieldCollection>(0, null);
 
 			// Clearing found before each property is required: a stale true from the previous
@@ -221,121 +221,121 @@ namespace SysaVo.WinForms.Data
 
 			if (propertyManager.ShouldSerialize(reader, 1))
 			{
-				dfc2 = (DataFieldCollection) reader.ReadCollection("Grouping", groupingFields, typeof(DataFieldCollection), null, out found);
+				loadedGrouping = (DataFieldCollection) reader.ReadCollection("Grouping", groupingFields, typeof(DataFieldCollection), null, out found);
 
 				if (found)
-					groupingFields = propertyManager.Set<DataFieldCollection>(dfc2, 1);
+					groupingFields = propertyManager.Set<DataFieldCollection>(loadedGrouping, 1);
 			}
 
-			if (hasOwnStyle && !found)
+			if (resetMissing && !found)
 				groupingFields = propertyManager.Reset<DataFieldCollection>(1, null);
 
 			found = false;
 
 			if (propertyManager.ShouldSerialize(reader, 2))
 			{
-				dfc3 = (DataFieldCollection) reader.ReadCollection("Sorting", sortingFields, typeof(DataFieldCollection), null, out found);
+				loadedSorting = (DataFieldCollection) reader.ReadCollection("Sorting", sortingFields, typeof(DataFieldCollection), null, out found);
 
 				if (found)
-					sortingFields = propertyManager.Set<DataFieldCollection>(dfc3, 2);
+					sortingFields = propertyManager.Set<DataFieldCollection>(loadedSorting, 2);
 			}
 
-			if (hasOwnStyle && !found)
+			if (resetMissing && !found)
 				sortingFields = propertyManager.Reset<DataFieldCollection>(2, null);
 
 			found = false;
 
 			if (propertyManager.ShouldSerialize(reader, 3))
 			{
-				se = (ISortingExpression) reader.ReadObject("SortingExpression", sortingExpression, null, out found);
+				loadedSortingExpression = (ISortingExpression) reader.ReadObject("SortingExpression", sortingExpression, null, out found);
 
 				if (found)
-					sortingExpression = propertyManager.Set<ISortingExpression>(se, 3);
+					sortingExpression = propertyManager.Set<ISortingExpression>(loadedSortingExpression, 3);
 			}
 
-			if (hasOwnStyle && !found)
+			if (resetMissing && !found)
 				sortingExpression = propertyManager.Reset<ISortingExpression>(3, null);
 
 			found = false;
 
 			if (propertyManager.ShouldSerialize(reader, 4))
 			{
-				fc = (IFilteringCondition) reader.ReadObject("ItemsFilter", groupFilterCondition, null, out found);
+				loadedItemsFilter = (IFilteringCondition) reader.ReadObject("ItemsFilter", itemsFilter, null, out found);
 
 				if (found)
-					groupFilterCondition = propertyManager.Set<IFilteringCondition>(fc, 4);
+					itemsFilter = propertyManager.Set<IFilteringCondition>(loadedItemsFilter, 4);
 			}
 
-			if (hasOwnStyle && !found)
-				groupFilterCondition = propertyManager.Reset<IFilteringCondition>(4, null);
+			if (resetMissing && !found)
+				itemsFilter = propertyManager.Reset<IFilteringCondition>(4, null);
 
 			found = false;
 
 			if (propertyManager.ShouldSerialize(reader, 5))
 			{
-				fc2 = (IFilteringCondition) reader.ReadObject("GroupsFilter", groupFilter, null, out found);
+				loadedGroupsFilter = (IFilteringCondition) reader.ReadObject("GroupsFilter", groupFilter, null, out found);
 
 				if (found)
-					groupFilter = propertyManager.Set<IFilteringCondition>(fc2, 5);
+					groupFilter = propertyManager.Set<IFilteringCondition>(loadedGroupsFilter, 5);
 			}
 
-			if (hasOwnStyle && !found)
+			if (resetMissing && !found)
 				groupFilter = propertyManager.Reset<IFilteringCondition>(5, null);
 
 			found = false;
 
 			if (propertyManager.ShouldSerialize(reader, 6))
 			{
-				fc3 = (IFilteringCondition) reader.ReadObject("ThresholdGroupFilter", thresholdCondition, null, out found);
+				loadedThresholdFilter = (IFilteringCondition) reader.ReadObject("ThresholdGroupFilter", thresholdCondition, null, out found);
 
 				if (found)
-					thresholdCondition = propertyManager.Set<IFilteringCondition>(fc3, 6);
+					thresholdCondition = propertyManager.Set<IFilteringCondition>(loadedThresholdFilter, 6);
 			}
 
-			if (hasOwnStyle && !found)
+			if (resetMissing && !found)
 				thresholdCondition = propertyManager.Reset<IFilteringCondition>(6, null);
 
 			found = false;
 
 			if (propertyManager.ShouldSerialize(reader, 7))
 			{
-				ttgt = null;
-				found = reader.Read("ThresholdGroupTitle", ref ttgt);
+				loadedTitle = null;
+				found = reader.Read("ThresholdGroupTitle", ref loadedTitle);
 
 				if (found)
-					lookupKey = propertyManager.Set<string>(ttgt, 7);
+					thresholdGroupTitle = propertyManager.Set<string>(loadedTitle, 7);
 			}
 
-			// The title is stored in lookupKey; its reset goes through the same index 7.
-			if (hasOwnStyle && !found)
+			// The title's reset goes through the same index 7.
+			if (resetMissing && !found)
 				ResetThresholdGroupTitle();
 
 			found = false;
 
 			if (propertyManager.ShouldSerialize(reader, 8))
 			{
-				val = 0;
-				found = reader.Read("PagingPageSize", ref val);
+				loadedPageSize = 0;
+				found = reader.Read("PagingPageSize", ref loadedPageSize);
 
 				if (found)
-					pageSize = propertyManager.Set<int>(val, 8);
+					pageSize = propertyManager.Set<int>(loadedPageSize, 8);
 			}
 
-			if (hasOwnStyle && !found)
+			if (resetMissing && !found)
 				ResetPagingPageSize();
 
 			found = false;
 
 			if (propertyManager.ShouldSerialize(reader, 9))
 			{
-				si = 0;
-				found = reader.Read("PagingStartIndex", ref si);
+				loadedStartIndex = 0;
+				found = reader.Read("PagingStartIndex", ref loadedStartIndex);
 
 				if (found)
-					pagingStartIndex = propertyManager.Set<int>(si, 9);
+					pagingStartIndex = propertyManager.Set<int>(loadedStartIndex, 9);
 			}
 
-			if (hasOwnStyle && !found)
+			if (resetMissing && !found)
 				ResetPagingStartIndex();
 
 			found = false;
@@ -351,7 +351,7 @@ namespace SysaVo.WinForms.Data
 
 			// When EnableUI is absent, it defaults to true, unlike the other properties, which go
 			// through propertyManager.Reset.
-			if (hasOwnStyle && !found)
+			if (resetMissing && !found)
 				EnableUI = true;
 
 			// Persisted state is read only after all properties above have been applied or reset.
@@ -366,7 +366,7 @@ namespace SysaVo.WinForms.Data
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void ResetThresholdGroupTitle()
 		{
-			lookupKey = propertyManager.Reset<string>(7, null);
+			thresholdGroupTitle = propertyManager.Reset<string>(7, null);
 		}
 
 		private bool ShouldSerializePagingPageSize()

@@ -35,7 +35,7 @@ namespace SysaVo.WinForms.Data
 				// applied the grouping and reports success; otherwise the flag stays set and the
 				// work is done here.
 				groupFilterPending &= !groupingApplied || !qds.ApplyGroupLevelFiltering(GroupsFilter, allFields);
-				groupTreeFormed &= !groupingApplied || !qds.ApplySorting(Sorting, SortingExpression, allFields);
+				sortPending &= !groupingApplied || !qds.ApplySorting(Sorting, SortingExpression, allFields);
 				// Paging is pushed to the provider only when it did the grouping, so records are
 				// never paged before they are grouped.
 				if (groupingApplied)

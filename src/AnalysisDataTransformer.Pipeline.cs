@@ -130,7 +130,7 @@ namespace SysaVo.WinForms.Data
                 return dataSource;
 
             dataSource = cachedSnapshot.GetRecords();
-            if (groupTreeFormed)
+            if (sortPending)
                 dataSource = OrderItems(dataSource, false);
             return dataSource;
         }
@@ -145,7 +145,7 @@ namespace SysaVo.WinForms.Data
                 throw new NullReferenceException("Group tree was not formed before calling GetGroupedDataRange.");
 
             IIndexableEnumerable tempList = cachedSnapshot.GetRecords();
-            if (groupTreeFormed)
+            if (sortPending)
                 tempList = (IIndexableEnumerable)OrderItems(tempList, false);
             // The end is clamped to the record count, e.g. offset 90, count 20 over 100 records
             // returns 10 items; an offset past the end returns none.

@@ -175,16 +175,16 @@ namespace SysaVo.WinForms.Data
 		{
 			get
 			{
-				return groupFilterCondition;
+				return itemsFilter;
 			}
 			set
 			{
-				if (groupFilterCondition != value)
+				if (itemsFilter != value)
 				{
 					if (value is IPersistable)
-						groupFilterCondition = propertyManager.Set(value, 4);
+						itemsFilter = propertyManager.Set(value, 4);
 					else
-						groupFilterCondition = value;
+						itemsFilter = value;
 					OnMonitoredCollectionChanged(this, new ListChangedEventArgs(ListChangedType.ItemChanged, -1));
 				}
 			}
@@ -290,13 +290,13 @@ namespace SysaVo.WinForms.Data
 		{
 			get
 			{
-				return lookupKey;
+				return thresholdGroupTitle;
 			}
 			set
 			{
 				// An equal title returns early, so cached results survive a redundant set.
-				if (lookupKey == value) return;
-				lookupKey = propertyManager.Set(value, 7);
+				if (thresholdGroupTitle == value) return;
+				thresholdGroupTitle = propertyManager.Set(value, 7);
 				OnMonitoredCollectionChanged(this, new ListChangedEventArgs(ListChangedType.ItemChanged, -1));
 			}
 		}

@@ -94,7 +94,7 @@ namespace SysaVo.WinForms.Data
       containers.Add(groupingFields, 1);
       containers.Add(sortingFields, 2);
       containers.Add(sortingExpression as IPropertyManagerContainer, 3);
-      containers.Add(groupFilterCondition as IPropertyManagerContainer, 4);
+      containers.Add(itemsFilter as IPropertyManagerContainer, 4);
       containers.Add(groupFilter as IPropertyManagerContainer, 5);
       containers.Add(thresholdCondition as IPropertyManagerContainer, 6);
       return containers;
@@ -176,7 +176,7 @@ namespace SysaVo.WinForms.Data
       }
       if (propertyManager.ShouldSerialize(writer, 4))
       {
-        writer.WriteObject("ItemsFilter", groupFilterCondition);
+        writer.WriteObject("ItemsFilter", itemsFilter);
       }
       if (propertyManager.ShouldSerialize(writer, 5))
       {
@@ -188,7 +188,7 @@ namespace SysaVo.WinForms.Data
       }
       if (propertyManager.ShouldSerialize(writer, 7))
       {
-        writer.Write("ThresholdGroupTitle", lookupKey);
+        writer.Write("ThresholdGroupTitle", thresholdGroupTitle);
       }
       if (propertyManager.ShouldSerialize(writer, 8))
       {

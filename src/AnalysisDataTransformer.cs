@@ -23,15 +23,15 @@ namespace SysaVo.WinForms.Data
         private DataFieldCollection groupingFields;
         private DataFieldCollection sortingFields;
         private ISortingExpression sortingExpression;
-        private IFilteringCondition groupFilterCondition;
+        private IFilteringCondition itemsFilter;
         private IFilteringCondition groupFilter;
         private IFilteringCondition thresholdCondition;
-        private string lookupKey;
+        private string thresholdGroupTitle;
         private IEnumerable cachedItems;
         private GroupTree cachedSnapshot;
         private GroupNode thresholdGroup;
         private IEnumerable dataSource;
-        private bool groupTreeFormed;
+        private bool sortPending;
         private bool groupFilterPending;
         private bool groupingApplied;
         private int pagingStartIndex;
@@ -59,13 +59,13 @@ namespace SysaVo.WinForms.Data
             cachedSnapshot = null;
             cachedItems = null;
             groupFilterPending = HasGroupFiltering;
-            groupTreeFormed = HasSorting;
+            sortPending = HasSorting;
             groupingApplied = false;
             // A provider that implements IQueryableDataProvider is reset before any grouping is
             // pushed to it, so state from an earlier pass does not leak into this one.
-            var r1 = data as IQueryableDataProvider;
-            if (r1 != null)
-                r1.Reset();
+            var provider = data as IQueryableDataProvider;
+            if (provider != null)
+                provider.Reset();
             // When grouping or pivoting is active, each field's first property descriptor is
             // wrapped so values are read by column position k rather than by property.
             if (HasGrouping || HasPivoting)
@@ -78,20 +78,20 @@ namespace SysaVo.WinForms.Data
                         owner[k].PropertyDescriptors = new PropertyDescriptor[] { new IndexedPropertyDescriptor(owner[k].PropertyDescriptors[0], k) };
                     }
                 }
-                if (r1 != null)
+                if (provider != null)
                 {
-                    var r2 = true;
+                    var itemsFiltered = true;
                     if (ItemsFilter != null)
-                        r2 = r1.ApplyItemLevelFiltering(ItemsFilter, allFields);
+                        itemsFiltered = provider.ApplyItemLevelFiltering(ItemsFilter, allFields);
                     // Grouping counts as applied by the provider only when item-level filtering
                     // (if any) also succeeded; if either call returns false, grouping is done in
                     // memory.
-                    groupingApplied = r2 && r1.ApplyGroupping(GetVisibleFields(), allFields);
-                    r1.Reset();
+                    groupingApplied = itemsFiltered && provider.ApplyGroupping(GetVisibleFields(), allFields);
+                    provider.Reset();
                 }
                 // The provider declined the grouping, so the descriptors are wrapped again over
                 // the already wrapped ones before the in-memory path reads the data.
-                if (r1 != null && !groupingApplied)
+                if (provider != null && !groupingApplied)
                 {
                     for (var k = 0; k < owner.Count; k++)
                     {
@@ -146,11 +146,11 @@ namespace SysaVo.WinForms.Data
         /// </summary>
         IEnumerable IDataTransformer.TransformItemRange(int start, int count, IEnumerable data, bool syncGroupExpanding)
         {
-            var r3 = default(IEnumerable);
+            var result = default(IEnumerable);
 
             pagingStartIndex = start;
             pageSize = count;
-            r3 = null;
+            result = null;
             if (!syncGroupExpanding && (HasPivoting || HasGrouping))
             {
                 if (HasPivoting)
@@ -159,7 +159,7 @@ namespace SysaVo.WinForms.Data
                     ApplyDataPipeline(data);
                 // When the provider already grouped the data, it is assumed to have returned only
                 // the requested range, so the whole view is used rather than slicing it again.
-                r3 = groupingApplied
+                result = groupingApplied
                     ? BuildDataView()
                     : GetGroupedDataRange(start, count);
             }
@@ -175,18 +175,18 @@ namespace SysaVo.WinForms.Data
                     // edits raise no change notifications.
                     Sorting.CollectionChanged -=
                     new ListChangedEventHandler(OnMonitoredCollectionChanged);
-                    for (var o = 0; o < Grouping.Count; o++)
+                    for (var i = 0; i < Grouping.Count; i++)
                     {
-                        if (!Sorting.Contains(Grouping[o]))
+                        if (!Sorting.Contains(Grouping[i]))
                         {
-                            Sorting.Insert(o, Grouping[o]);
-                            inserted.Add(Grouping[o]);
+                            Sorting.Insert(i, Grouping[i]);
+                            inserted.Add(Grouping[i]);
                         }
                     }
                     sortingFields.CollectionChanged +=
                     new ListChangedEventHandler(OnMonitoredCollectionChanged);
                 }
-                r3 = ProcessDataPipeline(data);
+                result = ProcessDataPipeline(data);
                 // The grouping fields inserted above are removed from Sorting afterwards.
                 if (syncGroupExpanding)
                 {
@@ -200,7 +200,7 @@ namespace SysaVo.WinForms.Data
                     new ListChangedEventHandler(OnMonitoredCollectionChanged);
                 }
             }
-            return r3;
+            return result;
         }
 
         void IDataAnalysisTransformer.ResolveReferences(DataFieldCollection owner)
@@ -223,27 +223,27 @@ namespace SysaVo.WinForms.Data
             // changed the field in between.
             add
             {
-                var r1 = dataChanged;
-                ListChangedEventHandler r2, r3;
+                var current = dataChanged;
+                ListChangedEventHandler expected, updated;
                 do
                 {
-                    r2 = r1;
-                    r3 = (ListChangedEventHandler)Delegate.Combine(r2, value);
-                    r1 = System.Threading.Interlocked.CompareExchange(ref dataChanged, r3, r2);
+                    expected = current;
+                    updated = (ListChangedEventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref dataChanged, updated, expected);
                 }
-                while (r1 != r2);
+                while (current != expected);
             }
             remove
             {
-                var r1 = dataChanged;
-                ListChangedEventHandler r2, r3;
+                var current = dataChanged;
+                ListChangedEventHandler expected, updated;
                 do
                 {
-                    r2 = r1;
-                    r3 = (ListChangedEventHandler)Delegate.Remove(r2, value);
-                    r1 = System.Threading.Interlocked.CompareExchange(ref dataChanged, r3, r2);
+                    expected = current;
+                    updated = (ListChangedEventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref dataChanged, updated, expected);
                 }
-                while (r1 != r2);
+                while (current != expected);
             }
         }
 
@@ -288,16 +288,16 @@ namespace SysaVo.WinForms.Data
         /// </summary>
         private void AppendPivotRow(DataTable table, List<int> indexes, int dp, int di, DataRowView rowView)
         {
-            var r1 = table.NewRow();
-            var r2 = 0;
+            var row = table.NewRow();
+            var column = 0;
             if (HasPivoting)
             {
-                r1[r2++] = dp;
-                r1[r2++] = di;
+                row[column++] = dp;
+                row[column++] = di;
             }
-            foreach (var r3 in indexes)
-                r1[r2++] = rowView[r3];
-            table.Rows.Add(r1);
+            foreach (var index in indexes)
+                row[column++] = rowView[index];
+            table.Rows.Add(row);
         }
 
         private bool HasPivoting
