@@ -96,14 +96,14 @@ namespace SysaVo.WinForms.Data
 				IIndexableEnumerable nonBoundGroups = cachedSnapshot.GetDeepestGroups();
 				for (int i = 0; i < nonBoundGroups.Count; ++i)
 				{
-					IDataGroup gi = (IDataGroup)nonBoundGroups[i];
+					IDataGroup candidate = (IDataGroup)nonBoundGroups[i];
 					// The catch-all group itself is never moved into itself.
-					bool allow = gi != thresholdGroup && ThresholdGroupFilter.Evaluate(gi, allFields);
+					bool allow = candidate != thresholdGroup && ThresholdGroupFilter.Evaluate(candidate, allFields);
 					if (!allow)
 						continue;
 
-					IDataGroup parent = ((IDataGroupItem)gi).Parent;
-					GroupNode.Detach(gi);
+					IDataGroup parent = ((IDataGroupItem)candidate).Parent;
+					GroupNode.Detach(candidate);
 					// Detaching the group shrinks the collection, so the index steps back to avoid
 					// skipping the next group.
 					--i;
@@ -124,7 +124,7 @@ namespace SysaVo.WinForms.Data
 							thresholdGroup.SetTitle(ThresholdGroupTitle);
 						}
 					}
-					thresholdGroup.AddGroup(gi);
+					thresholdGroup.AddGroup(candidate);
 				}
 				if (thresholdGroup != null)
 				{

@@ -20,18 +20,18 @@ namespace SysaVo.WinForms.Data
         {
             List<IDataGroupItem> items = new List<IDataGroupItem>();
 
-            IIndexableEnumerable anestedEnumerable = cachedSnapshot.DeepLeaves(offset + pivotingFields.Count - 1);
+            IIndexableEnumerable parentGroups = cachedSnapshot.DeepLeaves(offset + pivotingFields.Count - 1);
             int nextIndex = 0;
 
-            foreach (IDataGroupItem item in anestedEnumerable)
+            foreach (IDataGroupItem item in parentGroups)
             {
-                IDataGroup thegr = (IDataGroup)item;
-                foreach (IDataGroupItem lookupgri in thegr)
+                IDataGroup group = (IDataGroup)item;
+                foreach (IDataGroupItem pivotGroup in group)
                 {
                     // Keys are filled leaf-first, so index 0 holds the deepest pivot title and the
                     // last index the outermost one.
                     GroupKey<object> cachedValues = new GroupKey<object>(new object[pivotingFields.Count]);
-                    IDataGroup tempGrp = (IDataGroup)lookupgri;
+                    IDataGroup tempGrp = (IDataGroup)pivotGroup;
                     int valueIndex = 0;
 
                     while (valueIndex < pivotingFields.Count)
@@ -62,7 +62,7 @@ namespace SysaVo.WinForms.Data
                         mapping.Add(-1);
 
                     mapping[vindex] = nextIndex;
-                    items.Add(lookupgri);
+                    items.Add(pivotGroup);
                     nextIndex++;
                 }
             }
