@@ -35,11 +35,11 @@ namespace SysaVo.WinForms.Data.Internal
             {
                 // A plain equality condition on a date/time value is accepted as well; only its
                 // Value is taken and Level keeps its current setting.
-                ConditionEditorBase.EqualFilteringCondition<VariableDateTime> c3 = (condition as ConditionEditorBase.EqualFilteringCondition<VariableDateTime>);
+                ConditionEditorBase.EqualFilteringCondition<VariableDateTime> plainCondition = (condition as ConditionEditorBase.EqualFilteringCondition<VariableDateTime>);
 
-                if (c3 != null)
+                if (plainCondition != null)
                 {
-                    Value = c3.Value;
+                    Value = plainCondition.Value;
                     return true;
                 }
                 return false;
@@ -71,24 +71,24 @@ namespace SysaVo.WinForms.Data.Internal
                     {
                         // Compares only the month number, so 3 matches March of every year.
                         case DateTimeLevel.MonthOfYear:
-                            NumericEqual c1 = new NumericEqual();
-                            DateTimeMonthOfYear l1 = new DateTimeMonthOfYear();
-                            l1.Operand = (DateTimeLeaf)FieldLeaf;
-                            c1.LeftHandOperand = l1;
-                            c1.RightHandOperand = new NumericLeaf() { Value = Value.Month };
+                            NumericEqual monthEqual = new NumericEqual();
+                            DateTimeMonthOfYear monthPart = new DateTimeMonthOfYear();
+                            monthPart.Operand = (DateTimeLeaf)FieldLeaf;
+                            monthEqual.LeftHandOperand = monthPart;
+                            monthEqual.RightHandOperand = new NumericLeaf() { Value = Value.Month };
 
-                            res = c1;
+                            res = monthEqual;
                             break;
 
                         // Compares only the day number, so 15 matches the 15th of every month.
                         case DateTimeLevel.DayOfMonth:
-                            NumericEqual c2 = new NumericEqual();
-                            DateTimeDayOfMonth l2 = new DateTimeDayOfMonth();
-                            l2.Operand = (DateTimeLeaf)FieldLeaf;
-                            c2.LeftHandOperand = l2;
-                            c2.RightHandOperand = new NumericLeaf() { Value = Value.Day };
+                            NumericEqual dayEqual = new NumericEqual();
+                            DateTimeDayOfMonth dayPart = new DateTimeDayOfMonth();
+                            dayPart.Operand = (DateTimeLeaf)FieldLeaf;
+                            dayEqual.LeftHandOperand = dayPart;
+                            dayEqual.RightHandOperand = new NumericLeaf() { Value = Value.Day };
 
-                            res = c2;
+                            res = dayEqual;
                             break;
 
                         // Both sides are reduced to the time of day, so the date part of each is
@@ -98,51 +98,51 @@ namespace SysaVo.WinForms.Data.Internal
                             break;
 
                         case DateTimeLevel.Year:
-                            NumericEqual c5 = new NumericEqual();
-                            DateTimeYear l3 = new DateTimeYear();
-                            l3.Operand = (DateTimeLeaf)FieldLeaf;
-                            c5.LeftHandOperand = l3;
-                            c5.RightHandOperand = new NumericLeaf() { Value = Value.Year };
+                            NumericEqual yearEqual = new NumericEqual();
+                            DateTimeYear yearPart = new DateTimeYear();
+                            yearPart.Operand = (DateTimeLeaf)FieldLeaf;
+                            yearEqual.LeftHandOperand = yearPart;
+                            yearEqual.RightHandOperand = new NumericLeaf() { Value = Value.Year };
 
-                            res = c5;
+                            res = yearEqual;
                             break;
 
                         case DateTimeLevel.ExactTime:
-                            DateTimeEqual c4 = new DateTimeEqual();
-                            c4.LeftHandOperand = (DateTimeLeaf)FieldLeaf;
-                            c4.RightHandOperand = Value.GetLeaf();
+                            DateTimeEqual exactEqual = new DateTimeEqual();
+                            exactEqual.LeftHandOperand = (DateTimeLeaf)FieldLeaf;
+                            exactEqual.RightHandOperand = Value.GetLeaf();
 
-                            res = c4;
+                            res = exactEqual;
                             break;
 
                         // Month and year must both match, e.g. 3 and 2020 match only March 2020; month
                         // alone would match March of any year.
                         case DateTimeLevel.MonthAndYear:
-                            And a = new And();
-                            NumericEqual c6 = new NumericEqual();
-                            DateTimeMonthOfYear l4 = new DateTimeMonthOfYear();
-                            l4.Operand = (DateTimeLeaf)FieldLeaf;
-                            c6.LeftHandOperand = l4;
-                            c6.RightHandOperand = new NumericLeaf() { Value = Value.Month };
-                            a.LeftHandOperand = c6;
+                            And monthAndYear = new And();
+                            NumericEqual bothMonthEqual = new NumericEqual();
+                            DateTimeMonthOfYear bothMonthPart = new DateTimeMonthOfYear();
+                            bothMonthPart.Operand = (DateTimeLeaf)FieldLeaf;
+                            bothMonthEqual.LeftHandOperand = bothMonthPart;
+                            bothMonthEqual.RightHandOperand = new NumericLeaf() { Value = Value.Month };
+                            monthAndYear.LeftHandOperand = bothMonthEqual;
 
-                            NumericEqual c7 = new NumericEqual();
-                            DateTimeYear l5 = new DateTimeYear();
-                            l5.Operand = (DateTimeLeaf)FieldLeaf;
-                            c7.LeftHandOperand = l5;
-                            c7.RightHandOperand = new NumericLeaf() { Value = Value.Year };
-                            a.RightHandOperand = c7;
+                            NumericEqual bothYearEqual = new NumericEqual();
+                            DateTimeYear bothYearPart = new DateTimeYear();
+                            bothYearPart.Operand = (DateTimeLeaf)FieldLeaf;
+                            bothYearEqual.LeftHandOperand = bothYearPart;
+                            bothYearEqual.RightHandOperand = new NumericLeaf() { Value = Value.Year };
+                            monthAndYear.RightHandOperand = bothYearEqual;
 
-                            res = a;
+                            res = monthAndYear;
                             break;
 
                         // Matches any moment on the same calendar day as Value.
                         case DateTimeLevel.Day:
-                            DateTimeSameDay c3 = new DateTimeSameDay();
-                            c3.LeftHandOperand = (DateTimeLeaf)FieldLeaf;
-                            c3.RightHandOperand = Value.GetLeaf();
+                            DateTimeSameDay sameDay = new DateTimeSameDay();
+                            sameDay.LeftHandOperand = (DateTimeLeaf)FieldLeaf;
+                            sameDay.RightHandOperand = Value.GetLeaf();
 
-                            res = c3;
+                            res = sameDay;
                             break;
                     }
                     return res;
