@@ -20,7 +20,7 @@ namespace SysaVo.WinForms.Data
     {
       // The schema is read through a fresh command, so the data source's own select command is
       // never executed or changed here.
-      this.Properties = this.GetItemProperties2(CreateSelectCommand(this.DataSource.SelectCommand.Connection));
+      this.Properties = this.ReadItemProperties(CreateSelectCommand(this.DataSource.SelectCommand.Connection));
       
       // Grouping and sorting text are cleared after every schema read, so later queries rebuild
       // them from the new properties.

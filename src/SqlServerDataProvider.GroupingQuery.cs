@@ -215,7 +215,7 @@ namespace SysaVo.WinForms.Data
             FilterContext context;
 
             context = new FilterContext();
-            context.Key2 = fields;
+            context.KeyColumns = fields;
             context.Owner = this;
             sb = new StringBuilder();
             hasFields = GroupingFieldsWithoutExpression.Count > 0;

@@ -114,22 +114,22 @@ namespace SysaVo.WinForms.Data
 		}
 
 		/// <summary>
-		/// Matches the rows of one group: Key2 holds, per grouping field, the parameter or column
+		/// Matches the rows of one group: KeyColumns holds, per grouping field, the parameter or column
 		/// that gives the group's key.
 		/// </summary>
 		private sealed class FilterContext
 		{
-			public Dictionary<DataField, string> Key2;
+			public Dictionary<DataField, string> KeyColumns;
 			public SqlServerDataProvider Owner;
 
 			public string Selector(DataField field)
 			{
-				return string.Format("[{0}] = {1}", field.DataPath, Key2[field]);
+				return string.Format("[{0}] = {1}", field.DataPath, KeyColumns[field]);
 			}
 
 			public string Selector(KeyValuePair<DataField, TreeGroupingExpression> expression)
 			{
-				return string.Format("({0}) = {1}", Owner.FormatOperand(expression.Value.Tree), Key2[expression.Key]);
+				return string.Format("({0}) = {1}", Owner.FormatOperand(expression.Value.Tree), KeyColumns[expression.Key]);
 			}
 		}
 

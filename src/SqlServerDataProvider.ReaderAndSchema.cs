@@ -74,7 +74,7 @@ namespace SysaVo.WinForms.Data
 				BindPropertyDescriptors(AllFields);
 		}
 		
-		private ItemProperties GetItemProperties2(IDbCommand command)
+		private ItemProperties ReadItemProperties(IDbCommand command)
 		{
 			// The schema is cached only when TransformData is false; with TransformData set, it is
 			// read again on every call.
