@@ -215,24 +215,9 @@ namespace SysaVo.WinForms.Data
             /// Results depend on CultureInfo.CurrentCulture, so keys computed under different
             /// cultures may not match.
             /// </summary>
-            private static int GetWeekOfYear(DateTime date)
-            {
-                return CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(date,
-                    CultureInfo.CurrentCulture.DateTimeFormat.CalendarWeekRule,
-                    CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek);
-            }
-
-            /// <summary>
-            /// Week of year of the date minus week of year of the 1st of its month, plus 1.
-            /// </summary>
             private static int GetWeekOfMonth(DateTime date)
             {
-                int week = GetWeekOfYear(date);
-                int firstWeek = GetWeekOfYear(date.AddDays(1 - date.Day));
-                // In January the first day may still belong to the prior year's last week.
-                if (firstWeek > week)
-                    firstWeek = 0;
-                return (week - firstWeek) + 1;
+                return DateTimeWeekOfMonth.GetWeekOfMonth(CultureInfo.CurrentCulture.Calendar, date);
             }
 
             /// <summary>

@@ -24,8 +24,12 @@ namespace SysaVo.WinForms.Data.Expressions {
 		/// <summary>Returns the double Value of the operand for the dataRow passed in.</summary>
 		/// <remarks>This is just the overloaded version that takes a <see cref="T:System.Data.DataRow"/>.</remarks>
 		public override double GetTypedValue(object dataRow) {
-			DateTime date = Operand.GetTypedValue(dataRow);
-			Calendar calendar = new GregorianCalendar();
+			return GetWeekOfMonth(new GregorianCalendar(), Operand.GetTypedValue(dataRow));
+		}
+
+		/// <summary>The week of the month of the date in the given calendar; the week grouping of
+		/// <see cref="DateTimeDataField"/> computes its keys with it too.</summary>
+		internal static int GetWeekOfMonth(Calendar calendar, DateTime date) {
 			// The current culture's week rule and first day of week decide where weeks break, so
 			// the result can differ between cultures.
 			CalendarWeekRule weekRule = CultureInfo.CurrentCulture.DateTimeFormat.CalendarWeekRule;
