@@ -172,7 +172,7 @@ namespace SysaVo.WinForms.Data
 		private void AssignGroupRanges(GroupNode node, bool filterGroups, ref int startLevel, int levels)
 		{
 			AggregateColumns(node);
-			IDataGroup parent = node.GetParent();
+			IDataGroup parent = node.Parent;
 			if (filterGroups && !GroupsFilter.Evaluate(node, allFields))
 			{
 				int depth = node.GetDepth();
@@ -243,7 +243,7 @@ namespace SysaVo.WinForms.Data
 			if (HasGrouping)
 				levels += groupingFields.Count;
 
-			IIndexableEnumerable groups = cachedSnapshot.GetGroups(levels);
+			IIndexableEnumerable groups = cachedSnapshot.DeepLeaves(levels);
 			IDataGroup[] records = new IDataGroup[groups.Count];
 			int recordIndex = 0;
 			foreach (IDataGroupItem item in (IEnumerable)groups)

@@ -81,11 +81,6 @@ namespace SysaVo.WinForms.Data
 				return -1;
 			}
 
-			public IIndexableEnumerable GetGroups(int level)
-			{
-				return DeepLeaves(level);
-			}
-
 			/// <summary>
 			/// Puts the pivot records in place of the groups of the given level.
 			/// </summary>
@@ -215,11 +210,6 @@ namespace SysaVo.WinForms.Data
 			public void SetTitle(string title)
 			{
 				this.title = title;
-			}
-
-			public IDataGroup GetParent()
-			{
-				return parent;
 			}
 
 			/// <summary>
