@@ -89,14 +89,15 @@ namespace SysaVo.WinForms.Data
                     groupingApplied = itemsFiltered && provider.ApplyGroupping(GetVisibleFields(), allFields);
                     provider.Reset();
                 }
-                // The provider declined the grouping, so the descriptors are wrapped again over
-                // the already wrapped ones before the in-memory path reads the data.
+                // The provider declined the grouping, so the descriptors it bound to its result
+                // columns are wrapped again before the in-memory path reads the data; those still
+                // wrapped (the provider declined the filter and bound none) are left as they are.
                 if (provider != null && !groupingApplied)
                 {
                     for (var k = 0; k < owner.Count; k++)
                     {
                         var f = owner[k];
-                        if (f.PropertyDescriptors != null)
+                        if (f.PropertyDescriptors != null && !(f.PropertyDescriptors[0] is IndexedPropertyDescriptor))
                         {
                             owner[k].PropertyDescriptors = new PropertyDescriptor[] { new IndexedPropertyDescriptor(owner[k].PropertyDescriptors[0], k) };
                         }
