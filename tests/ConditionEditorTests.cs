@@ -153,13 +153,17 @@ namespace SysaVo.WinForms.Data.Tests
 		{
 			DataField amount = Field("Amount");
 			ConditionEditorContainer editor = ((IDataFieldEx)amount).GetFilterEditor();
+			// The field set again offers each type once and tells of a choice once.
+			editor.DataField = amount;
 			int changes = 0;
 			editor.ConditionChanged += delegate { changes++; };
 
 			var condition = Edit(editor, c =>
 			{
 				Assert.Equal(new[] { "Equals", "Not equals", "Greater than", "Greater than or equal", "Less than", "Less than or equal" }, TypeNames(c));
+				changes = 0;
 				Choose(c, "Greater than");
+				Assert.Equal(1, changes);
 				changes = 0;
 				Find<NumericUpDown>(Shown(c)).Value = 15;
 			});

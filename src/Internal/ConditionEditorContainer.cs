@@ -249,6 +249,7 @@ namespace SysaVo.WinForms.Data.Internal
 			// The type drop-down is only usable when there is more than one editor to choose from.
 			bool enabled = Editors.Count > 1;
 			m_conditionTypeSelector.Enabled = enabled;
+			m_conditionTypeSelector.Items.Clear();
 			
 			foreach( ConditionEditorBase editor in Editors )
 			{
@@ -257,6 +258,7 @@ namespace SysaVo.WinForms.Data.Internal
 				item.Text = editor.DisplayString;
 				m_conditionTypeSelector.Items.Add( item );
 			}
+			m_conditionTypeSelector.SelectedValueChanged -= new EventHandler( ConditionListChanged );
 			m_conditionTypeSelector.SelectedValueChanged += new EventHandler( ConditionListChanged );
 		}
 		
