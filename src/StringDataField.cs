@@ -750,7 +750,7 @@ namespace SysaVo.WinForms.Data
             private static readonly string[] PropertyNames = new string[] { "Title", "Values" };
 
             private string title;
-            private List<string> values;
+            private List<string> values = new List<string>();
             private PropertyManager propertyManager = new PropertyManager(PropertyNames, new int[] { 1 });
 
             [CLSCompliant(false)]
@@ -834,16 +834,15 @@ namespace SysaVo.WinForms.Data
                 read = false;
                 if (this.propertyManager.ShouldSerialize(reader, 1))
                 {
-                    // ReadCollection is given the current Values, which may be null for a
-                    // default-constructed item.
+                    // ReadCollection is given the current Values.
                     List<string> loadedValues = (List<string>)reader.ReadCollection("Values", (ICollection)this.Values, typeof(List<string>), typeof(string), out read);
                     if (read)
                         this.Values = loadedValues;
                 }
-                // A full load (style bit 1 clear) that finds no Values leaves the item with a null
-                // list. Code that reads Values must allow for that.
+                // A full load (style bit 1 clear) that finds no Values leaves the item with an
+                // empty list.
                 if (resetUnread && !read)
-                    this.Values = null;
+                    this.Values = new List<string>();
             }
 
             private bool ShouldSerializeTitle()

@@ -157,6 +157,8 @@ namespace SysaVo.WinForms.Data.Tests
 			list.IgnoreCase = true;
 			list.List.Add(new StringDataField.ListOfValuesItem("Fruit", "APPLE", " kiwi"));
 			list.List.Add(new StringDataField.ListOfValuesItem("Melons", "melon"));
+			// An item with no values yet takes no value.
+			list.List.Add(new StringDataField.ListOfValuesItem { Title = "None" });
 			name.GroupMembership = list;
 			Assert.Equal(new[] { "Fruit", "Melons", "Fruit", "Null values", "zucchini" }, Groups(name));
 			TreeAgrees(name);
