@@ -76,20 +76,28 @@ namespace SysaVo.WinForms.Data
 			// before the reader is opened, since the schema query runs on the same connection.
 			FillItemPropertiesIfNeeded();
 			OpenReader();
-			mi_items = new List<object>();
+			// The rows are cached only once all of them are read, so a read that fails is run
+			// again by the next call.
+			List<object> items = new List<object>();
 			int fieldCount = mi_dataReader.FieldCount;
 
-			while (mi_dataReader.Read())
+			try
 			{
-				// Each row gets its own array, so later reads cannot overwrite values already
-				// stored.
-				object[] values = new object[fieldCount];
-				mi_dataReader.GetValues(values);
-				mi_items.Add(new SqlServerDataProvider.GroupRow(values, mi_itemProperties));
+				while (mi_dataReader.Read())
+				{
+					// Each row gets its own array, so later reads cannot overwrite values already
+					// stored.
+					object[] values = new object[fieldCount];
+					mi_dataReader.GetValues(values);
+					items.Add(new SqlServerDataProvider.GroupRow(values, mi_itemProperties));
+				}
 			}
-
-			// The connection opened above is left open; only the reader is closed.
-			mi_dataReader.Close();
+			finally
+			{
+				// The connection opened above is left open; only the reader is closed.
+				mi_dataReader.Close();
+			}
+			mi_items = items;
 		}
 
 		int SysaVo.WinForms.Internal.IIndexableEnumerable.Count

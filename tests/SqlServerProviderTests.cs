@@ -132,6 +132,14 @@ namespace SysaVo.WinForms.Data.Tests
 			consumer = NewConsumer(adapter, out transformer);
 			Assert.Equal(Rows.Select(r => (int)r[0]), Ids(consumer));
 			Assert.Equal("select Id, Region, Amount from Sales", StandInCommand.Received.Last());
+			// A row that can't be read fails each read until it is put right, and no read gives
+			// the rows before it alone.
+			connection.CreateCommand("insert into Sales values (9, 'East', 'n/a')").ExecuteNonQuery();
+			consumer = NewConsumer(adapter, out transformer);
+			Assert.ThrowsAny<Exception>(() => Ids(consumer));
+			Assert.ThrowsAny<Exception>(() => Ids(consumer));
+			connection.CreateCommand("update Sales set Amount = 9 where Id = 9").ExecuteNonQuery();
+			Assert.Equal(9, Ids(consumer).Length);
 		}
 
 		static EditingDetailsCollection Details(params object[] columnsAndValues)
