@@ -39,8 +39,8 @@ namespace SysaVo.WinForms.Data
                 this.m_numericUpDownOrigin.ValueChanged += m_numericUpDownOrigin_ValueChanged;
 
                 this.m_labelSize.Text = global::SysaVo.WinForms.Data.Resources.UIGroupingSize;
-                // Setting Value here can raise ValueChanged and write back to gm. A Size below the
-                // designer minimum of 1 throws ArgumentOutOfRangeException.
+                // Setting Value here can raise ValueChanged and write back to gm. The designer
+                // minimum is the smallest positive decimal, so a fraction below one is shown.
                 this.m_numericUpDownSize.Value = (decimal)gm.Size;
                 this.m_numericUpDownSize.ValueChanged -= m_numericUpDownSize_ValueChanged;
                 this.m_numericUpDownSize.ValueChanged += m_numericUpDownSize_ValueChanged;
@@ -110,7 +110,7 @@ namespace SysaVo.WinForms.Data
             // 
             this.m_numericUpDownSize.Location = new System.Drawing.Point(106, 62);
             this.m_numericUpDownSize.Maximum = new decimal(new int[] { -1, -1, -1, 0 });
-            this.m_numericUpDownSize.Minimum = new decimal(new int[] { 1, 0, 0, 0 });
+            this.m_numericUpDownSize.Minimum = new decimal(new int[] { 1, 0, 0, 1835008 });
             this.m_numericUpDownSize.Name = "m_numericUpDownSize";
             this.m_numericUpDownSize.Size = new System.Drawing.Size(160, 20);
             this.m_numericUpDownSize.TabIndex = 9;

@@ -117,6 +117,9 @@ namespace SysaVo.WinForms.Data.Tests
 			Assert.Equal(-3.0, byTen.Origin);
 			Assert.False(Together(numbers, 12.0, 17.0));
 			Assert.True(Together(numbers, 7.0, 11.0));
+			// A size below one is shown as it is.
+			byTen.Size = 0.5;
+			Edit(numbers, editor => Assert.Equal(0.5m, Find<NumericUpDown>(editor, "m_numericUpDownSize").Value));
 
 			var durations = new TimeSpanDataField();
 			var byHour = TimeSpanDataField.GroupMemberships.FixedSizeInterval;
@@ -261,6 +264,10 @@ namespace SysaVo.WinForms.Data.Tests
 			Assert.Equal("Crimson", red.Title);
 			Assert.Equal("Crimson", Group(names, "Bob").Title);
 			Assert.Equal("Cy", Group(names, "Cy").Title);
+
+			// A list box with its check boxes on, as the designer leaves it by default, has them.
+			var box = new EditableCheckedListBox();
+			Assert.False(System.ComponentModel.TypeDescriptor.GetProperties(box)["ShowCheckBox"].ShouldSerializeValue(box));
 		}
 
 		[Fact]

@@ -720,7 +720,7 @@ namespace SysaVo.WinForms.Data.Internal
             }
         }
 
-        private bool _showCheckBox;
+        private bool _showCheckBox = true;
         [DefaultValue(true)]
         public bool ShowCheckBox
         {
